@@ -1,0 +1,11 @@
+namespace Caves.Game
+{
+    /// <summary>
+    /// Backed by short, with explicit values so reordering members keeps each number.
+    /// </summary>
+    enum LevelSaveVersion : short
+    {
+        Development1 = 0,
+        Development2 = 1
+    }
+}

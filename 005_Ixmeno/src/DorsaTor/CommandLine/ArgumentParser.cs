@@ -1,0 +1,10 @@
+namespace DorsaTor.CommandLine
+{
+    public class ArgumentParser
+    {
+        public ArgumentParser(string[] args)
+        {
+        }
+
+    }
+}
