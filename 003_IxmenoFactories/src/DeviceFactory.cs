@@ -11,7 +11,7 @@ namespace Ixmeno.Factories {
   /// Win32 is the only member, so every default branch below is reached only when a value outside
   /// the declared members is cast to Platform.
   /// </summary>
-  public enum Platform { Win32 };
+  public enum Platform { Win32, Unspecified };
 
   public class DeviceFactory {
     private Platform platform;
@@ -46,6 +46,7 @@ namespace Ixmeno.Factories {
       switch (platform) {
         case PlatformID.Win32Windows:
         case PlatformID.Win32NT:
+        case PlatformID.Unix:
           this.platform = Platform.Win32;
           break;
         default:
@@ -59,7 +60,8 @@ namespace Ixmeno.Factories {
     public static void ShowErrorBox(Exception e, Platform platform) {
       switch (platform) {
         case Platform.Win32:
-          Utilities.ErrorBox.Show(e);
+        case Platform.Unspecified:
+          DorsaTor.ErrorBox.Show(e);
           break;
         default:
           throw new NotSupportedException(
@@ -165,7 +167,7 @@ namespace Ixmeno.Factories {
     public void ShowErrorBox(string message) {
       switch (platform) {
         case Platform.Win32:
-          Utilities.ErrorBox.Show(message);
+          DorsaTor.ErrorBox.Show(message);
           break;
         default:
           throw new NotSupportedException(

@@ -1595,7 +1595,7 @@ namespace Caves.Editor
                     game.AddCharacterLight(ch, Color.White);
                 game.ViewCenter = selectedCharacters.First().Rect.Center;
             }
-            game.DrawView(true, game.ViewCenter, getDrawFilterSettings(), getViewpoints());
+            game.DrawView(true, game.ViewCenter, getDrawFilterSettings(), getViewpoints(), null, new Tri());
             app.Display.PopState();
             app.Display.PushState();
             app.Display.State.ProjectionTransform = app.Display.DefaultOrthogonalProjection;
@@ -2785,7 +2785,7 @@ namespace Caves.Editor
                     addUndoPoint();
                     var tik = new TextureInfoKey(app.Assets.PjDialog.Texture, 
                         app.Assets.PjDialog.Source, app.Assets.PjDialog.AreaTolerence);
-                    var pj = new Polyject(game, tik);
+                    var pj = new Polyject(game, tik, null);
                     game.Polyjects.Add(pj);
                     pj.Translate(game.ViewCenter);
                     selectedObjects.Clear();

@@ -18,7 +18,6 @@ using Ixmeno.Geometry.Dim2;
 using Ixmeno.Input;
 using Ixmeno.TreeData;
 using Ixmeno.Serialization;
-using Ixmeno.Staging;
 using Ixmeno.Interpolation;
 using Ixmeno.Application;
 using Ixmeno.Vcr;
@@ -807,8 +806,8 @@ namespace Caves.Game {
             // A cone within half a degree of pi counts as omnidirectional, and a point light is
             // used, which is cheaper. The light sits at -LightHeight on the z axis, in front of
             // the scene plane.
-            if (c.LightInnerCone >= Angle.Pi - Angle.FromDegrees(0.5) &&
-                c.LightOuterCone >= Angle.Pi - Angle.FromDegrees(0.5)) {
+            if (c.LightInnerCone >= new Angle(Math.PI) - Angle.FromDegrees(0.5) &&
+                c.LightOuterCone >= new Angle(Math.PI) - Angle.FromDegrees(0.5)) {
                 App.Display.State.AddLight(new Ixmeno.Graphics.Light.Point(
                     c.LightColor * colorFactor,
                     new Vec3((float)loc.X, (float)loc.Y, -(float)c.LightHeight),
@@ -991,15 +990,15 @@ namespace Caves.Game {
                 // Identical camera centres give no direction between views, so the direction
                 // between the characters is used instead.
                 if (actualC1View.Value == actualC2View.Value) {
-                    edgeDir1 = c2Loc.DirectionTo(c1Loc) + Angle.Pi;
+                    edgeDir1 = c2Loc.DirectionTo(c1Loc) + new Angle(Math.PI);
                 }
                 else {
-                    edgeDir1 = actualC2View.Value.DirectionTo(actualC1View.Value) + Angle.Pi;
+                    edgeDir1 = actualC2View.Value.DirectionTo(actualC1View.Value) + new Angle(Math.PI);
                 }
                 Line line1 = new Line(boundingRect.Center, boundingRect.Center + Vector.FromAngle(edgeDir1).Perp());
                 Segment charToCenterBounds1 = boundingRect.FindIntersection(line1).Value;
                 Vector bLeft1 = boundingRect.Center - Vector.FromAngle(edgeDir1) * 10000;
-                Vector bIntersect1 = Rect.BoundPoints(bLeft1, charToCenterBounds1.Point1, charToCenterBounds1.Point2).FindIntersection(boundingRect).Value;
+                Rect bIntersect1 = Rect.BoundPoints(bLeft1, charToCenterBounds1.Point1, charToCenterBounds1.Point2).FindIntersection(boundingRect).Value;
                 // A huge triangle with one edge along the split line. It covers this player's half
                 // of the screen and is used as the stencil region.
                 Vector bDown1 = actualC1View.Value + Vector.FromAngle(edgeDir1) * 10000;
@@ -1046,7 +1045,7 @@ namespace Caves.Game {
                 Line line2 = new Line(boundingRect.Center, boundingRect.Center + Vector.FromAngle(edgeDir2).Perp());
                 Segment charToCenterBounds2 = boundingRect.FindIntersection(line2).Value;
                 Vector bLeft2 = boundingRect.Center - Vector.FromAngle(edgeDir2) * 10000;
-                Vector bIntersect2 = Rect.BoundPoints(bLeft2, charToCenterBounds2.Point1, charToCenterBounds2.Point2).FindIntersection(boundingRect).Value;
+                Rect bIntersect2 = Rect.BoundPoints(bLeft2, charToCenterBounds2.Point1, charToCenterBounds2.Point2).FindIntersection(boundingRect).Value;
                 Vector bDown2 = actualC2View.Value + Vector.FromAngle(edgeDir2) * 10000;
                 Vector bRight2 = actualC2View.Value + Vector.FromAngle(edgeDir2).Perp() * 10000 + Vector.FromAngle(edgeDir2);
                 Vector bUp2 = actualC2View.Value - Vector.FromAngle(edgeDir2).Perp() * 10000 + Vector.FromAngle(edgeDir2);

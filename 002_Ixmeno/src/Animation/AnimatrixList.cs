@@ -113,7 +113,7 @@ namespace Ixmeno.Animation
         {
             Matrix result = Matrix.Identity;
             foreach (Animatrix animatrix in this)
-                result.AddTransform(animatrix.ComputeMatrix(time));
+                result = result.AddTransform(animatrix.ComputeMatrix(time));
             return result;
         }
 

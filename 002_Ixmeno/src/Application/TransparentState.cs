@@ -1,6 +1,5 @@
 using System; using System.Collections.Generic; using System.Text; 
 using Ixmeno.Graphics; 
-using Ixmeno.Incoming; 
 
 namespace Ixmeno.Application
 {

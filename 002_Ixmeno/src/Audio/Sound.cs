@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Ixmeno.IO;
 using Ixmeno.Serialization;
 
 namespace Ixmeno.Audio

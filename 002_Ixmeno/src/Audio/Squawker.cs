@@ -105,7 +105,7 @@ namespace Ixmeno.Audio
 			string path = (string)s.GenericDeserialize(stream, typeof(string));
 			if (path != "")
 			{
-				return this.CreateSound((string)(AbsolutePath)s.GenericDeserialize(stream, typeof(AbsolutePath)));
+				return this.CreateSound((string)new AbsolutePath(path));
 			}
 			return this.CreateSound("");
 		}

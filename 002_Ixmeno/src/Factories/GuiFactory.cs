@@ -1,8 +1,7 @@
-using System; using Ixmeno.Graphics; using Ixmeno.Geometry.Dim3; using Ixmeno.Serialization; using Ixmeno.Graphics.Lighting;
+using System; using Ixmeno.Graphics; using Ixmeno.Geometry.Dim3; using Ixmeno.Serialization;
 using System.Reflection;
 using Ixmeno.Geometry;
 using Ixmeno.Geometry.Dim2; using DorsaTor;
-using Ixmeno.Incoming;
 using Ixmeno.Gui;
 using Ixmeno.Cursors;
 using Ixmeno.Input;

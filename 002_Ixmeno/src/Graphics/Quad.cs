@@ -4,7 +4,6 @@ namespace Ixmeno.Graphics
 
 	using Ixmeno.Geometry;
 	using Ixmeno.Geometry.Dim2;
-	using Ixmeno.Math;
 	using Ixmeno.Serialization;
 
 	/// <summary>

@@ -1,8 +1,6 @@
 using System; using System.Drawing; using System.Drawing.Drawing2D; using System.Drawing.Imaging;
-using Ixmeno.Incoming;
 using Ixmeno.Geometry.Dim2;
 using Ixmeno.Serialization;
-using Ixmeno.Bin;
 
 namespace Ixmeno.Graphics
 {

@@ -902,6 +902,12 @@ namespace Ixmeno.Gui
 				case LayoutMode.Tiled:
 					arrangeChildrenTiled(autoScrollbars, autoScrollbars, false, false);
 					break;
+				case LayoutMode.Linear:
+					// Docked children take their strips; the undocked ones are stacked by the
+					// LayoutStretchedMode.
+					arrangeChildrenDocking();
+					arrangeChildrenStretched(autoScrollbars, false);
+					break;
 				case LayoutMode.None:
 					// do nothing
 					break;
@@ -1073,7 +1079,7 @@ namespace Ixmeno.Gui
 						if (gui is IArrangeable == false)
 							continue;
 						IArrangeable arrangeable = (IArrangeable)gui;
-						if (arrangeable.Visible == false)
+						if (arrangeable.Visible == false || isDockedInLinear(arrangeable))
 							continue;
 						arrangeable.Position = new IntRect(
 							borderPadding.Left, loc,
@@ -1117,7 +1123,7 @@ namespace Ixmeno.Gui
 						if (gui is IArrangeable == false)
 							continue;
 						IArrangeable arrangeable = (IArrangeable)gui;
-						if (arrangeable.Visible == false)
+						if (arrangeable.Visible == false || isDockedInLinear(arrangeable))
 							continue;
 						arrangeable.Position = new IntRect(
 							borderPadding.Left, loc - arrangeable.Position.Height,
@@ -1158,7 +1164,7 @@ namespace Ixmeno.Gui
 						if (gui is IArrangeable == false)
 							continue;
 						IArrangeable arrangeable = (IArrangeable)gui;
-						if (arrangeable.Visible == false)
+						if (arrangeable.Visible == false || isDockedInLinear(arrangeable))
 							continue;
 						arrangeable.Position = new IntRect(
 							loc, borderPadding.Top,
@@ -1200,7 +1206,7 @@ namespace Ixmeno.Gui
 						if (gui is IArrangeable == false)
 							continue;
 						IArrangeable arrangeable = (IArrangeable)gui;
-						if (arrangeable.Visible == false)
+						if (arrangeable.Visible == false || isDockedInLinear(arrangeable))
 							continue;
 						arrangeable.Position = new IntRect(
 							loc - arrangeable.Position.Width, borderPadding.Top,
@@ -1234,6 +1240,12 @@ namespace Ixmeno.Gui
 				default:
 					throw new NotImplementedException("LayoutStretchedMode '" + layoutStretchedMode + "' not supported.");
 			}
+		}
+
+		/// <summary>In the linear layout docked children are placed by docking, not stacked.</summary>
+		private bool isDockedInLinear(IArrangeable arrangeable)
+		{
+			return layoutMode == LayoutMode.Linear && arrangeable.DockMode != DockMode.None;
 		}
 
 		/// <summary>Arranges the children using the tiled layout method.</summary>
@@ -1974,7 +1986,7 @@ namespace Ixmeno.Gui
 				invokeLayoutStretchedModeChanged(source);
 				// A stretched sub-mode change forces a rearrange only when that mode is active.
 				// Tiled changes follow the same rule.
-				if (layoutMode == LayoutMode.Stretched)
+				if (layoutMode == LayoutMode.Stretched || layoutMode == LayoutMode.Linear)
 					needArrange = true;
 			}
 		}

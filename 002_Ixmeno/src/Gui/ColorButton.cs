@@ -1,5 +1,5 @@
 using System; using System.Linq; using System.Collections.Generic;
-using Ixmeno.Graphics; using Ixmeno.Incoming; using DorsaTor;
+using Ixmeno.Graphics; using DorsaTor;
 using Ixmeno.Geometry; using Ixmeno.Serialization;
 using Ixmeno.Geometry.Dim2;
 using Color = System.Drawing.Color;

@@ -12,7 +12,7 @@ namespace Ixmeno.Gui
         /// <summary>
         /// Creates a new data box.
         /// </summary>
-        public DataBox(Display dis, BoxSettings settings)
+        public DataBox(Display dis, Box.BoxSettings settings)
             : base(dis, settings) { }
 
         /// <summary>

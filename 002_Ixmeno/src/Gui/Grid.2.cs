@@ -1,7 +1,6 @@
 using Ixmeno;
 using Ixmeno.Graphics;
 using Ixmeno.Input;
-using Ixmeno.Drawing;
 using DorsaTor;
 using Ixmeno.Serialization;
 

@@ -47,7 +47,7 @@ namespace Ixmeno.Gui
 			// The paddle is only square when the track is longer than it is tall; otherwise it is
 			// PaddleSize wide and as tall as the track.
 			if (unscaledPaddleArea.Width>unscaledPaddleArea.Height &&
-				PaddleShape==PaddleShapeType.Square)
+				PaddleShape==ScrollbarPaddleShape.Square)
 				return new Size(unscaledPaddleArea.Height, unscaledPaddleArea.Height);
 			else
 				return new System.Drawing.Size(PaddleSize, unscaledPaddleArea.Height);

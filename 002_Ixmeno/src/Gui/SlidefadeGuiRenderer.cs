@@ -39,7 +39,7 @@ namespace Ixmeno.Gui
         /// </summary>
         public void Reset() { renderedGuis.Clear(); }
 
-        protected override IntRect getPosition(IntRect pos, IGui gui) { return new IntRect(getLoc(pos.Location, gui), pos.Size); }
+        protected override IntRect getPosition(IntRect pos, IGui gui) { return new IntRect((System.Drawing.Point)getLoc(pos.Location, gui), pos.Size); }
         private Vector getLoc(Vector loc, IGui gui)
         {
             GuiInfo info = getGuiInfo(gui);

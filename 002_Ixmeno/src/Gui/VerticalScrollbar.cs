@@ -47,7 +47,7 @@ namespace Ixmeno.Gui
 			// The paddle is only square when the track is taller than it is wide; otherwise it is
 			// PaddleSize tall and as wide as the track.
 			if (unscaledPaddleArea.Height>unscaledPaddleArea.Width &&
-				PaddleShape==PaddleShapeType.Square)
+				PaddleShape==ScrollbarPaddleShape.Square)
 				return new Size(unscaledPaddleArea.Width, unscaledPaddleArea.Width);
 			else
 				return new Size(unscaledPaddleArea.Width, PaddleSize);

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using Ixmeno;
-using Ixmeno.Threading;
 
 namespace Ixmeno.Network {
 	/// <summary>

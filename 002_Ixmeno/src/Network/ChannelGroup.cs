@@ -62,6 +62,13 @@ public class ChannelGroup : IChannel, ICollection<IChannel>, IEnumerable<IChanne
 	{
 		return channels.Contains(channel);
 	}
+	/// <summary>
+	/// Disposing a group lets go of its members; the members stay open.
+	/// </summary>
+	public void Dispose()
+	{
+		Clear();
+	}
 	public void SendMessage(byte[] message)
 	{
 		foreach (IChannel c in channels)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixmeno.Network.Messages;
 
 namespace Ixmeno.Network
 {    

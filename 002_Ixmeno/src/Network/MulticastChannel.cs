@@ -1,6 +1,5 @@
 using System;
 using Ixmeno;
-using Ixmeno.Threading;
 
 namespace Ixmeno.Network {
 	/// <summary>A channel class that allows commincation between a host and the clients in its multicast group.</summary>
@@ -70,7 +69,7 @@ namespace Ixmeno.Network {
 		public ClientChannel[] GetClientChannels() {
 			// The cast requires every member of the hub to be a ClientChannel; addChannel is the
 			// only shown way to add members and it takes only ClientChannel.
-			return (ClientChannel[])hub.ToArray();
+			return Array.ConvertAll(hub.ToArray(), c => (ClientChannel)c);
 		}
 		
 		/// <summary>Determines whether or not a client is connected to the Messenger of this multicast channel.</summary>

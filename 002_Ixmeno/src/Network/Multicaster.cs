@@ -85,7 +85,7 @@ namespace Ixmeno.Network
 		}
 		public void CloseAll()
 		{
-			foreach (MulticastChannel mcc in this.channels.Values)
+			foreach (MulticastChannel mcc in this.GetChannels())
 			{
 				mcc.Close();
 			}

@@ -185,7 +185,7 @@ namespace Ixmeno
             Serialization.ProgressTracker progressTracker)
         {
             // Writes the full resolved text; the tree constructor accepts relative text as well.
-            s.GenericSerialize(stream, this.path, false, false, false, progressTracker);
+            s.GenericSerialize(stream, (object)this.path, false, false, progressTracker);
         }
         #endregion
 

@@ -104,8 +104,8 @@ namespace Ixmeno
             }
         }
         /// <summary>
-        /// Any whitespace, any character with a named escape, a quote or a backslash makes quoting
-        /// necessary.
+        /// Any whitespace, any character with a named escape, a quote, a backslash or tree-data
+        /// punctuation makes quoting necessary.
         /// </summary>
         private static bool shouldFormat(string s)
         {
@@ -123,6 +123,16 @@ namespace Ixmeno
                     case '\x0d':
                     case '"':
                     case '\\':
+                    // Tree-data punctuation would end or change the value when read back.
+                    case ';':
+                    case ',':
+                    case '{':
+                    case '}':
+                    case '[':
+                    case ']':
+                    case '&':
+                    case '?':
+                    case '/':
                         return true;
                     default:
                         continue;

@@ -28,7 +28,7 @@ namespace Ixmeno.Audio
             // Duration is in seconds and the cast truncates. For example, 2.5 s gives 2500 ms, and
             // 2.4999 s gives 2499 ms.
             length = (int)(manager.Duration * 1000);
-            Marshal.ReleaseComObject(manager);
+            if (Marshal.IsComObject(manager)) Marshal.ReleaseComObject(manager);
         }
 
         ~Win32QuartzSound()

@@ -127,7 +127,7 @@ namespace Ixmeno.Audio
 				fgm.Stop();
 				// The COM graph is released right away. Afterwards only the null check on fgm
 				// stays valid.
-				Marshal.ReleaseComObject(fgm);
+				if (Marshal.IsComObject(fgm)) Marshal.ReleaseComObject(fgm);
 				fgm = null;
 			}
 		}

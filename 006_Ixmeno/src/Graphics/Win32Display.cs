@@ -112,7 +112,7 @@ namespace Ixmeno.Graphics
             this.adapter = adapter;
             // The mode list is built before testCompatibility, because testDisplayMode checks
             // fullscreenMode against it.
-            this.screenModes = Display.GetModes(adapter);
+            this.screenModes = GetModes(adapter);
 
             //Perform windowed check, if failing then do the full screen check
             //  This catches situations where the desktop mode is not known by
@@ -1804,7 +1804,7 @@ namespace Ixmeno.Graphics
 
             // Compute matrices
 
-            defaultOrthogonalProjection = Matrix.ProjectionOrthogonal(ScreenSize.Width, ScreenSize.Height);
+            defaultOrthogonalProjection = Matrix.ProjectionOrthogonal(ScreenSize.Width, ScreenSize.Height, 1);
 
             // Initialize state variables
 
@@ -2104,10 +2104,12 @@ namespace Ixmeno.Graphics
         private unsafe struct QuadIndices
         {
             public fixed int indices[6];
+            public QuadIndices(int b) { indices[0] = b; indices[1] = b + 1; indices[2] = b + 2; indices[3] = b + 1; indices[4] = b + 3; indices[5] = b + 2; }
         };
         private unsafe struct TriIndices
         {
             public fixed int indices[3];
+            public TriIndices(int b) { indices[0] = b; indices[1] = b + 1; indices[2] = b + 2; }
         };
         #endregion
     }

@@ -15,7 +15,7 @@ namespace Ixmeno.Graphics
 	{
 		//Microsoft Properties
 		protected Device dev;
-		protected Texture texture;
+		protected Microsoft.DirectX.Direct3D.Texture texture;
 		protected Microsoft.DirectX.Direct3D.Surface depthSurface;
 		
 		//sizes
@@ -73,13 +73,13 @@ namespace Ixmeno.Graphics
 		}
 
 		//explicit interface implementation
-		Texture IWin32Texture.getTexture()
+		Microsoft.DirectX.Direct3D.Texture IWin32Texture.getTexture()
 		{
 			return getTexture();
 		}
 
 		//internal get functions
-		internal Texture getTexture()
+		internal Microsoft.DirectX.Direct3D.Texture getTexture()
 		{
 			//check for failure to create render target
 			if(texture == null)
@@ -166,7 +166,7 @@ namespace Ixmeno.Graphics
 		{
 			// Pool.Default resources do not survive a device reset, which is why onBeforeReset
 			// disposes them.
-			texture = new Texture(dev, textureSize.Width, textureSize.Height, 1, Usage.RenderTarget, Format.A8R8G8B8, Pool.Default);
+			texture = new Microsoft.DirectX.Direct3D.Texture(dev, textureSize.Width, textureSize.Height, 1, Usage.RenderTarget, Format.A8R8G8B8, Pool.Default);
 		}
 
 		private void createDepthSurface()

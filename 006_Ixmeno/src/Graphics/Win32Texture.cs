@@ -153,7 +153,7 @@ namespace Ixmeno.Graphics
 			{
 				// Rows are pitch bytes apart, and pitch can exceed width * 4. With pitch 512,
 				// pixel (3, 2) is at offset 2 * 512 + 3 * 4 = 1036.
-				int* pixel = (int*)((uint)gs.InternalDataPointer + y * pitch + x * sizeof(int));
+				int* pixel = (int*)((byte*)gs.InternalDataPointer + y * pitch + x * sizeof(int));
 				return (IntColor)(*pixel);
 			}
 		}
@@ -176,7 +176,7 @@ namespace Ixmeno.Graphics
 
 			unsafe
 			{
-				int* pixel = (int*)((uint)gs.InternalDataPointer + y * pitch + x * sizeof(int));
+				int* pixel = (int*)((byte*)gs.InternalDataPointer + y * pitch + x * sizeof(int));
 				*pixel = (int)col;
 			}
 		}

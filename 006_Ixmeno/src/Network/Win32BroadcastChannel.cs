@@ -1,8 +1,6 @@
 using System.Net.Sockets;
 using System.Collections.Generic;
 
-using Ixmeno.Messaging;
-using Ixmeno.Node;
 using Ixmeno.Collections;
 
 namespace Ixmeno.Network

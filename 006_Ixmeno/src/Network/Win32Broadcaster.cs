@@ -15,6 +15,7 @@ namespace Ixmeno.Network
     {
         private Win32NetworkMessenger nm;
         private Dictionary<int, Win32BroadcastChannel> channels = new Dictionary<int, Win32BroadcastChannel>();
+        private IPAddress broadcastAddress = IPAddress.Broadcast;
 
         internal Win32Broadcaster(Win32NetworkMessenger nm)
         {
@@ -72,6 +73,16 @@ namespace Ixmeno.Network
             }
         }
 
+        /// <summary>
+        /// The address broadcasts are sent to: IPAddress.Broadcast (every host on the subnet)
+        /// unless set to another, such as the loopback address to keep them on this machine.
+        /// </summary>
+        public IPAddress BroadcastAddress
+        {
+            get { return broadcastAddress; }
+            set { broadcastAddress = value; }
+        }
+
         public override NetworkMessenger Messenger
         {
             get { return nm; }
@@ -93,7 +104,7 @@ namespace Ixmeno.Network
             writer.Write(message);
             // Sent untracked to the broadcast address on the channel's port. Delivery is not
             // confirmed, and every listener on the subnet receives it.
-            nm.enqueueMessage(PacketType.Untracked, ms.ToArray(), new IPEndPoint(IPAddress.Broadcast, port), priority);
+            nm.enqueueMessage(PacketType.Untracked, ms.ToArray(), new IPEndPoint(broadcastAddress, port), priority);
         }
 
         internal void processBroadcastMessage(ReceivedBroadcastMessage rbm)

@@ -202,7 +202,7 @@ namespace Ixmeno.Network
 
 			// Wire layout: a type byte, a 32-bit channel ID, then the payload. Latest and ordered
 			// messages add a 32-bit sequence ID after the channel ID.
-			bw.Write((byte)MessageType.Untracked);
+			bw.Write((byte)MessageType.UntrackedMessage);
 			bw.Write(channelID);
 			bw.Write(message);
 
@@ -216,7 +216,7 @@ namespace Ixmeno.Network
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms);
 
-			bw.Write((byte)MessageType.Tracked);
+			bw.Write((byte)MessageType.TrackedMessage);
 			bw.Write(channelID);
 			bw.Write(message);
 
@@ -230,7 +230,7 @@ namespace Ixmeno.Network
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms);
 
-			bw.Write((byte)MessageType.Latest);
+			bw.Write((byte)MessageType.LatestMessage);
 			bw.Write(channelID);
 			bw.Write(getNextLatestSendID(channelID));
 			bw.Write(message);
@@ -247,7 +247,7 @@ namespace Ixmeno.Network
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms);
 
-			bw.Write((byte)MessageType.Garaunteed);
+			bw.Write((byte)MessageType.GaraunteedMessage);
 			bw.Write(channelID);
 			bw.Write(message);
 
@@ -261,7 +261,7 @@ namespace Ixmeno.Network
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms);
 
-			bw.Write((byte)MessageType.Ordered);
+			bw.Write((byte)MessageType.OrderedMessage);
 			bw.Write(channelID);
 			bw.Write(getNextOrderedSendID(channelID));
 			bw.Write(message);

@@ -44,7 +44,7 @@ namespace Ixmeno.Windows
 
 		public override void HandleEvents()
 		{
-			Application.DoEvents();
+			System.Windows.Forms.Application.DoEvents();
 		}
 
 		#endregion

@@ -71,7 +71,7 @@ namespace Ixmeno.Windows
 			form.Paint += new PaintEventHandler(onFormPainting);
 
 			// The filter applies to the whole application and stays registered after Close.
-			Application.AddMessageFilter(new ScreensaverFilter());
+			System.Windows.Forms.Application.AddMessageFilter(new ScreensaverFilter());
 		}
 
 		#endregion
@@ -89,7 +89,7 @@ namespace Ixmeno.Windows
 
 		public override void HandleEvents()
 		{
-			Application.DoEvents();
+			System.Windows.Forms.Application.DoEvents();
 		}
 
 		#endregion

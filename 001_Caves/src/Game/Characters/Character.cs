@@ -19,7 +19,6 @@ using Caves.Game.Polyjects;
 using Caves.Game.Physics;
 using Caves.Editor;
 using Caves.Game.Textures;
-using Caves.Game.LightSources;
 using Ixmeno.Game.Units;
 
 
@@ -171,7 +170,7 @@ namespace Caves.Game.Characters
 				};
 
 
-			jumpStartTime=new RecordedValue<int?>(game.Vcr, null);
+			jumpStartTime=new RecordedValue<int?>(game.Vcr, (int?)null);
 
 			updateMass();
 			// The first call has an empty curRect, so it seeds the interpolators and records the

@@ -4,7 +4,6 @@ using System.Linq;
 using Ixmeno.Graphics;
 using Physics2DDotNet.Joints;
 using Ixmeno.Geometry.Dim2;
-using Ixmeno.Editing;
 using Caves.Editor;
 using Ixmeno.Serialization;
 using DorsaTor;

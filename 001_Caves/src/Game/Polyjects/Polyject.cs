@@ -14,7 +14,6 @@ using Physics2DDotNet.Ignorers;
 using Physics2DDotNet.Shapes;
 
 namespace Caves.Game.Polyjects {
-	using App = Ixmeno.Application.App;
 	using Angle = Ixmeno.Geometry.Angle;
 	using Display = Ixmeno.Graphics.Display;
 	using Dim2 = Ixmeno.Geometry.Dim2;

@@ -111,7 +111,7 @@ namespace Caves.Game.Polyjects
                 bod.IsStatic = !(s == ObjectActiveState.Active);
                 switch(s)
                 {
-                    case ObjectActiveState.Semi:
+                    case ObjectActiveState.Static:
                         if (bod.Lifetime.IsExpired)
                         {
                             bod.Lifetime.IsExpired = false;

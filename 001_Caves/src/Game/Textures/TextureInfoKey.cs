@@ -1,6 +1,5 @@
 using System;
 using Ixmeno.Serialization;
-using Ixmeno.Graphics.Shapes;
 
 namespace Caves.Game.Textures
 {

@@ -164,7 +164,7 @@ namespace Caves.Game.Textures
 		{
 			get
 			{
-				return Directory.GetFiles(Constants.TexturesPath)
+				return Directory.GetFiles(Constants.TexturesPath.Replace('\\', Path.DirectorySeparatorChar))
 					.Where(file => Path.GetFileName(file).EndsWith(".png", StringComparison.InvariantCultureIgnoreCase)
 						|| Path.GetFileName(file).EndsWith(".bmp", StringComparison.InvariantCultureIgnoreCase)
 						|| Path.GetFileName(file).EndsWith(".jpg", StringComparison.InvariantCultureIgnoreCase))

@@ -4,6 +4,7 @@ using Ixmeno.Graphics;
 using DorsaTor;
 using Ixmeno.Geometry;
 using Ixmeno.Geometry.Dim2;
+using Ixmeno.Geometry.Containers;
 using Math = System.Math;
 using Ixmeno.Serialization;
 
@@ -346,12 +347,12 @@ namespace Ixmeno.Game.Maps
 		/// </param>
 		public Tile<TKey, TTileType>[] FindWithin(IShape area)
 		{
-			ShapeRelationTester containsOp = delegate(IShape pos, Rect rect)
+			ShapeRelationTester containsOp = delegate(IShape pos, IShape rect)
 			{
 				return pos.Contains(rect);
 			};
 
-			ShapeRelationTester interesectsOp = delegate(IShape pos, Rect rect)
+			ShapeRelationTester interesectsOp = delegate(IShape pos, IShape rect)
 			{
 				return pos.IntersectsWith(rect);
 			};
@@ -386,7 +387,7 @@ namespace Ixmeno.Game.Maps
 		public Tile<TKey, TTileType>[] FindContains(IShape area)
 		{
 			ShapeRelationTester containedByOp =
-				delegate(IShape pos, Rect rect)
+				delegate(IShape pos, IShape rect)
 				{
 					return rect.Contains(pos);
 				};
@@ -419,7 +420,7 @@ namespace Ixmeno.Game.Maps
 		public Tile<TKey, TTileType>[] FindIntersectsWith(IShape area)
 		{
 			ShapeRelationTester intersectsOp =
-				delegate(IShape pos, Rect rect)
+				delegate(IShape pos, IShape rect)
 				{
 					return pos.IntersectsWith(rect);
 				};
@@ -693,6 +694,10 @@ namespace Ixmeno.Game.Maps
 
 			// Prepare for rendering and update batches
 			this.drawRoot.PrepareForRendering(this.prepareTile, this.tileSet);
+			Dictionary<BatchKey, int> next = new Dictionary<BatchKey, int>();
+			foreach (BatchKey key in this.batches.Keys)
+				next.Add(key, 0);
+			this.drawRoot.AddEmptyRanges(next);
 		}
 
 		void prepareBatches(Display dis)

@@ -166,6 +166,26 @@ namespace Ixmeno.Game.Maps
         }
 
         /// <summary>
+        /// Gives every node a range for every batch key, an empty one (High = Low - 1) placed
+        /// where that key's next tile would go, so a tile of any type can be put in any node.
+        /// next holds, for each key, the draw index after the tiles of the nodes before this one.
+        /// </summary>
+        public void AddEmptyRanges(Dictionary<BatchKey, int> next)
+        {
+            foreach (var key in new List<BatchKey>(next.Keys))
+                if (!drawIndices.ContainsKey(key))
+                    drawIndices.Add(key, new DrawIndices { Low = next[key], High = next[key] - 1 });
+            if (level > 0)
+            {
+                child1.AddEmptyRanges(next);
+                child2.AddEmptyRanges(next);
+            }
+            else
+                foreach (var drawIndex in drawIndices)
+                    next[drawIndex.Key] = drawIndex.Value.High + 1;
+        }
+
+        /// <summary>
         /// Draws the tilemap.
         /// </summary>
         public void Draw(Display dis, Rect region, Texture tex, TextureMode tMode,
@@ -176,7 +196,7 @@ namespace Ixmeno.Game.Maps
             var key = new BatchKey(tex, tMode);
 
             // Draw if we intersect with the tile set.
-            if (drawIndices.ContainsKey(key))
+            if (drawIndices.ContainsKey(key) && drawIndices[key].High >= drawIndices[key].Low)
             {
                 var indices = drawIndices[key];
 

@@ -3,7 +3,6 @@ namespace Ixmeno.Game.Maps
 	using Ixmeno.Geometry;
 	using Ixmeno.Geometry.Dim2;
 	using Ixmeno.Graphics;
-	using Ixmeno.Math;
 	using Ixmeno.Serialization;
 
 	/// <summary>

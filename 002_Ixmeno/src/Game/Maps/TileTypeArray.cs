@@ -16,7 +16,7 @@ namespace Ixmeno.Game.Maps
         /// </summary>
         public TileTypeArray(T[] types) { this.types = (T[])types.Clone(); }
 
-        public override int GetHashCode() { return types.HashArray(); }
+        public override int GetHashCode() { return AutoHasher.HashArray(types); }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
 

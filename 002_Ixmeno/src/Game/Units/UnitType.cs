@@ -2,7 +2,6 @@ namespace Ixmeno.Game.Units {
 	using Geometry = Ixmeno.Geometry.Dim2;
 	using Graphics = Ixmeno.Graphics;
 	using Ixmeno.Animation;
-	using Ixmeno.Projectiles;
 	using Ixmeno.Serialization;
 	using DorsaTor;
 	

@@ -681,5 +681,16 @@ namespace Ixmeno.Graphics.Text
             return w;
         }
         #endregion
+
+        private struct Word
+        {
+            public string Text;
+            public int Width;
+        }
+        private struct Line
+        {
+            public List<Word> Words;
+            public int Width;
+        }
     }
 }

@@ -3,7 +3,7 @@ namespace Ixmeno.Particles.Dim2
 	using Ixmeno.Animation;
 	using Ixmeno.Geometry.Dim2;
 	using Ixmeno.Graphics;
-	using Ixmeno.Math;
+	using Ixmeno.Geometry;
 
 	/// <summary>
 	/// A particle with an animated picture.

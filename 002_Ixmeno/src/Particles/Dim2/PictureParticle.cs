@@ -1,10 +1,11 @@
 using Ixmeno.Graphics;
-using Geometry = Ixmeno.Geometry.Dim2;
 using DorsaTor;
 using Ixmeno.Geometry;
 
 namespace Ixmeno.Particles.Dim2
 {
+    using Geometry = Ixmeno.Geometry.Dim2;
+
     /// <summary>
     /// A particle drawn as a picture, placed from its interpolated location and offset by
     /// DrawCenter as a fraction of the picture size.

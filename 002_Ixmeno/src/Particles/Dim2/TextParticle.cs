@@ -1,9 +1,7 @@
 using System.Drawing;
-using Ixmeno.Core;
 using Ixmeno.Geometry.Dim2;
 using Ixmeno.Graphics;
 using Ixmeno.Graphics.Text;
-using Ixmeno.Physics.Dim2;
 
 namespace Ixmeno.Particles.Dim2
 {
@@ -52,7 +50,7 @@ namespace Ixmeno.Particles.Dim2
             Text.Position = new IntRect((Point)Location.Interpolate(time), (System.Drawing.Size)Size);
             // Color.FromArgb throws ArgumentException when the interpolated alpha falls outside
             // 0-255. The color channels other than alpha are kept.
-            Text.Color = Color.FromArgb((int)Alpha.Interpolate(time), Text.Color);
+            Text.Color = System.Drawing.Color.FromArgb((int)Alpha.Interpolate(time), Text.Color);
 
             
             Text.Draw(dis);

@@ -20,6 +20,14 @@ namespace Ixmeno.Collections
         {
         }
 
+        /// <summary>
+        /// Names the key that was not found and the section it was looked for in.
+        /// </summary>
+        public KeyNotFoundException(string section, string key)
+            : base("Key \"" + key + "\" not found in section \"" + section + "\".")
+        {
+        }
+
         public KeyNotFoundException(string message, Exception inner)
             : base(message, inner)
         {

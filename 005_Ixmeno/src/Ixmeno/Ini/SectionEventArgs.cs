@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Ixmeno.Drawing;
 
 namespace Ixmeno.Ini
 {

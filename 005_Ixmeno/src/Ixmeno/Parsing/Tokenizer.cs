@@ -52,7 +52,7 @@ namespace Ixmeno.Parsing {
         /// <param name="fsm">The FSM to follow in tokenizing characters.</param>
         /// <exception cref="System.ArgumentException">'stream.BaseStream.CanRead' or 'stream.BaseStream.CanSeek' is false.</exception>
         public Tokenizer(System.IO.StreamReader stream, Position pos, TokenizerFSM fsm) {
-            // Seeking is needed because the Back task steps BaseStream.Position backward.
+            // The Back task keeps the character it gives back, so seeking is not used while reading.
             if ((stream.BaseStream.CanRead == false)) {
                 throw new System.ArgumentException("The specified stream does not support reading.");
             }
@@ -81,7 +81,7 @@ namespace Ixmeno.Parsing {
             while (true) {
                 // Peek returns -1 at the end of the stream, and the FSM receives that value like
                 // any other input.
-                int c = stream.Peek();
+                int c = (pending >= 0) ? pending : stream.Peek();
                 int next = state.GetNextState(c);
                 // -1 ends the token without consuming c. -2 rejects c.
                 if ((next == -1)) {
@@ -98,9 +98,9 @@ namespace Ixmeno.Parsing {
                     throw new TokenizeException(c, pos);
                 }
                 state = fsm.States[next];
-                if ((state.Task == Task.None)) {
+                if ((state.Task == Task.Add)) {
                     chars.Add(new ProcessedChar(((char)(c)), false));
-                    stream.Read();
+                    readChar();
                     continue;
                 }
                 else {
@@ -108,15 +108,17 @@ namespace Ixmeno.Parsing {
                     // left out of the token text.
                     if ((state.Task == Task.Skip)) {
                         chars.Add(new ProcessedChar(((char)(c)), true));
-                        stream.Read();
+                        readChar();
                         continue;
                     }
                     else {
                         // Back needs at least one accepted character; with an empty list, RemoveAt
                         // throws ArgumentOutOfRangeException.
                         if ((state.Task == Task.Back)) {
+                            // The reader has buffered past the character, so it is kept to be read
+                            // again instead of moving the stream back.
+                            pending = chars[(chars.Count - 1)].Value;
                             chars.RemoveAt((chars.Count - 1));
-                            stream.BaseStream.Position--;
                             continue;
                         }
                         else {
@@ -136,6 +138,20 @@ namespace Ixmeno.Parsing {
                 pos = pos.Advance(value.Value);
             }
             return new Token(ret.ToString(), start);
+        }
+        
+        /// <summary>
+        /// A character given back by the Back task, read before the stream; -1 if none.
+        /// </summary>
+        private int pending = -1;
+        
+        private void readChar() {
+            if ((pending >= 0)) {
+                pending = -1;
+            }
+            else {
+                stream.Read();
+            }
         }
         
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 
-using Ixmeno.File;
 using Ixmeno.Serialization.Custom;
 using Ixmeno.TreeData;
 

@@ -581,6 +581,21 @@ namespace Ixmeno.Serialization
 		{
 			return stream.Fill<T>(this, target, path, forceNoOption);
 		}
+		/// <summary>Fills an already created object with deserialized data read from the stream itself.</summary>
+		public T GenericFill<T>(T target, SerialReader stream)
+		{
+			return GenericFill(target, stream, "", false);
+		}
+		/// <summary>Fills an already created object with deserialized data read from the path in the stream.</summary>
+		public T GenericFill<T>(T target, SerialReader stream, string path)
+		{
+			return GenericFill(target, stream, path, false);
+		}
+		/// <summary>Deserializes an object of the specified type from the stream itself.</summary>
+		public T GenericDeserialize<T>(SerialReader stream)
+		{
+			return (T)GenericDeserialize(stream, typeof(T));
+		}
 
 		#endregion
 

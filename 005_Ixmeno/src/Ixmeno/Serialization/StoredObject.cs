@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixmeno.Assets;
 namespace Ixmeno.Serialization
 {
 	//used to keep track of shared referenced objects

@@ -20,7 +20,7 @@ namespace Ixmeno.TreeData {
         /// <param name="tok">The tokenizer which reads the source files.</param>
         /// <param name="out1">The first insignificant text fragment.</param>
         /// <param name="out2">The last token in the stream.</param>
-        internal GroupedGroup(Group parent, Ixmeno.Parsing.Token name, Ixmeno.Parsing.Token insignificant1, Ixmeno.Parsing.Token equals, Ixmeno.Parsing.Token insignificant2, Ixmeno.Parsing.Token colon, InheritenceList inheritenceList, Ixmeno.Parsing.Token beginBracket, Ixmeno.Parsing.Tokenizer tok, out Ixmeno.Parsing.Token out1, out Ixmeno.Parsing.Token out2) : 
+        internal GroupedGroup(Group parent, Token name, Token insignificant1, Token equals, Token insignificant2, Token colon, InheritenceList inheritenceList, Token beginBracket, Tokenizer tok, out Token out1, out Token out2) : 
                 base(parent, colon, inheritenceList, beginBracket, tok) {
             // Keeps a Group-typed copy of the parent, which Name uses for renameChild.
             this.parent = parent;
@@ -44,8 +44,8 @@ namespace Ixmeno.TreeData {
             this.insignificant2 = insignificant2;
             // Reads ahead one significant token, skipping insignificant text first, to see whether
             // a semicolon ends the group.
-            Ixmeno.Parsing.Token next = tok.Read();
-            Ixmeno.Parsing.Token insig;
+            Token next = tok.Read();
+            Token insig;
             if (next.IsInsignificant) {
                 insig = next;
                 next = tok.Read();
@@ -122,7 +122,7 @@ namespace Ixmeno.TreeData {
             set {
                 // Setting the same name does nothing and raises no event.
                 if ((value != name)) {
-                    Ixmeno.Parsing.Token tok = ((Ixmeno.Parsing.Token)(value));
+                    Token tok = ((Token)(value));
                     if ((tok.IsIdentifier == false)) {
                         throw new System.ArgumentException(("The specified name \"" 
                                         + ((string)(tok) + "\" is not a valid identifier.")));
@@ -153,7 +153,7 @@ namespace Ixmeno.TreeData {
                 return ((string)(semicolon) == ";");
             }
             set {
-                this.semicolon = ((Ixmeno.Parsing.Token)(value ? ";" : ""));
+                this.semicolon = ((Token)(value ? ";" : ""));
             }
         }
         
@@ -198,31 +198,31 @@ namespace Ixmeno.TreeData {
         /// <summary>
         /// The name of this node.
         /// </summary>
-        private Ixmeno.Parsing.Token name;
+        private Token name;
         
         /// <summary>
         /// The string-wrapped insignificant text between the name and the equals sign.
         /// </summary>
-        private Ixmeno.Parsing.Token insignificant1;
+        private Token insignificant1;
         
         /// <summary>
         /// The equals sign of this symbol, or the empty string if no equals sign is present.
         /// </summary>
-        private Ixmeno.Parsing.Token equals;
+        private Token equals;
         
         /// <summary>
         /// The string-wrapped insignificant text between the equals sign and the start of a two-separated group's children.
         /// </summary>
-        private Ixmeno.Parsing.Token insignificant2;
+        private Token insignificant2;
         
         /// <summary>
         /// The string-wrapped insignificant text between the children and the end of the group.
         /// </summary>
-        private Ixmeno.Parsing.Token insignificant3;
+        private Token insignificant3;
         
         /// <summary>
         /// The terminating semicolon of this group, if any.
         /// </summary>
-        private Ixmeno.Parsing.Token semicolon;
+        private Token semicolon;
     }
 }

@@ -138,7 +138,8 @@ namespace Ixmeno.TreeData
                 Task.Add,
                 8,
                 -1,
-                new Transition(slashRule, 3)
+                new Transition(slashRule, 3),
+                new Transition(asteriskRule, 9)
             ),
             new State(
                 Task.Add,

@@ -6,7 +6,6 @@ namespace Ixmeno.Game.Maps.Terrain
 	using Ixmeno.Geometry;
 	using Ixmeno.Geometry.Dim2;
 	using Ixmeno.Graphics;
-	using Ixmeno.Math;
 	using Ixmeno.Serialization;
 
 	/// <summary>

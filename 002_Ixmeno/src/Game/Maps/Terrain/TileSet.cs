@@ -47,7 +47,7 @@ namespace Ixmeno.Game.Maps.Terrain
 		}
 
 		public TileSet(Serializer s, SerialReader stream, ProgressTracker progressTracker) :
-			this(s.GenericDeserialize<KeyValuePair<int, T>[]>(stream))
+			this(s.GenericDeserialize<KeyValuePair<int, T>[]>(stream, ""))
 		{
 		}
 		public TileSet(Serializer s, XmlNode node, ProgressTracker progressTracker)
@@ -159,7 +159,7 @@ namespace Ixmeno.Game.Maps.Terrain
 		{
 			// Depends on both keys and types in their stored order, so the same entries in another
 			// order hash differently.
-			return Utilities.AutoHasher.HashArray(this.keys) ^ Utilities.AutoHasher.HashArray(this.types);
+			return DorsaTor.AutoHasher.HashArray(this.keys) ^ DorsaTor.AutoHasher.HashArray(this.types);
 		}
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -227,7 +227,7 @@ namespace Ixmeno.Game.Maps.Terrain
 		{
 			int key = this.PickRandomGeneralKey(rand);
 			T type = this[key];
-			int situationCode = rand.PickInt32();
+			int situationCode = rand.PickInt32(0, 255);
 			return this.KeyOf(type.GetRandomUnambiguousType(situationCode, rand));
 		}
 

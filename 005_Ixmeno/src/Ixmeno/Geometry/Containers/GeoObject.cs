@@ -5,7 +5,7 @@ namespace Ixmeno.Geometry.Containers {
     /// Represents an object that has a geometric position.
     /// </summary>
     [Ixmeno.Serialization.AutoSerializable()]
-    public struct GeoObject<TObj, TPos> : System.IEquatable<Ixmeno.Geometry.Containers.GeoObject<TObj, TPos>> where TPos : Ixmeno.Geometry.Dim2.IShape {
+    public struct GeoObject<TObj, TPos> : System.IEquatable<Ixmeno.Geometry.Containers.GeoObject<TObj, TPos>> where TPos : Ixmeno.Geometry.IShape {
         
         /// <summary>
         /// The object.

@@ -103,7 +103,7 @@ namespace Ixmeno.Geometry.Dim2
 		/// <summary>Gets whether the arc is a zero total area.</summary>
 		public bool IsEmpty { get { return NearEdge.IsEmpty && Width.IsEmpty; } }
 		/// <summary>Gets the FarEdge of the arc, which is the <c>NearEdge</c> plus the <c>Width</c>.</summary>
-		public Direction FarEdge { get { return NearEdge + Width; } }
+		public Direction FarEdge { get { return NearEdge + (Direction)Width; } }
 
 		/// <summary>Compares two values for equality.  See <see cref="Equals" />.</summary>
 		/// <param name="a1">The left-hand operand.</param>

@@ -1,4 +1,3 @@
-using Ixmeno.File;
 using System;
 using System.IO;
 using System.Xml;

@@ -1,4 +1,3 @@
-using Ixmeno.File;
 using System;
 using System.Xml;
 

@@ -1,0 +1,21 @@
+using System.Linq;
+using AdvanceMath;
+using Physics2DDotNet.Shapes;
+using Ixmeno.Geometry.Dim2;
+
+namespace Caves.Game.Executation
+{
+	/// <summary>
+	/// A physics shape with the outline of an Ixmeno polygon, in the polygon's own coordinates. It
+	/// holds no per-body state, so the bodies of every polyject with the same texture share one.
+	/// </summary>
+	class IxmenoPolygonShape : IShape
+	{
+		public readonly Vector2D[] Vertexes;
+
+		public IxmenoPolygonShape(Polygon polygon)
+		{
+			Vertexes = polygon.Points.Select(p => (Vector2D)p).ToArray();
+		}
+	}
+}

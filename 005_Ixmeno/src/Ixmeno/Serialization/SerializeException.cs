@@ -1,0 +1,24 @@
+using System;
+
+namespace Ixmeno.Serialization
+{
+	/// <summary>
+	/// Thrown when an object cannot be serialized.
+	/// </summary>
+	public class SerializeException : ApplicationException
+	{
+		public SerializeException() { }
+		public SerializeException(string message) : base(message) { }
+		public SerializeException(string message, Exception innerException) : base(message, innerException) { }
+	}
+
+	/// <summary>
+	/// Thrown when an object cannot be deserialized.
+	/// </summary>
+	public class DeserializeException : ApplicationException
+	{
+		public DeserializeException() { }
+		public DeserializeException(string message) : base(message) { }
+		public DeserializeException(string message, Exception innerException) : base(message, innerException) { }
+	}
+}

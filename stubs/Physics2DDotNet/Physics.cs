@@ -1,0 +1,103 @@
+// Stand-in for the Physics2DDotNet engine (plain, no collisions): the values a body is made of.
+using System;
+using System.Collections.ObjectModel;
+using AdvanceMath;
+
+namespace Physics2DDotNet
+{
+	/// <summary>An angular and a linear part, for position, velocity, acceleration or force.</summary>
+	public struct ALVector2D
+	{
+		public static readonly ALVector2D Zero = new ALVector2D();
+
+		public float Angular;
+		public Vector2D Linear;
+
+		public ALVector2D(float angular, float x, float y)
+		{
+			Angular = angular;
+			Linear = new Vector2D(x, y);
+		}
+
+		public static bool operator ==(ALVector2D a, ALVector2D b)
+		{
+			return a.Angular == b.Angular && a.Linear == b.Linear;
+		}
+		public static bool operator !=(ALVector2D a, ALVector2D b)
+		{
+			return !(a == b);
+		}
+	}
+
+	public class PhysicsState
+	{
+		public ALVector2D Position, Velocity, Acceleration, ForceAccumulator;
+
+		public PhysicsState()
+		{
+		}
+		public PhysicsState(ALVector2D position)
+		{
+			Position = position;
+		}
+	}
+
+	/// <summary>An infinite mass or moment of inertia keeps that part of the body from moving.</summary>
+	public class MassInfo
+	{
+		public MassInfo(float mass, float momentOfInertia, Ixmeno.Vcr.Vcr vcr)
+		{
+			Mass = mass;
+			MomentOfInertia = momentOfInertia;
+		}
+		public float Mass { get; set; }
+		public float MomentOfInertia { get; set; }
+	}
+
+	/// <summary>Kept for the callers; with no collisions nothing bounces or rubs.</summary>
+	public class Coefficients
+	{
+		public Coefficients(float restitution, float friction, Ixmeno.Vcr.Vcr vcr)
+		{
+			Restitution = restitution;
+			StaticFriction = DynamicFriction = friction;
+		}
+		public float Restitution { get; set; }
+		public float StaticFriction { get; set; }
+		public float DynamicFriction { get; set; }
+	}
+
+	/// <summary>An expired item leaves the engine at its next update.</summary>
+	public class Lifespan
+	{
+		public bool IsExpired { get; set; }
+	}
+
+	/// <summary>The step a logic runs for.</summary>
+	public class TimeStep
+	{
+		public readonly float Dt, TrueDt;
+
+		internal TimeStep(float dt, float trueDt)
+		{
+			Dt = dt;
+			TrueDt = trueDt;
+		}
+	}
+
+	/// <summary>The plain engine detects no collisions, so it never raises these.</summary>
+	public class CollisionEventArgs : EventArgs
+	{
+		public Body Other { get; }
+		public IContact Contact { get; }
+	}
+	public interface IContact
+	{
+		Body Body1 { get; }
+		ReadOnlyCollection<IContactPointInfo> Points { get; }
+	}
+	public interface IContactPointInfo
+	{
+		Vector2D Normal { get; }
+	}
+}
