@@ -65,6 +65,15 @@ namespace Ixmeno.Win32.Tests
 				mouse.Poll();
 				Assert.False(mouse.ButtonIsDown(MouseButton.Left));
 
+				using(BinaryWriter w = new BinaryWriter(File.Create(png + ".wav")))
+				{
+					// 8-bit mono at 8820 bytes per second, 4410 bytes of data: half a second
+					w.Write("RIFF".ToCharArray()); w.Write(36 + 4410); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
+					w.Write((short)1); w.Write((short)1); w.Write(8820); w.Write(8820); w.Write((short)1); w.Write((short)8);
+					w.Write("data".ToCharArray()); w.Write(4410); w.Write(new byte[4410]);
+				}
+				Assert.Equal(500, squawker.CreateSound(png + ".wav").Length);
+
 				clock.Poll();
 				int t0 = clock.Time;
 				Thread.Sleep(50);
@@ -79,6 +88,7 @@ namespace Ixmeno.Win32.Tests
 				mouse.Dispose();
 				keyboard.Dispose();
 				File.Delete(png);
+				File.Delete(png + ".wav");
 			}
 		}
 	}
