@@ -1,5 +1,5 @@
 using System.Drawing;
-using Ixmeno.Geometry;
+using Ixmeno.Geometry.Dim2;
 using Ixmeno.Graphics;
 using Ixmeno.Graphics.Text;
 using Ixmeno.Serialization;
