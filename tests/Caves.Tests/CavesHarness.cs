@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Ixmeno.Windows;
+using Xunit;
+
+// One program at a time: the program works in the process's current directory.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Caves.Tests
+{
+	/// <summary>
+	/// Starts the program's own objects in the test process: a private working directory with copies of Data and
+	/// Settings.txt, the real App (private constructor), the loader finished, then App.StartEditor as the loading
+	/// screen does. Frames run the Controller's own frame; keys go through the window control's key events, which
+	/// feed the keyboard. Needs an X display. Dispose shuts the devices down and restores the directory.
+	/// </summary>
+	sealed class CavesHarness : IDisposable
+	{
+		public readonly string Dir;
+		public readonly App App;
+		readonly string oldDir = Directory.GetCurrentDirectory();
+
+		public CavesHarness()
+		{
+			string from = Path.GetDirectoryName(typeof(CavesHarness).Assembly.Location);
+			Dir = Path.Combine(Path.GetTempPath(), "caves-h-" + Guid.NewGuid().ToString("N"));
+			foreach (string d in Directory.GetDirectories(Path.Combine(from, "Data"), "*", SearchOption.AllDirectories))
+				Directory.CreateDirectory(Dir + d.Substring(from.Length));
+			foreach (string f in Directory.GetFiles(Path.Combine(from, "Data"), "*", SearchOption.AllDirectories))
+				File.Copy(f, Dir + f.Substring(from.Length));
+			File.Copy(Path.Combine(from, "Settings.txt"), Path.Combine(Dir, "Settings.txt"));
+			Directory.SetCurrentDirectory(Dir);
+			App = (App)Activator.CreateInstance(typeof(App), BindingFlags.NonPublic | BindingFlags.Instance, null,
+				new object[] { new string[0], false }, null);
+			for (int i = 0; i < 1200 && Get<Thread>(App.Assets, "loaderThread") != null; i++)
+				Thread.Sleep(50);
+			Assert.Null(Get<Thread>(App.Assets, "loaderThread"));
+			App.StartEditor();
+		}
+
+		public Editor.Editor Editor { get { return App.Assets.Editor; } }
+		public Game.Game Game { get { return Get<Game.Game>(Editor, "game"); } }
+		public Control Control { get { return ((Win32BaseWindow)App.Window).Control; } }
+
+		/// <summary>Runs n frames of the Controller (input, due updates, draw).</summary>
+		public void Frames(int n = 1)
+		{
+			MethodInfo frame = typeof(Ixmeno.Application.Controller).GetMethod("frame", BindingFlags.NonPublic | BindingFlags.Instance);
+			for (int i = 0; i < n; i++)
+				frame.Invoke(App.Controller, null);
+		}
+
+		/// <summary>Presses the keys together (e.g. Keys.ControlKey, Keys.S), runs a frame, releases them, runs a frame.</summary>
+		public void Key(params Keys[] keys)
+		{
+			Control.Focus();
+			foreach (Keys k in keys)
+				Call(Control, "OnKeyDown", new KeyEventArgs(k));
+			Frames();
+			foreach (Keys k in keys.Reverse())
+				Call(Control, "OnKeyUp", new KeyEventArgs(k));
+			Frames();
+		}
+
+		/// <summary>
+		/// Closes the next modal WinForms dialog (message box, file dialog) that action shows with result. A file
+		/// dialog keeps the FileName set on it beforehand (e.g. Get&lt;FileDialog&gt;(Editor, "sfd").FileName = path).
+		/// </summary>
+		public static void Answer(DialogResult result, Action action)
+		{
+			var timer = new System.Windows.Forms.Timer { Interval = 100 };
+			timer.Tick += (s, e) =>
+			{
+				Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
+				if (f != null)
+				{
+					timer.Stop();
+					f.DialogResult = result;
+				}
+			};
+			timer.Start();
+			try { action(); }
+			finally { timer.Dispose(); }
+		}
+
+		public static T Get<T>(object o, string field)
+		{
+			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+		}
+
+		public static object Call(object o, string method, params object[] args)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				MethodInfo m = t.GetMethods(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
+					.FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+				if (m != null)
+					return m.Invoke(o, args);
+			}
+			throw new MissingMethodException(o.GetType().Name, method);
+		}
+
+		public void Dispose()
+		{
+			App.Controller.Exit();
+			Call(App, "runShutdown");
+			Directory.SetCurrentDirectory(oldDir);
+		}
+	}
+}
