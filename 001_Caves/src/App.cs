@@ -11,6 +11,8 @@ using Ixmeno.Geometry.Dim2;
 using Caves.Game;
 using Caves.Game.Characters;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Caves.Tests")]
+
 namespace Caves
 {
 	class App : StandardApplication

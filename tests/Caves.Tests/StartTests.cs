@@ -29,7 +29,7 @@ namespace Caves.Tests
 				string id = find.StandardOutput.ReadLine();
 				Assert.NotNull(id);
 				// The loading screen refuses to close; the editor, once pushed, lets the program exit.
-				for (int i = 0; i < 120 && !p.HasExited; i++)
+				for (int i = 0; i < 60 && !p.HasExited; i++)
 				{
 					sendClose(new IntPtr(long.Parse(id)));
 					p.WaitForExit(1000);
@@ -40,6 +40,7 @@ namespace Caves.Tests
 				Assert.True(p.HasExited && p.ExitCode == 0, "the editor was not reached");
 				Assert.Contains("ScrollSpeed", File.ReadAllText(settings));
 			}
+			Directory.Delete(dir, true);
 		}
 
 		[Fact]
@@ -57,6 +58,7 @@ namespace Caves.Tests
 					p.Kill();
 			}
 			Assert.Contains("framesleep", File.ReadAllText(error));
+			Directory.Delete(dir, true);
 		}
 
 		static string copyProgram()

@@ -272,6 +272,10 @@ namespace Ixmeno.Input
                         break;
                     default:
                         if (func(key)) { result += 1; }
+                        // A modifier asked for by its own side is accounted for too.
+                        if (key == Key.LeftShift || key == Key.RightShift) { lshift = false; }
+                        if (key == Key.LeftControl || key == Key.RightControl) { lctrl = false; }
+                        if (key == Key.LeftAlt || key == Key.RightAlt) { lalt = false; }
                         break;
                 }
             }
