@@ -181,12 +181,12 @@ namespace Microsoft.DirectX.DirectInput
 				Keys.Menu, Keys.LMenu, Keys.RMenu, Keys.Enter, Keys.Back, Keys.Capital, Keys.NumLock, Keys.Scroll, Keys.PageUp,
 				Keys.PageDown, Keys.PrintScreen, Keys.LWin, Keys.RWin, Keys.OemMinus, Keys.Oemplus, Keys.OemOpenBrackets,
 				Keys.OemCloseBrackets, Keys.OemSemicolon, Keys.OemQuotes, Keys.Oemtilde, Keys.OemPipe, Keys.Oemcomma,
-				Keys.OemPeriod, Keys.OemQuestion, Keys.OemBackslash };
+				Keys.OemPeriod, Keys.OemQuestion, Keys.OemBackslash, Keys.Up, Keys.Left, Keys.Right };
 			Key[] scans = { Key.LeftShift, Key.LeftShift, Key.RightShift, Key.LeftControl, Key.LeftControl, Key.RightControl,
 				Key.LeftMenu, Key.LeftMenu, Key.RightMenu, Key.Return, Key.Back, Key.Capital, Key.Numlock, Key.Scroll, Key.Prior,
 				Key.Next, Key.SysRq, Key.LeftWindows, Key.RightWindows, Key.Minus, Key.Equals, Key.LeftBracket,
 				Key.RightBracket, Key.SemiColon, Key.Apostrophe, Key.Grave, Key.BackSlash, Key.Comma,
-				Key.Period, Key.Slash, Key.OEM102 };
+				Key.Period, Key.Slash, Key.OEM102, Key.Up, Key.Left, Key.Right };
 			for(int i = 0; i < codes.Length; i++)
 			{
 				map[codes[i]] = scans[i];

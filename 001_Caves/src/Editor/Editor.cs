@@ -1790,7 +1790,7 @@ namespace Caves.Editor
         { // TRACE-TEMP
             if (Environment.GetEnvironmentVariable("CAVES_TRACE") == null) return; // TRACE-TEMP
             var sb = new System.Text.StringBuilder(); // TRACE-TEMP
-            sb.Append("ctl=" + app.Keyboard.KeyIsDown(Key.LR_Control) + " foc=" + ((Ixmeno.Windows.Win32BaseWindow)app.Window).Control.Focused + " cf=" + ((Ixmeno.Windows.Win32BaseWindow)app.Window).Control.ContainsFocus + " ");sb.Append("file=" + filename.Text + " tip=" + tooltip.Text + " paused=" + game.Paused + " frame?" + " undoN=" + game.Vcr.ActionCount + " redoN=" + game.Vcr.LinkedVcr.ActionCount + " view=" + game.ViewCenter + " tool=" + (selectTool.Selected ? "S" : moveTool.Selected ? "M" : "R") + " pov=" + charactersPOVs.Selected + " dim=" + dimFiltered.Selected + " filt=" + pjFilter.Selected + charFilter.Selected + bgFilter.Selected + pinFilter.Selected + " lvl=" + (selectedGame != null) + " grav=" + game.Gravity + " amb=" + game.AmbientColor + "\n objs:"); // TRACE-TEMP
+            sb.Append("ctl=" + app.Keyboard.KeyIsDown(Key.LeftControl) + " foc=" + ((Ixmeno.Windows.Win32BaseWindow)app.Window).Control.Focused + " cf=" + ((Ixmeno.Windows.Win32BaseWindow)app.Window).Control.ContainsFocus + " ");sb.Append("file=" + filename.Text + " tip=" + tooltip.Text + " paused=" + game.Paused + " frame?" + " undoN=" + game.Vcr.ActionCount + " redoN=" + game.Vcr.LinkedVcr.ActionCount + " view=" + game.ViewCenter + " tool=" + (selectTool.Selected ? "S" : moveTool.Selected ? "M" : "R") + " pov=" + charactersPOVs.Selected + " dim=" + dimFiltered.Selected + " filt=" + pjFilter.Selected + charFilter.Selected + bgFilter.Selected + pinFilter.Selected + " lvl=" + (selectedGame != null) + " grav=" + game.Gravity + " amb=" + game.AmbientColor + "\n objs:"); // TRACE-TEMP
             foreach (var o in game.AllObjects) sb.Append(" " + o.GetType().Name + (selectedObjects.Contains(o) ? "*" : "") + "@" + o.Centroid + (o is Polyject ? " p0=" + ((Polyject)o).Polygon.Points[0] + " scale=" + ((Polyject)o).Scale + " static=" + ((Polyject)o).StaticLinear + " vel=" + ((Polyject)o).LinearVelocity : "")); // TRACE-TEMP
             sb.Append("\n types:"); foreach (var b in propTypeList) sb.Append(" " + b.Text + (b.Visible ? "V" : "") + (b.Selected ? "S" : "")); // TRACE-TEMP
             var s = sb.ToString(); if (s == traceLast) return; traceLast = s; // TRACE-TEMP
@@ -1902,62 +1902,62 @@ namespace Caves.Editor
         void handleHotkeys()
         {
             // ctrl-n: new level
-            if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.N }))
+            if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.N }))
             {
                 onNewClicked(newLevel, EventArgs.Empty);
             }
             // ctrl-o: open level
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.O }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.O }))
             {
                 onOpenClicked(openLevel, EventArgs.Empty);
             }
             // ctrl-s: save level
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.S }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.S }))
             {
                 onSaveClicked(saveLevel, EventArgs.Empty);
             }
             // ctrl-shift-x: exit level
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.X }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.X }))
             {
                 onExitClicked(exit, EventArgs.Empty);
             }
             // ctrl-z: undo
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.Z }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.Z }))
             {
                 onUndoClicked(undo, EventArgs.Empty);
             }
             // ctrl-y: redo
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.Y }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.Y }))
             {
                 onRedoClicked(redo, EventArgs.Empty);
             }
             // ctrl-shift-z: redo
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.Z }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.Z }))
             {
                 onRedoClicked(redo, EventArgs.Empty);
             }
             // ctrl-c: copy
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.C }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.C }))
             {
                 onCopyClicked(copy, EventArgs.Empty);
             }
             // ctrl-x: cut
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.X }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.X }))
             {
                 onCutClicked(cut, EventArgs.Empty);
             }
             // ctrl-v: paste
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.V }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.V }))
             {
                 onPasteClicked(paste, EventArgs.Empty);
             }
             // ctrl-a: select all
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.A }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.A }))
             {
                 onSelectAllClicked(selectAll, EventArgs.Empty);
             }
             // ctrl-d: select none
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.D }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.D }))
             {
                 onSelectNoneClicked(selectNone, EventArgs.Empty);
             }
@@ -1967,42 +1967,42 @@ namespace Caves.Editor
                 onDeleteClicked(delete, EventArgs.Empty);
             }
             // ctrl-shift-v: characters perpsectives
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.V }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.V }))
             {
                 charactersPOVs.Selected = !charactersPOVs.Selected;
             }
             // ctrl-shift-p: new polyject
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.P }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.P }))
             {
                 onNewPjClicked(newPj, EventArgs.Empty);
             }
             // ctrl-shift-c: new character
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.C }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.C }))
             {
                 onNewCharClicked(newChar, EventArgs.Empty);
             }
             // ctrl-shift-b: new background
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.B }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.B }))
             {
                 onNewBgClicked(newBg, EventArgs.Empty);
             }
             // ctrl-shift-n: new nail
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.N }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.N }))
             {
                 onNewNailClicked(newNail, EventArgs.Empty);
             }
             // ctrl-shift-h: new hinge
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.H }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.H }))
             {
                 onNewHingeClicked(newHinge, EventArgs.Empty);
             }
             // ctrl-i: import
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.I }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.I }))
             {
                 onImportClicked(import, EventArgs.Empty);
             }
             // ctrl-e: export
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.E }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.E }))
             {
                 onExportClicked(export, EventArgs.Empty);
             }
@@ -2012,22 +2012,22 @@ namespace Caves.Editor
                 onTestClicked(test, EventArgs.Empty);
             }
             // ctrl-shift-f: dim filtered
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.F }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.F }))
             {
                 dimFiltered.Selected = !dimFiltered.Selected;
             }
             // ctrl-shift-alt-p: polyject filter
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.LR_Alt, Key.P }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.LeftAlt, Key.P }))
             {
                 pjFilter.Selected = !pjFilter.Selected;
             }
             // ctrl-shift-alt-c: character filter
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.LR_Alt, Key.C }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.LeftAlt, Key.C }))
             {
                 charFilter.Selected = !charFilter.Selected;
             }
             // ctrl-shift-alt-b: background filter
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Shift, Key.LR_Alt, Key.B }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftShift, Key.LeftAlt, Key.B }))
             {
                 bgFilter.Selected = !bgFilter.Selected;
             }
@@ -2042,23 +2042,23 @@ namespace Caves.Editor
                 onResumeClicked(resume, EventArgs.Empty);
             }
             // ctrl-p: level properties
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.P }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.P }))
             {
                 onLevelPropsClicked(levelProps, EventArgs.Empty);
             }
 
             // ctrl-alt-s: select tool
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Alt, Key.S }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftAlt, Key.S }))
             {
                 selectTool.Selected = true;
             }
             // ctrl-alt-m: move tool
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Alt, Key.M }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftAlt, Key.M }))
             {
                 moveTool.Selected = true;
             }
             // ctrl-alt-r: rotate tool
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LR_Control, Key.LR_Alt, Key.R }))
+            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.LeftControl, Key.LeftAlt, Key.R }))
             {
                 rotateTool.Selected = true;
             }
@@ -2406,7 +2406,7 @@ namespace Caves.Editor
                 rect.Bottom = tmpTop;
             }
             rect = game.TransformToGame(game.ViewCenter, rect);
-            bool ctrl = app.Keyboard.KeyIsDown(Key.LR_Control);
+            bool ctrl = app.Keyboard.KeyIsDown(Key.LeftControl);
             // A polyject is picked only if its polygon actually meets the rectangle, not just its
             // bounds. Other kinds are picked on the broad-phase result.
             var newSelected = game.FindIntersectsWith(rect).Where((obj) =>
@@ -2418,7 +2418,7 @@ namespace Caves.Editor
                 }).Where((obj) => { return checkNotFiltered(obj); });
             // Holding Shift adds to the selection without duplicates. Otherwise each drag tick
             // replaces the selection.
-            if (app.Keyboard.KeyIsDown(Key.LR_Shift))
+            if (app.Keyboard.KeyIsDown(Key.LeftShift))
             {
                 foreach (var newObj in newSelected)
                 {
@@ -2727,16 +2727,16 @@ namespace Caves.Editor
                 var pjLookup = new Dictionary<Polyject, Polyject>();
                 foreach (var obj in copiedObjects)
                 {
-                    var cloned = obj.Clone();
                     // Clones from another game bring along any level textures this game lacks.
-                    if (cloned.Game != game)
+                    if (obj.Game != game)
                     {
-                        foreach (var texKey in cloned.UsedTextures)
+                        foreach (var texKey in obj.UsedTextures)
                         {
                             if (texKey.Source == TextureSource.Level && !game.Textures.Contains(texKey))
-                                game.Textures.ImportLevelTexture(texKey.Name, cloned.Game.Textures.GetTexture(texKey));
+                                game.Textures.ImportLevelTexture(texKey.Name, obj.Game.Textures.GetTexture(texKey));
                         }
                     }
+                    var cloned = obj.Clone(game);
                     // The translate is hidden from the Vcr because the single undo point above
                     // already covers the paste.
                     using (game.Vcr.SuppressRecording())
@@ -2809,8 +2809,8 @@ namespace Caves.Editor
         {
             addUndoPoint();
             var c = new Character(game);
-            c.Translate(game.ViewCenter);
             game.Characters.Add(c);
+            c.Translate(game.ViewCenter);
             selectedObjects.Clear();
             selectedObjects.Add(c);
         }

@@ -23,7 +23,7 @@ namespace Caves.Game
         /// <summary>
         /// Clone returns the interface type, so callers cast for concrete members.
         /// </summary>
-        IGameObject Clone();
+        IGameObject Clone(Game into = null);
 
         IEnumerable<TextureKey> UsedTextures { get; }
     }

@@ -185,13 +185,13 @@ namespace Caves.Game.Backgrounds
             // PinDeserializer reads the same "LinearPosition" name for pins.
             s.GenericSerialize(stream, "LinearPosition", loc.Value);
         }
-        public Background Clone()
+        public Background Clone(Game into = null)
         {
-            Background clone = new Background(game, tk);
+            Background clone = new Background(into ?? game, tk);
             // Copying members and moving the clone into place are not recorded, so the whole clone
             // is not split into undo steps. The clone starts at zero, so translating by loc.Value
             // puts it at this position.
-            using (game.Vcr.SuppressRecording())
+            using (clone.game.Vcr.SuppressRecording())
             {
                 AutoCloner.CopyMembers(this, clone);
                 clone.Translate(loc.Value);
@@ -236,9 +236,9 @@ namespace Caves.Game.Backgrounds
 
         }
 
-        IGameObject IGameObject.Clone()
+        IGameObject IGameObject.Clone(Game into)
         {
-            return Clone();
+            return Clone(into);
         }
 
         IEnumerable<TextureKey> IGameObject.UsedTextures

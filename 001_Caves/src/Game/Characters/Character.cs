@@ -680,14 +680,14 @@ namespace Caves.Game.Characters
 			s.GenericSerialize(stream, "LinearPosition", (Vector)blockBody.State.Position.Linear);
 		}
 
-		public Character Clone()
+		public Character Clone(Game into = null)
 		{
-			Character clone=new Character(game);
+			Character clone=new Character(into ?? game);
 
 			// Copying and placing the clone is left out of recording, so undo cannot take apart a
 			// half-built clone. Translating by the source position works because the new character
 			// starts at the origin.
-			using(game.Vcr.SuppressRecording())
+			using(clone.game.Vcr.SuppressRecording())
 			{
 				AutoCloner.CopyMembers(this, clone);
 				clone.Translate(blockBody.State.Position.Linear);
@@ -714,9 +714,9 @@ namespace Caves.Game.Characters
 		void IGameObject.RotateAround(Vector v, Angle r)
 		{
 		}
-		IGameObject IGameObject.Clone()
+		IGameObject IGameObject.Clone(Game into)
 		{
-			return Clone();
+			return Clone(into);
 		}
 		/// <summary>
 		/// The character reports no level textures, so its own two textures are not listed among

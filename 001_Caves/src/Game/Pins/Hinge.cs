@@ -107,11 +107,11 @@ namespace Caves.Game.Pins
 			s.GenericSerialize(stream, "Polyject2", pj2.Value.UniqueID);
 		}
 
-		protected override Pin getDerivedClone()
+		protected override Pin getDerivedClone(Game into)
 		{
 			// The clone copies only the two polyjects; softness and location come from the
 			// constructor defaults.
-			return new Hinge(game, pj1.Value, pj2.Value);
+			return new Hinge(into, pj1.Value, pj2.Value);
 		}
 		
 		private static Texture tex;

@@ -97,9 +97,9 @@ namespace Caves.Game.Pins
             // renamed-ID table.
             s.GenericSerialize(stream, "Polyject", pj.Value.UniqueID);
         }
-		protected override Pin getDerivedClone()
+		protected override Pin getDerivedClone(Game into)
 		{
-			return new Nail(game, pj.Value);
+			return new Nail(into, pj.Value);
 		}
 	}
 }

@@ -94,20 +94,20 @@ namespace Caves.Game.Pins
 		}
 		protected abstract void serializeDerived(Serializer s, SerialWriter stream);
 
-		public Pin Clone()
+		public Pin Clone(Game into = null)
 		{
-			Pin pin = getDerivedClone();
+			Pin pin = getDerivedClone(into ?? game);
 			// Members are copied and the clone is moved with recording suppressed, so cloning
 			// makes no undo steps. The clone starts at the origin, so translating it by Location
 			// puts it at the source position.
-			using (game.Vcr.SuppressRecording())
+			using (pin.game.Vcr.SuppressRecording())
 			{
 				AutoCloner.CopyMembers(this, pin);
 				pin.Translate(Location);
 			}
 			return pin;
 		}
-		protected abstract Pin getDerivedClone();
+		protected abstract Pin getDerivedClone(Game into);
 
 		#region IGameObject
 
@@ -128,9 +128,9 @@ namespace Caves.Game.Pins
         /// </summary>
         void IGameObject.Rotate(Angle r)
         { }
-        IGameObject IGameObject.Clone()
+        IGameObject IGameObject.Clone(Game into)
         {
-            return Clone();
+            return Clone(into);
         }
 
         IEnumerable<TextureKey> IGameObject.UsedTextures

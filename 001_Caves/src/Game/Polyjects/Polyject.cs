@@ -481,10 +481,10 @@ namespace Caves.Game.Polyjects {
 		/// The clone gets a fresh random ID. Recording is suppressed, so cloning makes no undo
 		/// steps. Translate from the origin places the copy at this object's position.
 		/// </summary>
-		public Polyject Clone() {
-			Polyject ret = new Polyject(game, tik, null);
+		public Polyject Clone(Game into = null) {
+			Polyject ret = new Polyject(into ?? game, tik, null);
 			
-			using(game.Vcr.SuppressRecording()) {
+			using(ret.game.Vcr.SuppressRecording()) {
 				AutoCloner.CopyMembers(this, ret);
 				
 				ret.Translate((Dim2.Vector) body.State.Position.Linear);
@@ -499,7 +499,7 @@ namespace Caves.Game.Polyjects {
 		Dim2.Rect IGameObject.BoundingRect { get { return Polygon.BoundingRect; } }
 		Dim2.Vector IGameObject.Centroid { get { return Polygon.Centroid; } }
 		
-		IGameObject IGameObject.Clone() { return Clone(); }
+		IGameObject IGameObject.Clone(Game into) { return Clone(into); }
 		
 		IEnumerable<TextureKey> IGameObject.UsedTextures { get { yield return tik.Texture; } }
 		
