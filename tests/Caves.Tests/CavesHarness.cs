@@ -66,11 +66,23 @@ namespace Caves.Tests
 			Frames();
 		}
 
-		/// <summary>
-		/// Closes the next modal WinForms dialog (message box, file dialog) that action shows with result. A file
-		/// dialog keeps the FileName set on it beforehand (e.g. Get&lt;FileDialog&gt;(Editor, "sfd").FileName = path).
-		/// </summary>
+		/// <summary>Closes the next modal WinForms dialog (message box) that action shows with result.</summary>
 		public static void Answer(DialogResult result, Action action)
+		{
+			onModal(f => f.DialogResult = result, action);
+		}
+
+		/// <summary>Types file into the file dialog d when action shows it, and presses its Open/Save button (Mono's dialog).</summary>
+		public static void Answer(FileDialog d, string file, Action action)
+		{
+			onModal(f =>
+			{
+				Get<ComboBox>(d, "fileNameComboBox").Text = file;
+				Get<Button>(d, "openSaveButton").PerformClick();
+			}, action);
+		}
+
+		static void onModal(Action<Form> answer, Action action)
 		{
 			var timer = new System.Windows.Forms.Timer { Interval = 100 };
 			timer.Tick += (s, e) =>
@@ -79,7 +91,7 @@ namespace Caves.Tests
 				if (f != null)
 				{
 					timer.Stop();
-					f.DialogResult = result;
+					answer(f);
 				}
 			};
 			timer.Start();
@@ -89,7 +101,12 @@ namespace Caves.Tests
 
 		public static T Get<T>(object o, string field)
 		{
-			return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+			for (Type t = o.GetType(); ; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+				if (f != null)
+					return (T)f.GetValue(o);
+			}
 		}
 
 		public static object Call(object o, string method, params object[] args)

@@ -53,8 +53,7 @@ namespace Caves.Tests
 
 		static void dialog(CavesHarness h, string field, string file, params Keys[] keys)
 		{
-			Get<FileDialog>(h.Editor, field).FileName = file;
-			Answer(DialogResult.OK, () => h.Key(keys));
+			Answer(Get<FileDialog>(h.Editor, field), file, () => h.Key(keys));
 		}
 
 		[Fact]
