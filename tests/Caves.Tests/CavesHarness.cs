@@ -66,37 +66,40 @@ namespace Caves.Tests
 			Frames();
 		}
 
-		/// <summary>Closes the next modal WinForms dialog (message box) that action shows with result.</summary>
-		public static void Answer(DialogResult result, Action action)
+		/// <summary>Closes the modal WinForms dialog (message box) that action must show with result; gives its caption.</summary>
+		public static string Answer(DialogResult result, Action action)
 		{
-			onModal(f => f.DialogResult = result, action);
+			return onModal(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = result, action);
 		}
 
-		/// <summary>Types file into the file dialog d when action shows it, and presses its Open/Save button (Mono's dialog).</summary>
+		/// <summary>Types file into the file dialog d that action must show, and presses its Open/Save button (Mono's dialog).</summary>
 		public static void Answer(FileDialog d, string file, Action action)
 		{
-			onModal(f =>
+			onModal(f => f == Get<Form>(d, "form"), f =>
 			{
 				Get<ComboBox>(d, "fileNameComboBox").Text = file;
 				Get<Button>(d, "openSaveButton").PerformClick();
 			}, action);
 		}
 
-		static void onModal(Action<Form> answer, Action action)
+		static string onModal(Func<Form, bool> which, Action<Form> answer, Action action)
 		{
+			string caption = null;
 			var timer = new System.Windows.Forms.Timer { Interval = 100 };
 			timer.Tick += (s, e) =>
 			{
-				Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
-				if (f != null)
+				Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && which(x));
+				if (f != null && caption == null)
 				{
-					timer.Stop();
+					caption = f.Text;
 					answer(f);
 				}
 			};
 			timer.Start();
 			try { action(); }
 			finally { timer.Dispose(); }
+			Assert.True(caption != null, "no dialog was shown");
+			return caption;
 		}
 
 		public static T Get<T>(object o, string field)

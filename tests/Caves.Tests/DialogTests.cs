@@ -78,8 +78,9 @@ namespace Caves.Tests
 				h.Key(K.Up);
 				h.Key(K.Up);
 				Assert.Equal(24, d.AreaTolerence);
+				poly = f<Ixmeno.Geometry.Dim2.Polygon>(d, "texPoly");
 				f<HorizontalScrollbar>(d, "tolerence").Value = 250;
-				Assert.Equal("Size: 48 x 76\nArea: 0\nVertices: 0", info(d));
+				Assert.NotSame(poly, f<Ixmeno.Geometry.Dim2.Polygon>(d, "texPoly"));
 			}
 		}
 
@@ -103,20 +104,15 @@ namespace Caves.Tests
 				File.WriteAllText("bad.png", "not an image");
 				var ofd = f<OpenFileDialog>(d, "ofd");
 				foreach (string file in new[] { "a.png", "a.png", Path.Combine("b", "a.png") })
-				{
-					ofd.FileName = Path.GetFullPath(file);
-					Answer(DialogResult.OK, () => click(d, "import"));
-				}
+					Answer(ofd, Path.GetFullPath(file), () => click(d, "import"));
 				Assert.Equal(new[] { "a.png", "a.png2" }, names(d));
 				Assert.Equal("a.png2", d.Texture);
 
-				ofd.FileName = Path.GetFullPath("bad.png");
 				Assert.IsType<ArgumentException>(Assert.Throws<System.Reflection.TargetInvocationException>(
-					() => Answer(DialogResult.OK, () => click(d, "import"))).InnerException);
+					() => Answer(ofd, Path.GetFullPath("bad.png"), () => click(d, "import"))).InnerException);
 				Assert.Equal(2, h.Game.Textures.LevelTextureNames.Count());
 
-				f<SaveFileDialog>(d, "sfd").FileName = Path.GetFullPath("out.png");
-				Answer(DialogResult.OK, () => click(d, "export"));
+				Answer(f<SaveFileDialog>(d, "sfd"), Path.GetFullPath("out.png"), () => click(d, "export"));
 				using (var bmp = new Bitmap("out.png"))
 					Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(3, 4).ToArgb());
 

@@ -35,7 +35,7 @@ namespace Caves.Tests
 			var c = new Character(g);
 			c.Translate(new Vector(-300, 0));
 			g.Characters.Add(c);
-			var b = new Background(g, new TextureKey("ball.png", TextureSource.Common));
+			var b = new Background(g, new TextureKey("t.png", TextureSource.Level));
 			b.ParallaxLevel = 2;
 			g.Backgrounds.Add(b);
 			g.Pins.Add(new Nail(g, p2));
@@ -100,7 +100,7 @@ namespace Caves.Tests
 				string file = Path.Combine(h.Dir, "v9.lvl");
 				File.WriteAllBytes(file, new byte[] { 9, 0, 0, 0, 0, 0 });
 				var g = h.Game;
-				dialog(h, "ofd", file, Ctrl, Keys.O);
+				Assert.Equal("Unable to open.", Answer(DialogResult.OK, () => dialog(h, "ofd", file, Ctrl, Keys.O)));
 				h.Frames(2);
 				Assert.Same(g, h.Game);
 				Assert.Same(h.Editor, h.App.Controller.PeekState());
@@ -131,10 +131,11 @@ namespace Caves.Tests
 			using (var h = new CavesHarness())
 			{
 				build(h.Game);
+				h.Key(Ctrl, Shift, Keys.Menu, Keys.B);
 				h.Key(Ctrl, Keys.A);
 				string file = Path.Combine(h.Dir, "Data", "Objects", "o.objs");
 				dialog(h, "pjsfd", file, Ctrl, Keys.E);
-				Answer(DialogResult.No, () => h.Key(Ctrl, Keys.N));
+				h.Key(Ctrl, Keys.N);
 				var g = h.Game;
 				g.Textures.ImportLevelTexture("t.png", new AbsolutePath(Path.Combine("Data", "Textures", "discoInferno.png")));
 				g.ViewCenter = new Vector(1000, 1000);
@@ -142,6 +143,7 @@ namespace Caves.Tests
 				Assert.Equal(5, g.AllObjects.Count());
 				Assert.Equal(new[] { "t.png", "t.png2" }, g.Textures.LevelTextureNames);
 				Assert.Contains(g.Polyjects, p => p.TextureInfoKey.Texture.Name == "t.png2");
+				Assert.Equal("t.png2", g.Backgrounds.Single().TextureKey.Name);
 				Assert.Contains(g.Polyjects, p => g.Pins.GetPins(p).Any());
 				Assert.Equal(5, Get<System.Collections.Generic.List<Game.IGameObject>>(h.Editor, "selectedObjects").Count);
 				Assert.True(Vector.CenterOf(g.AllObjects.Select(o => o.Centroid).ToArray()).DistanceTo(g.ViewCenter) < 1);

@@ -2119,7 +2119,8 @@ namespace Caves.Editor
         {
             // Loading restarts the editor with the loaded game instead of swapping this instance's
             // game.
-            app.StartEditor(Game.Game.LoadFromFile(app, file));
+            try { app.StartEditor(Game.Game.LoadFromFile(app, file)); }
+            catch (ApplicationException e) { MessageBox.Show(e.Message, "Unable to open.", MessageBoxButtons.OK); }
         }
         void save(AbsolutePath file)
         {
@@ -2219,6 +2220,9 @@ namespace Caves.Editor
                                 pj.SetTexture(key);
                             }
                         }
+                        foreach (var bg in bgs)
+                            if (bg.TextureKey.Source == TextureSource.Level && texTransfer.ContainsKey(bg.TextureKey.Name))
+                                bg.SetTexture(new TextureKey(texTransfer[bg.TextureKey.Name], TextureSource.Level));
 
                         break;
                     }

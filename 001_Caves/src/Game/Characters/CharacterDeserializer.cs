@@ -29,8 +29,9 @@ namespace Caves.Game.Characters
 			using(game.Vcr.SuppressRecording())
 			{
 				c = new Character(game);
-				s.GenericFill(c, stream, "", false);
 				c.Translate(s.GenericDeserialize<Vector>(stream, "LinearPosition"));
+				s.GenericFill(c, stream, "", false);
+				c.Update();
 			}
 			// The character is added outside the suppression block, so the addition itself goes
 			// through normal recording.

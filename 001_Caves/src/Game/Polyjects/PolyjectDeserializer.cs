@@ -57,9 +57,10 @@ namespace Caves.Game.Polyjects
 			using (game.Vcr.SuppressRecording())
 			{
 				pj = new Polyject(game, tk, usePj);
-				s.GenericFill(pj, stream);
 				pj.Translate(s.GenericDeserialize<Vector>(stream, "LinearPosition"));
 				pj.Rotate(s.GenericDeserialize<double>(stream, "AngularPosition"));
+				s.GenericFill(pj, stream);
+				pj.Update();
 			}
 			game.Polyjects.Add(pj);
 			return pj;
