@@ -2,18 +2,22 @@
 // constrain. Each keeps its anchor in its bodies' own frames, so it follows them as they move.
 using System;
 using AdvanceMath;
+using Ixmeno.Vcr;
 
 namespace Physics2DDotNet.Joints
 {
 	public abstract class Joint
 	{
-		protected Joint(Lifespan lifetime)
+		protected Joint(Lifespan lifetime, Ixmeno.Vcr.Vcr vcr)
 		{
 			Lifetime = lifetime;
+			softness = new RecordedValue<float>(vcr, 0);
 		}
 
 		public Lifespan Lifetime { get; private set; }
-		public float Softness { get; set; }
+		// Softness and anchors are recorded on the Vcr the callers hand in, so undo and rewind restore them.
+		private readonly RecordedValue<float> softness;
+		public float Softness { get { return softness.Value; } set { softness.Value = value; } }
 
 		internal static Vector2D ToWorld(Body b, Vector2D local)
 		{
@@ -40,36 +44,36 @@ namespace Physics2DDotNet.Joints
 	public class HingeJoint : Joint
 	{
 		private readonly Body body1, body2;
-		private Vector2D local1, local2;
+		private readonly RecordedValue<Vector2D> local1, local2;
 
 		public HingeJoint(Body body1, Body body2, Vector2D anchor, Lifespan lifetime, Ixmeno.Vcr.Vcr vcr)
-			: base(lifetime)
+			: base(lifetime, vcr)
 		{
 			this.body1 = body1;
 			this.body2 = body2;
-			local1 = ToLocal(body1, anchor);
-			local2 = ToLocal(body2, anchor);
+			local1 = new RecordedValue<Vector2D>(vcr, ToLocal(body1, anchor));
+			local2 = new RecordedValue<Vector2D>(vcr, ToLocal(body2, anchor));
 		}
 
 		public Vector2D Location
 		{
 			get
 			{
-				Vector2D w1 = ToWorld(body1, local1), w2 = ToWorld(body2, local2);
+				Vector2D w1 = ToWorld(body1, local1.Value), w2 = ToWorld(body2, local2.Value);
 				return new Vector2D((w1.X + w2.X) / 2, (w1.Y + w2.Y) / 2);
 			}
 		}
 
 		public void Translate(Vector2D v)
 		{
-			local1 = Shift(body1, local1, v);
-			local2 = Shift(body2, local2, v);
+			local1.Value = Shift(body1, local1.Value, v);
+			local2.Value = Shift(body2, local2.Value, v);
 		}
 		/// <summary>Moves the anchor on one body only, so Location moves by half of v.</summary>
 		public void TranslateLocal(Body body, Vector2D v)
 		{
-			if (body == body1) local1 = Shift(body1, local1, v);
-			if (body == body2) local2 = Shift(body2, local2, v);
+			if (body == body1) local1.Value = Shift(body1, local1.Value, v);
+			if (body == body2) local2.Value = Shift(body2, local2.Value, v);
 		}
 	}
 
@@ -77,27 +81,27 @@ namespace Physics2DDotNet.Joints
 	public class FixedHingeJoint : Joint
 	{
 		private readonly Body body;
-		private Vector2D local;
+		private readonly RecordedValue<Vector2D> local, anchor;
 
 		public FixedHingeJoint(Body body, Vector2D anchor, Lifespan lifetime, Ixmeno.Vcr.Vcr vcr)
-			: base(lifetime)
+			: base(lifetime, vcr)
 		{
 			this.body = body;
-			Anchor = anchor;
-			local = ToLocal(body, anchor);
+			this.anchor = new RecordedValue<Vector2D>(vcr, anchor);
+			local = new RecordedValue<Vector2D>(vcr, ToLocal(body, anchor));
 		}
 
-		public Vector2D Anchor { get; private set; }
+		public Vector2D Anchor { get { return anchor.Value; } }
 
 		public void Translate(Vector2D v)
 		{
-			Anchor += v;
-			local = Shift(body, local, v);
+			anchor.Value += v;
+			local.Value = Shift(body, local.Value, v);
 		}
 		/// <summary>Moves the point held on the body; the world Anchor stays.</summary>
 		public void TranslateLocal(Body body, Vector2D v)
 		{
-			if (body == this.body) local = Shift(body, local, v);
+			if (body == this.body) local.Value = Shift(body, local.Value, v);
 		}
 	}
 }

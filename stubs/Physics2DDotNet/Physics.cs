@@ -59,12 +59,15 @@ namespace Physics2DDotNet
 	{
 		public Coefficients(float restitution, float friction, Ixmeno.Vcr.Vcr vcr)
 		{
-			Restitution = restitution;
-			StaticFriction = DynamicFriction = friction;
+			this.restitution = new Ixmeno.Vcr.RecordedValue<float>(vcr, restitution);
+			staticFriction = new Ixmeno.Vcr.RecordedValue<float>(vcr, friction);
+			dynamicFriction = new Ixmeno.Vcr.RecordedValue<float>(vcr, friction);
 		}
-		public float Restitution { get; set; }
-		public float StaticFriction { get; set; }
-		public float DynamicFriction { get; set; }
+		// Recorded on the caller's Vcr, so undo restores an edited coefficient.
+		private readonly Ixmeno.Vcr.RecordedValue<float> restitution, staticFriction, dynamicFriction;
+		public float Restitution { get { return restitution.Value; } set { restitution.Value = value; } }
+		public float StaticFriction { get { return staticFriction.Value; } set { staticFriction.Value = value; } }
+		public float DynamicFriction { get { return dynamicFriction.Value; } set { dynamicFriction.Value = value; } }
 	}
 
 	/// <summary>An expired item leaves the engine at its next update.</summary>

@@ -128,6 +128,9 @@ namespace Caves.Tests
 		{
 			App.Controller.Exit();
 			Call(App, "runShutdown");
+			Application.DoEvents();
+			// Closes the window, so a later search by the window's title finds only a started program's.
+			Control.Dispose();
 			Directory.SetCurrentDirectory(oldDir);
 		}
 	}

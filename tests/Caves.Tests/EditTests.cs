@@ -15,7 +15,6 @@ using K = System.Windows.Forms.Keys;
 using Control = Ixmeno.Gui.Control;
 using Label = Ixmeno.Gui.Label;
 using ListBox = Ixmeno.Gui.ListBox;
-using Button = Ixmeno.Gui.Button;
 
 namespace Caves.Tests
 {
@@ -47,7 +46,7 @@ namespace Caves.Tests
 			Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }).WaitForExit();
 		}
 
-		/// <summary>Puts the cursor on a game point (or a control) and runs frames.</summary>
+		/// <summary>Puts the cursor on a game point and runs frames.</summary>
 		static void point(CavesHarness h, Vector game)
 		{
 			Vector s = h.Game.TransformToScreen(h.Game.ViewCenter, game);
@@ -80,7 +79,7 @@ namespace Caves.Tests
 		static Control[] row(CavesHarness h, string name)
 		{
 			foreach (string g in new[] { "propBasicBox", "propFlagsBox", "propPhysicsBox", "propLightBox" })
-				foreach (Box b in ctl<Box>(h, g).OfType<Box>())
+				foreach (Box b in ctl<Box>(h, g).OfType<Box>().Where(b => b.Visible))
 				{
 					var c = b.OfType<Control>().ToArray();
 					if (c.Any(x => (x as Label)?.Text == name + ":" || (x as CheckButton)?.Text == name))
@@ -182,6 +181,8 @@ namespace Caves.Tests
 			{
 				newWithDialog(h, K.P);
 				var pj1 = (Polyject)sel(h)[0];
+				h.Key(K.ControlKey, K.ShiftKey, K.N);
+				var nail = (Nail)sel(h)[0];
 				h.Game.ViewCenter = new Vector(200, 0);
 				newWithDialog(h, K.P);
 				var pj2 = (Polyject)sel(h)[0];
@@ -189,11 +190,11 @@ namespace Caves.Tests
 
 				// Select tool: the left button draws the band, Shift adds.
 				drag(h, 1, -d, d);
-				Assert.Same(pj1, Assert.Single(sel(h)));
+				Assert.Equal(new IGameObject[] { pj1, nail }, sel(h).OrderBy(o => o is Nail));
 				Call(h.Control, "OnKeyDown", new KeyEventArgs(K.ShiftKey));
 				drag(h, 1, pj2.Polygon.Centroid - d, pj2.Polygon.Centroid + d);
 				Call(h.Control, "OnKeyUp", new KeyEventArgs(K.ShiftKey));
-				Assert.Equal(2, sel(h).Count);
+				Assert.Equal(3, sel(h).Count);
 
 				// Move tool: the left button drags the whole selection.
 				h.Key(K.ControlKey, K.Menu, K.M);
@@ -214,9 +215,13 @@ namespace Caves.Tests
 				drag(h, 2, c2, c2 + new Vector(60, 0));
 				Assert.True(pj2.Polygon.Centroid.X > c2.X + 10);
 
-				// Each drag was one undo point.
+				// Each drag was one undo point; undoing the move brings the nail back too.
 				h.Key(K.ControlKey, K.Z);
 				Assert.Equal(c2, pj2.Polygon.Centroid);
+				h.Key(K.ControlKey, K.Z);
+				h.Key(K.ControlKey, K.Z);
+				Assert.Equal(c1, pj1.Polygon.Centroid);
+				Assert.True(nail.Location.DistanceTo(c1) < 0.01);
 			}
 		}
 
@@ -241,12 +246,9 @@ namespace Caves.Tests
 				Assert.True(pj.Polygon.Centroid.Y > y);
 
 				int frame = h.Game.Frame;
-				Console.WriteLine("frame " + frame + " y " + y + " " + pj.Polygon.Centroid.Y);
 				h.Key(K.OemPeriod);
 				Assert.Equal(frame + 1, h.Game.Frame);
-				Console.WriteLine("frame " + h.Game.Frame);
 				h.Key(K.Oemcomma);
-				Console.WriteLine("frame " + h.Game.Frame);
 				Assert.True(h.Game.Frame <= frame);
 				Call(h.Control, "OnKeyDown", new KeyEventArgs(K.Oemcomma));
 				run(h, 500);
@@ -270,25 +272,26 @@ namespace Caves.Tests
 				var types = ctl<ListBox>(h, "propTypeList").OfType<ListButton>().Where(b => b.Visible);
 				Assert.Equal("Polyject", Assert.Single(types).Text);
 
+				h.Frames(5);
 				var scale = row(h, "Scale");
-				int actions = h.Game.Vcr.ActionCount;
 				((InputButton)scale[3]).Text = "1000";
 				Assert.Equal(100, pj.Scale);
+				int actions = h.Game.Vcr.ActionCount, frame = h.Game.Frame;
 				((InputButton)scale[3]).Text = "x";
-				Assert.Equal(100, pj.Scale);
-				h.Frames(5);
-				Console.WriteLine(scale[2].AbsolutePosition + " " + scale[2].Enabled + " " + scale[2].Visible + " " + ((Button)scale[2]).Text);
+				click(h, scale[3]);
+				h.Key(K.OemPeriod); // typed into the field: no frame step
+				Assert.Equal(actions, h.Game.Vcr.ActionCount);
+				Assert.Equal(frame, h.Game.Frame);
 				click(h, scale[2]);
 				Assert.Equal(99.99, pj.Scale, 6);
-				((InputButton)row(h, "Ang. Velocity")[3]).Text = "90";
-				Assert.Equal(Math.PI / 2, (double)pj.AngularVelocity, 6);
 				click(h, row(h, "Static (Linear)")[1]);
 				Assert.True(pj.StaticLinear);
+				((InputButton)row(h, "Co. of Rest.")[3]).Text = "5";
 
 				h.Key(K.ControlKey, K.Z);
-				Assert.False(pj.StaticLinear);
+				Assert.NotEqual(5, pj.CoefficientOfRestitution);
 				h.Key(K.ControlKey, K.Z);
-				Assert.Equal(0, (double)pj.AngularVelocity);
+				Assert.False(pj.StaticLinear);
 				h.Key(K.ControlKey, K.Z);
 				Assert.Equal(100, pj.Scale);
 				h.Key(K.ControlKey, K.Z);
@@ -299,16 +302,15 @@ namespace Caves.Tests
 				h.Frames(5);
 				Assert.Equal("Level", Assert.Single(types).Text);
 				((InputButton)row(h, "Gravity")[3]).Text = "500";
-				Console.WriteLine("phys " + ctl<Box>(h, "propPhysicsBox").Visible + " " + ctl<Control>(h, "propPhysics").AbsolutePosition);
 				click(h, ctl<Control>(h, "propPhysics"));
-				Console.WriteLine("phys " + ctl<Box>(h, "propPhysicsBox").Visible + " " + ctl<Control>(h, "propPhysics").AbsolutePosition);
-				click(h, ctl<Control>(h, "propPhysics"));
-				Console.WriteLine("phys " + ctl<Box>(h, "propPhysicsBox").Visible + " " + ctl<Control>(h, "propPhysics").AbsolutePosition);
 				Assert.Equal(500, h.Game.Gravity);
 				ctl<ColorDialog>(h, "colorDialog").Color = System.Drawing.Color.Red;
-				Answer(DialogResult.OK, () => click(h, row(h, "Ambient Color")[1]));
+				var timer = new Timer { Interval = 100, Enabled = true };
+				timer.Tick += (o, e) => Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<System.Windows.Forms.Button>())
+					.FirstOrDefault(b => b.Text == "OK")?.PerformClick();
+				click(h, row(h, "Ambient Color")[1]);
+				timer.Dispose();
 				Assert.Equal(System.Drawing.Color.Red.ToArgb(), ((System.Drawing.Color)h.Game.AmbientColor).ToArgb());
-				click(h, ctl<Control>(h, "propPhysics"));
 				Call(h.App, "saveSettings");
 				Assert.Contains("PropPhysicsOpen = False", File.ReadAllText("Settings.txt"));
 			}
@@ -324,6 +326,9 @@ namespace Caves.Tests
 				Assert.Equal(1, h.Game.ObjectCount);
 				Assert.True(h.Editor.UsingCharacterPOV);
 				var ch = (Game.Characters.Character)sel(h)[0];
+				h.Frames(5);
+				((InputButton)row(h, "Inner Cone")[3]).Text = "90";
+				Assert.Equal(Math.PI / 2, (double)ch.LightInnerCone, 6);
 				ch.Translate(new Vector(300, 0));
 				h.Frames();
 				Assert.Equal(ch.Rect.Center, h.Game.ViewCenter);
@@ -335,7 +340,8 @@ namespace Caves.Tests
 				Assert.False(h.Game.FilterSettings.Characters);
 				Assert.False(h.Game.FilterSettings.Polyjects);
 				h.Key(K.ControlKey, K.Menu, K.M);
-				Answer(DialogResult.Cancel, () => h.Key(K.ControlKey, K.Menu, K.S));
+				// Ctrl-Alt-S picks the select tool and shows no Save As dialog ("no dialog was shown").
+				Assert.ThrowsAny<Exception>(() => Answer(ctl<SaveFileDialog>(h, "sfd"), "x.lvl", () => h.Key(K.ControlKey, K.Menu, K.S)));
 				Assert.True(ctl<SelectableButton>(h, "selectTool").Selected);
 				Assert.Null(h.Game.Filepath);
 

@@ -93,14 +93,23 @@ namespace Caves.Tests
 		}
 
 		[Fact]
-		public void OpenOfUnknownVersionShowsMessageAndEditorGoesOn()
+		public void OpenReadsVersion0AndUnknownVersionShowsMessageAndEditorGoesOn()
 		{
 			using (var h = new CavesHarness())
 			{
-				string file = Path.Combine(h.Dir, "v9.lvl");
-				File.WriteAllBytes(file, new byte[] { 9, 0, 0, 0, 0, 0 });
+				h.Key(Ctrl, Shift, Keys.C);
+				string v0 = Path.Combine(h.Dir, "v0.lvl"), v9 = Path.Combine(h.Dir, "v9.lvl"), saved = text(h, h.Game);
+				using (var w = new BinaryWriter(File.Create(v0)))
+				{
+					w.Write((short)0);
+					w.Write(false);
+					w.Write(System.Text.Encoding.UTF8.GetBytes(saved));
+				}
+				Answer(DialogResult.No, () => dialog(h, "ofd", v0, Ctrl, Keys.O));
+				Assert.Equal(saved, text(h, h.Game));
+				File.WriteAllBytes(v9, new byte[] { 9, 0, 0, 0, 0, 0 });
 				var g = h.Game;
-				Assert.Equal("Unable to open.", Answer(DialogResult.OK, () => dialog(h, "ofd", file, Ctrl, Keys.O)));
+				Assert.Equal("Unable to open.", Answer(DialogResult.OK, () => dialog(h, "ofd", v9, Ctrl, Keys.O)));
 				h.Frames(2);
 				Assert.Same(g, h.Game);
 				Assert.Same(h.Editor, h.App.Controller.PeekState());

@@ -1772,7 +1772,7 @@ namespace Caves.Editor
 
             // While paused, Period advances one frame by briefly unpausing, and Comma steps back
             // one frame.
-            if (game.Paused)
+            if (game.Paused && !propInputFocused)
             {
                 if (app.Keyboard.KeyWasPressed(Key.Period))
                 {
@@ -1783,20 +1783,7 @@ namespace Caves.Editor
                 else if (app.Keyboard.KeyWasPressed(Key.Comma))
                     game.ReverseFrame();
             }
-            traceTemp(); // TRACE-TEMP
         }
-        string traceLast; // TRACE-TEMP
-        void traceTemp() // TRACE-TEMP
-        { // TRACE-TEMP
-            if (Environment.GetEnvironmentVariable("CAVES_TRACE") == null) return; // TRACE-TEMP
-            var sb = new System.Text.StringBuilder(); // TRACE-TEMP
-            sb.Append("ctl=" + app.Keyboard.KeyIsDown(Key.LeftControl) + " foc=" + ((Ixmeno.Windows.Win32BaseWindow)app.Window).Control.Focused + " cf=" + ((Ixmeno.Windows.Win32BaseWindow)app.Window).Control.ContainsFocus + " ");sb.Append("file=" + filename.Text + " tip=" + tooltip.Text + " paused=" + game.Paused + " frame?" + " undoN=" + game.Vcr.ActionCount + " redoN=" + game.Vcr.LinkedVcr.ActionCount + " view=" + game.ViewCenter + " tool=" + (selectTool.Selected ? "S" : moveTool.Selected ? "M" : "R") + " pov=" + charactersPOVs.Selected + " dim=" + dimFiltered.Selected + " filt=" + pjFilter.Selected + charFilter.Selected + bgFilter.Selected + pinFilter.Selected + " lvl=" + (selectedGame != null) + " grav=" + game.Gravity + " amb=" + game.AmbientColor + "\n objs:"); // TRACE-TEMP
-            foreach (var o in game.AllObjects) sb.Append(" " + o.GetType().Name + (selectedObjects.Contains(o) ? "*" : "") + "@" + o.Centroid + (o is Polyject ? " p0=" + ((Polyject)o).Polygon.Points[0] + " scale=" + ((Polyject)o).Scale + " static=" + ((Polyject)o).StaticLinear + " vel=" + ((Polyject)o).LinearVelocity : "")); // TRACE-TEMP
-            sb.Append("\n types:"); foreach (var b in propTypeList) sb.Append(" " + b.Text + (b.Visible ? "V" : "") + (b.Selected ? "S" : "")); // TRACE-TEMP
-            var s = sb.ToString(); if (s == traceLast) return; traceLast = s; // TRACE-TEMP
-            File.AppendAllText("trace.txt", DateTime.Now.ToString("HH:mm:ss.fff ") + s + "\n"); // TRACE-TEMP
-            if (!File.Exists("layout.txt")) foreach (var c in new Control[] { fileMenuDropper, editMenuDropper, objMenuDropper, levelMenuDropper, filtersMenuDropper, viewMenuDropper, filename, resume, pause, selectTool, moveTool, rotateTool, propType, properties, tooltip }) File.AppendAllText("layout.txt", c.ToolTipText + "|" + c.GetType().Name + " " + c.AbsolutePosition + "\n"); // TRACE-TEMP
-        } // TRACE-TEMP
 
         /// <summary>
         /// Collected first and removed afterwards, because removing during the foreach would
