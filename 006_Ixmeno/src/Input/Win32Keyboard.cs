@@ -94,6 +94,8 @@ namespace Ixmeno.Input
             // Must run before keyState is replaced, so that "was down" checks see the state from
             // the previous Poll.
             lastKeyState = keyState;
+            // Mono does not give the focus back to the active form when a modal dialog closes.
+            if (!win.Control.Focused && System.Windows.Forms.Form.ActiveForm == win.Control) { win.Control.Focus(); }
 
             if (win.Control.Focused)
             {
