@@ -1,5 +1,5 @@
-// Stand-in for the Physics2DDotNet engine (plain, no collisions): a body that forces and
-// accelerations move.
+// Stand-in for the Physics2DDotNet engine (plain): a body that forces, accelerations and the
+// solver's impulses move.
 using System;
 using AdvanceMath;
 using Physics2DDotNet.Ignorers;
@@ -30,7 +30,6 @@ namespace Physics2DDotNet
 		/// <summary>A static body stays in the engine but does not move.</summary>
 		public bool IsStatic { get; set; }
 
-		/// <summary>Never raised: the plain engine detects no collisions.</summary>
 		public event EventHandler<CollisionEventArgs> Collided;
 
 		public void ApplyForce(Vector2D force)
@@ -38,12 +37,65 @@ namespace Physics2DDotNet
 			State.ForceAccumulator.Linear += force;
 		}
 
+		/// <summary>A static body, an infinite mass or inertia, or none at all, takes no impulse in that part.</summary>
+		internal float InvMass
+		{
+			get { return IsStatic || !(Mass.Mass > 0) || float.IsPositiveInfinity(Mass.Mass) ? 0 : 1 / Mass.Mass; }
+		}
+		internal float InvInertia
+		{
+			get { return IsStatic || !(Mass.MomentOfInertia > 0) || float.IsPositiveInfinity(Mass.MomentOfInertia) ? 0 : 1 / Mass.MomentOfInertia; }
+		}
+		/// <summary>The solver's position correction for this step, moved by but not kept in the velocity.</summary>
+		internal ALVector2D Bias;
+
+		/// <summary>The outline in world space.</summary>
+		internal Vector2D[] WorldVertexes()
+		{
+			float c = (float)Math.Cos(State.Position.Angular), s = (float)Math.Sin(State.Position.Angular);
+			Vector2D p = State.Position.Linear;
+			Vector2D[] ret = new Vector2D[Shape.Vertexes.Length];
+			for (int i = 0; i < ret.Length; i++)
+			{
+				Vector2D v = Shape.Vertexes[i];
+				ret[i] = new Vector2D(v.X * c - v.Y * s + p.X, v.X * s + v.Y * c + p.Y);
+			}
+			return ret;
+		}
+
+		/// <summary>The velocity (or bias velocity) of the point at arm r from the body's position.</summary>
+		internal Vector2D VelocityAt(Vector2D r, bool bias)
+		{
+			ALVector2D v = bias ? Bias : State.Velocity;
+			return new Vector2D(v.Linear.X - v.Angular * r.Y, v.Linear.Y + v.Angular * r.X);
+		}
+		/// <summary>An impulse (px, py) at arm r changes the velocity (or bias velocity).</summary>
+		internal void ApplyImpulse(Vector2D r, float px, float py, bool bias)
+		{
+			float im = InvMass, w = InvInertia * (r.X * py - r.Y * px);
+			if (bias)
+			{
+				Bias.Linear.X += px * im;
+				Bias.Linear.Y += py * im;
+				Bias.Angular += w;
+			}
+			else
+			{
+				State.Velocity.Linear.X += px * im;
+				State.Velocity.Linear.Y += py * im;
+				State.Velocity.Angular += w;
+			}
+		}
+		internal void OnCollided(Body other, IContact contact)
+		{
+			if (Collided != null) Collided(this, new CollisionEventArgs(other, contact));
+		}
+
 		/// <summary>
-		/// Accelerations and force / mass go into the velocity, then the velocity into the position
-		/// (semi-implicit Euler); an infinite mass or inertia keeps that part still. Forces and
-		/// accelerations are used up.
+		/// Accelerations and force / mass go into the velocity (semi-implicit Euler); an infinite
+		/// mass or inertia keeps that part still. Forces and accelerations are used up.
 		/// </summary>
-		internal void Integrate(float dt)
+		internal void IntegrateVelocity(float dt)
 		{
 			PhysicsState s = State;
 			if (!IsStatic && !float.IsPositiveInfinity(Mass.Mass))
@@ -51,17 +103,27 @@ namespace Physics2DDotNet
 				float inv = Mass.Mass > 0 ? 1 / Mass.Mass : 0;
 				s.Velocity.Linear.X += (s.Acceleration.Linear.X + s.ForceAccumulator.Linear.X * inv) * dt;
 				s.Velocity.Linear.Y += (s.Acceleration.Linear.Y + s.ForceAccumulator.Linear.Y * inv) * dt;
-				s.Position.Linear.X += s.Velocity.Linear.X * dt;
-				s.Position.Linear.Y += s.Velocity.Linear.Y * dt;
 			}
 			if (!IsStatic && !float.IsPositiveInfinity(Mass.MomentOfInertia))
 			{
 				float inv = Mass.MomentOfInertia > 0 ? 1 / Mass.MomentOfInertia : 0;
 				s.Velocity.Angular += (s.Acceleration.Angular + s.ForceAccumulator.Angular * inv) * dt;
-				s.Position.Angular += s.Velocity.Angular * dt;
 			}
 			s.Acceleration = ALVector2D.Zero;
 			s.ForceAccumulator = ALVector2D.Zero;
+		}
+		/// <summary>The velocity and the solver's bias velocity move the position; the bias is used up.</summary>
+		internal void IntegratePosition(float dt)
+		{
+			PhysicsState s = State;
+			if (!IsStatic && !float.IsPositiveInfinity(Mass.Mass))
+			{
+				s.Position.Linear.X += (s.Velocity.Linear.X + Bias.Linear.X) * dt;
+				s.Position.Linear.Y += (s.Velocity.Linear.Y + Bias.Linear.Y) * dt;
+			}
+			if (!IsStatic && !float.IsPositiveInfinity(Mass.MomentOfInertia))
+				s.Position.Angular += (s.Velocity.Angular + Bias.Angular) * dt;
+			Bias = ALVector2D.Zero;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Physics2DDotNet engine (plain, no collisions): the values a body is made of.
+// Stand-in for the Physics2DDotNet engine (plain): the values a body is made of, and its contacts.
 using System;
 using System.Collections.ObjectModel;
 using AdvanceMath;
@@ -54,7 +54,7 @@ namespace Physics2DDotNet
 		public float MomentOfInertia { get; set; }
 	}
 
-	/// <summary>Kept for the callers; with no collisions nothing bounces or rubs.</summary>
+	/// <summary>How a body bounces and rubs in a contact; the solver multiplies the two bodies' values.</summary>
 	public class Coefficients
 	{
 		public Coefficients(float restitution, float friction, Ixmeno.Vcr.Vcr vcr)
@@ -79,18 +79,22 @@ namespace Physics2DDotNet
 	/// <summary>The step a logic runs for.</summary>
 	public class TimeStep
 	{
-		public readonly float Dt, TrueDt;
+		public readonly float Dt;
 
-		internal TimeStep(float dt, float trueDt)
+		internal TimeStep(float dt)
 		{
 			Dt = dt;
-			TrueDt = trueDt;
 		}
 	}
 
-	/// <summary>The plain engine detects no collisions, so it never raises these.</summary>
+	/// <summary>Raised on each body of a contact; Other is the body it touches.</summary>
 	public class CollisionEventArgs : EventArgs
 	{
+		internal CollisionEventArgs(Body other, IContact contact)
+		{
+			Other = other;
+			Contact = contact;
+		}
 		public Body Other { get; }
 		public IContact Contact { get; }
 	}
@@ -99,6 +103,7 @@ namespace Physics2DDotNet
 		Body Body1 { get; }
 		ReadOnlyCollection<IContactPointInfo> Points { get; }
 	}
+	/// <summary>Normal is a unit vector that points out of Body2 toward Body1.</summary>
 	public interface IContactPointInfo
 	{
 		Vector2D Normal { get; }

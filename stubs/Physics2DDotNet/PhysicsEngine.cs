@@ -1,5 +1,5 @@
-// Stand-in for the Physics2DDotNet engine (plain, no collisions): keeps bodies, joints and logics,
-// honours their lifespans, runs the logics and moves the bodies. Joints are kept but inert.
+// Stand-in for the Physics2DDotNet engine (plain): keeps bodies, joints and logics, honours their
+// lifespans, runs the logics, finds the contacts, solves them with the joints and moves the bodies.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Physics2DDotNet.Detectors;
@@ -43,7 +43,8 @@ namespace Physics2DDotNet
 
 		/// <summary>
 		/// Expired items leave first; a zero step stops there, so it moves nothing. Otherwise the
-		/// logics run and every body integrates over dt.
+		/// logics run, the contacts are found and raise Collided on both their bodies, the forces go
+		/// into the velocities, the solver resolves the contacts and joints, and the bodies move over dt.
 		/// </summary>
 		public void Update(float dt, float trueDt)
 		{
@@ -51,9 +52,18 @@ namespace Physics2DDotNet
 			joints.RemoveAll(j => j.Lifetime.IsExpired);
 			logics.RemoveAll(l => l.Lifetime.IsExpired);
 			if (dt == 0) return;
-			TimeStep step = new TimeStep(dt, trueDt);
+			TimeStep step = new TimeStep(dt);
 			foreach (PhysicsLogic l in logics.ToArray()) l.Run(step);
-			foreach (Body b in bodies) b.Integrate(dt);
+			List<Contact> contacts = BroadPhase.Detect(bodies, joints);
+			foreach (Contact c in contacts)
+			{
+				c.Body1.OnCollided(c.Body2, c);
+				c.Body2.OnCollided(c.Body1, c);
+			}
+			Solver.PreStep(contacts, joints, dt);
+			foreach (Body b in bodies) b.IntegrateVelocity(dt);
+			Solver.Solve(contacts, joints);
+			foreach (Body b in bodies) b.IntegratePosition(dt);
 		}
 
 		/// <summary>Removes everything; bodies and joints are expired so their owners can re-add them.</summary>

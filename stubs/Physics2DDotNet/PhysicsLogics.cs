@@ -1,4 +1,4 @@
-// Stand-in for the Physics2DDotNet engine (plain, no collisions): logics the engine runs each step.
+// Stand-in for the Physics2DDotNet engine (plain): logics the engine runs each step.
 using System.Collections.ObjectModel;
 using AdvanceMath;
 

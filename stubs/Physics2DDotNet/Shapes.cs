@@ -1,5 +1,5 @@
-// Stand-in for the Physics2DDotNet engine (plain, no collisions): shapes, and the tracing of a
-// bitmap's solid pixels into an outline.
+// Stand-in for the Physics2DDotNet engine (plain): shapes as outlines in body space, and the
+// tracing of a bitmap's solid pixels into an outline.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,15 +7,16 @@ using AdvanceMath;
 
 namespace Physics2DDotNet.Shapes
 {
-	/// <summary>A body's shape; the plain engine detects no collisions, so it reads nothing from it.</summary>
+	/// <summary>A body's shape: its outline (it may be concave) in the body's own frame, which the engine collides.</summary>
 	public interface IShape
 	{
+		Vector2D[] Vertexes { get; }
 	}
 
 	public class CircleShape : IShape
 	{
 		/// <summary>The circle as a polygon of vertexCount points.</summary>
-		public readonly Vector2D[] Vertexes;
+		public Vector2D[] Vertexes { get; }
 
 		public CircleShape(float radius, int vertexCount)
 		{
@@ -30,14 +31,14 @@ namespace Physics2DDotNet.Shapes
 
 	public class PolygonShape : IShape
 	{
-		public readonly Vector2D[] Vertexes;
+		public Vector2D[] Vertexes { get; }
 
 		private PolygonShape(Vector2D[] vertexes)
 		{
 			Vertexes = vertexes;
 		}
 
-		/// <summary>gridSpacing sets the collision grid of a colliding engine; this one has none.</summary>
+		/// <summary>gridSpacing sets a collision grid; this engine tests the outline itself and has none.</summary>
 		public static PolygonShape FromIxmeno(Ixmeno.Geometry.Dim2.Polygon polygon, float gridSpacing)
 		{
 			return new PolygonShape(polygon.Points.Select(p => (Vector2D)p).ToArray());

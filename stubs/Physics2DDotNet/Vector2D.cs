@@ -1,4 +1,4 @@
-// Stand-in for the Physics2DDotNet engine's AdvanceMath library (plain, no collisions):
+// Stand-in for the Physics2DDotNet engine's AdvanceMath library (plain):
 // the 2D vector the engine works in, convertible to and from Ixmeno's Vector.
 using IxVector = Ixmeno.Geometry.Dim2.Vector;
 

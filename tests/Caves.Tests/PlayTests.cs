@@ -61,6 +61,29 @@ namespace Caves.Tests
 		}
 
 		[Fact]
+		public void CharacterLandsOnStaticFloorWalksAlongItJumpsOffAndLandsAgain()
+		{
+			using (var h = new CavesHarness())
+			{
+				// The floor's top is at 620 - 512 = 108, so a character (100 high) stands with its centre at 58.
+				PhysicsTests.crate(h.Game, new Vector(0, 620), 8, true);
+				Game.Game g = play(h);
+				Character c = g.Characters.First();
+				hold(h, 800);
+				Assert.True(c.IsOnGround);
+				Assert.InRange(c.Rect.Center.Y, 57, 59);
+				hold(h, 300, Keys.D);
+				hold(h, 200);
+				Assert.True(c.Rect.Center.X > 20 && c.IsOnGround);
+				Assert.InRange(c.Rect.Center.Y, 57, 59);
+				hold(h, 150, Keys.W);
+				Assert.True(c.Rect.Center.Y < 50 && !c.IsOnGround);
+				hold(h, 2000);
+				Assert.InRange(c.Rect.Center.Y, 57, 59);
+			}
+		}
+
+		[Fact]
 		public void HeldLeftControlRewindsThreeFramesPerUpdateThenPlayGoesOn()
 		{
 			using (var h = new CavesHarness())

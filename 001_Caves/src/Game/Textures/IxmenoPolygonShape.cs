@@ -11,7 +11,7 @@ namespace Caves.Game.Executation
 	/// </summary>
 	class IxmenoPolygonShape : IShape
 	{
-		public readonly Vector2D[] Vertexes;
+		public Vector2D[] Vertexes { get; }
 
 		public IxmenoPolygonShape(Polygon polygon)
 		{
