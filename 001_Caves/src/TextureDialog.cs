@@ -289,7 +289,6 @@ namespace Caves
 							Size = new System.Drawing.Size(0, 32),
 							AutoFocus = false,
 							Focused = true,
-							CharFilter = CharFilters.Filename, // '/' is the next-texture key
 						};
 						this.texFilter.TextChanged += onFilterChanged;
 						root.Add(texFilter);

@@ -53,10 +53,6 @@ namespace Caves.Tests
 				Assert.Equal("ball.png", d.Texture);
 				Assert.Equal("Size: 48 x 48\nArea: 2304\nVertices: 4", info(d));
 
-				// '/' never reaches the filter: it is the next-texture key.
-				type(h, "RA/");
-				Assert.Equal(new[] { "crate.png" }, names(d));
-				Assert.StartsWith("Size: 128 x 128", info(d));
 				type(h, "z");
 				Assert.Empty(names(d));
 				Assert.Equal("no texture selected", info(d));

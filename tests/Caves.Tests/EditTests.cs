@@ -175,6 +175,20 @@ namespace Caves.Tests
 		}
 
 		[Fact]
+		public void DeletePolyjectWithItsNailThenUndoGivesOneNail()
+		{
+			using (var h = new CavesHarness())
+			{
+				newWithDialog(h, K.P);
+				h.Key(K.ControlKey, K.ShiftKey, K.N);
+				h.Key(K.ControlKey, K.A);
+				h.Key(K.Delete);
+				h.Key(K.ControlKey, K.Z);
+				Assert.Single(h.Game.AllObjects.OfType<Nail>());
+			}
+		}
+
+		[Fact]
 		public void ToolsSelectMoveRotateWithTheirMouseButtons()
 		{
 			using (var h = new CavesHarness())
@@ -201,7 +215,7 @@ namespace Caves.Tests
 				var c1 = pj1.Polygon.Centroid;
 				var c2 = pj2.Polygon.Centroid;
 				drag(h, 1, c1, c1 + new Vector(0, 50));
-				Assert.True(pj1.Polygon.Centroid.Y > c1.Y + 10);
+				Assert.True(pj1.Polygon.Centroid.DistanceTo(c1 + new Vector(0, 50)) < 1);
 				Assert.Equal(pj1.Polygon.Centroid - c1, pj2.Polygon.Centroid - c2);
 
 				// Rotate tool: the left button turns the selection about its centre; the right one selects.

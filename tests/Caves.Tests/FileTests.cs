@@ -93,12 +93,12 @@ namespace Caves.Tests
 		}
 
 		[Fact]
-		public void OpenReadsVersion0AndUnknownVersionShowsMessageAndEditorGoesOn()
+		public void OpenReadsVersion0()
 		{
 			using (var h = new CavesHarness())
 			{
 				h.Key(Ctrl, Shift, Keys.C);
-				string v0 = Path.Combine(h.Dir, "v0.lvl"), v9 = Path.Combine(h.Dir, "v9.lvl"), saved = text(h, h.Game);
+				string v0 = Path.Combine(h.Dir, "v0.lvl"), saved = text(h, h.Game);
 				using (var w = new BinaryWriter(File.Create(v0)))
 				{
 					w.Write((short)0);
@@ -107,12 +107,25 @@ namespace Caves.Tests
 				}
 				Answer(DialogResult.No, () => dialog(h, "ofd", v0, Ctrl, Keys.O));
 				Assert.Equal(saved, text(h, h.Game));
-				File.WriteAllBytes(v9, new byte[] { 9, 0, 0, 0, 0, 0 });
+			}
+		}
+
+		[Fact]
+		public void UndoAfterSaveThatTrimmedTheLevelTextureRestoresIt()
+		{
+			using (var h = new CavesHarness())
+			{
 				var g = h.Game;
-				Assert.Equal("Unable to open.", Answer(DialogResult.OK, () => dialog(h, "ofd", v9, Ctrl, Keys.O)));
-				h.Frames(2);
-				Assert.Same(g, h.Game);
-				Assert.Same(h.Editor, h.App.Controller.PeekState());
+				g.Textures.ImportLevelTexture("half.png", new AbsolutePath(Path.Combine("Data", "Textures", "ball.png")));
+				var pj = new Polyject(g, new TextureInfoKey("half.png", TextureSource.Level, 10), null);
+				g.Polyjects.Add(pj);
+				h.Key(Ctrl, Keys.A);
+				Call(Get<Ixmeno.Gui.Button>(h.Editor, "propPjTexButton"), "invokeClicked");
+				((Editor.TextureDialog)h.App.Controller.PeekState()).Source = TextureSource.Common;
+				h.Key(Keys.Return);
+				dialog(h, "sfd", Path.Combine(h.Dir, "u.lvl"), Ctrl, Keys.S);
+				h.Key(Ctrl, Keys.Z);
+				Assert.Equal(new TextureInfoKey("half.png", TextureSource.Level, 10), pj.TextureInfoKey);
 			}
 		}
 

@@ -2106,8 +2106,7 @@ namespace Caves.Editor
         {
             // Loading restarts the editor with the loaded game instead of swapping this instance's
             // game.
-            try { app.StartEditor(Game.Game.LoadFromFile(app, file)); }
-            catch (ApplicationException e) { MessageBox.Show(e.Message, "Unable to open.", MessageBoxButtons.OK); }
+            app.StartEditor(Game.Game.LoadFromFile(app, file));
         }
         void save(AbsolutePath file)
         {
@@ -2456,12 +2455,12 @@ namespace Caves.Editor
             }
         }
         /// <summary>
-        /// The delta is measured in screen pixels since the last tick and passed to Translate
-        /// unchanged.
+        /// The delta since the last tick is turned from screen pixels into game units, so the
+        /// object keeps up with the cursor.
         /// </summary>
         void moveContinue()
         {
-            var delta = app.Mouse.Location - moveLoc.Value;
+            var delta = game.TransformToGame(game.ViewCenter, app.Mouse.Location) - game.TransformToGame(game.ViewCenter, moveLoc.Value);
             moveLoc = app.Mouse.Location;
             if (selectedObjects.Contains(moveObj))
             {

@@ -806,8 +806,8 @@ namespace Caves.Game {
             // A cone within half a degree of pi counts as omnidirectional, and a point light is
             // used, which is cheaper. The light sits at -LightHeight on the z axis, in front of
             // the scene plane.
-            if (c.LightInnerCone >= new Angle(Math.PI) - Angle.FromDegrees(0.5) &&
-                c.LightOuterCone >= new Angle(Math.PI) - Angle.FromDegrees(0.5)) {
+            if (c.LightInnerCone >= Angle.Pi - Angle.FromDegrees(0.5) &&
+                c.LightOuterCone >= Angle.Pi - Angle.FromDegrees(0.5)) {
                 App.Display.State.AddLight(new Ixmeno.Graphics.Light.Point(
                     c.LightColor * colorFactor,
                     new Vec3((float)loc.X, (float)loc.Y, -(float)c.LightHeight),
@@ -990,10 +990,10 @@ namespace Caves.Game {
                 // Identical camera centres give no direction between views, so the direction
                 // between the characters is used instead.
                 if (actualC1View.Value == actualC2View.Value) {
-                    edgeDir1 = c2Loc.DirectionTo(c1Loc) + new Angle(Math.PI);
+                    edgeDir1 = c2Loc.DirectionTo(c1Loc) + Angle.Pi;
                 }
                 else {
-                    edgeDir1 = actualC2View.Value.DirectionTo(actualC1View.Value) + new Angle(Math.PI);
+                    edgeDir1 = actualC2View.Value.DirectionTo(actualC1View.Value) + Angle.Pi;
                 }
                 Line line1 = new Line(boundingRect.Center, boundingRect.Center + Vector.FromAngle(edgeDir1).Perp());
                 Segment charToCenterBounds1 = boundingRect.FindIntersection(line1).Value;

@@ -44,6 +44,7 @@ namespace Caves.Game.Pins
 		
 		public override bool Remove(Pin p)
 		{
+			if(!Contains(p)) return false; // gone with its polyject already: no second undo to add it twice
 			bool ret = false;
 			VcrAction redo = null;
 			VcrAction undo = vcr =>

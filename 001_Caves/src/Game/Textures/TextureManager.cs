@@ -266,8 +266,8 @@ namespace Caves.Game.Textures
         }
 
         /// <summary>
-        /// Removes every level texture that no given object references. Undo history is not
-        /// recorded for these removals.
+        /// Removes every level texture that no given object references. Each removal is recorded
+        /// on the Vcr, so an undo after a save finds the texture again.
         /// </summary>
         public void TrimLevelTextures(IEnumerable<IGameObject> objects)
         {
@@ -285,6 +285,9 @@ namespace Caves.Game.Textures
             foreach (string name in unusedTextures.Keys)
             {
                 levelTextures.Remove(name);
+                VcrAction redo = null, undo = delegate(Vcr vcr) { levelTextures.Add(name, unusedTextures[name]); vcr.LinkedVcr.AddActionLast(redo); };
+                redo = delegate(Vcr vcr) { levelTextures.Remove(name); vcr.LinkedVcr.AddActionLast(undo); };
+                game.Vcr.AddActionLast(undo);
             }
         }
 

@@ -10,6 +10,8 @@ namespace Ixmeno.Geometry {
         
         public static readonly Angle Empty = new Angle();
         
+        public static readonly Angle Pi = new Angle(System.Math.PI);
+        
         public Angle(double angle) {
             this.angle = angle;
         }
