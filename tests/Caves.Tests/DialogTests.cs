@@ -185,5 +185,35 @@ namespace Caves.Tests
 				Assert.Contains("LightingDetail = High;", saved);
 			}
 		}
+
+		[Fact]
+		public void OptionsDialogListsScreenModesOkaySetsFullscreenModeCancelLeavesIt()
+		{
+			using (var h = new CavesHarness())
+			{
+				var d = h.App.Display;
+				var old = d.FullscreenMode;
+				Action open = () => Call(h.Editor, "onOptionsClicked", null, EventArgs.Empty);
+				open();
+				// Under Xvfb the display offers the screen's one mode; 800 x 600 x 32 from Settings.txt is not it.
+				var mode = Assert.Single(f<ListBox>(h.App.Assets.OptionsDialog, "modeList"));
+				var screen = Screen.PrimaryScreen.Bounds;
+				Assert.StartsWith(screen.Width + " x " + screen.Height + " x ", mode.Text);
+				Assert.False(mode.Selected);
+				mode.Selected = true;
+				h.Key(K.Back);
+				Assert.Equal(old, d.FullscreenMode);
+
+				open();
+				Assert.False(mode.Selected);
+				mode.Selected = true;
+				h.Key(K.Return);
+				Assert.Equal(mode.Text, d.FullscreenMode.ToString());
+				open();
+				Assert.True(mode.Selected);
+				Call(h.App, "saveSettings");
+				Assert.Contains("Width = " + screen.Width + ";", File.ReadAllText("Settings.txt"));
+			}
+		}
 	}
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 
 using Ixmeno.TreeData;
 using Ixmeno.Application;
 using Ixmeno.Input;
 using Ixmeno.Gui;
+using Ixmeno.Graphics;
 
 namespace Caves
 {
@@ -11,7 +13,8 @@ namespace Caves
 	{
 		/// <summary>
 		/// Edits the game options kept in Settings: volumes, scroll speed, soft shadows and
-		/// lighting detail. OKAY stores the shown values in app.Settings, CANCEL drops them.
+		/// lighting detail, and the display's full-screen mode. OKAY stores the shown values in
+		/// app.Settings and app.Display, CANCEL drops them.
 		/// </summary>
 		internal class OptionsDialog : GuiMaster
 		{
@@ -31,6 +34,9 @@ namespace Caves
 						ListButton lightingLow;
 						ListButton lightingMed;
 						ListButton lightingHigh;
+				ListDropper modeDropper;
+					ListBox modeList;
+					ScreenMode[] modes;
 				Box bottomBox;
 					Button okay;
 					Button cancel;
@@ -58,7 +64,7 @@ namespace Caves
 						( app.Display, sr.TreeDeserialize<Box.BoxSettings>(node, "Box") )
 						{
 							PositionMode = PositionMode.Center,
-							Size = new System.Drawing.Size(402, 310),
+							Size = new System.Drawing.Size(402, 338),
 							LayoutMode = LayoutMode.Dock,
 							BorderPadding = new BorderPadding(4, 4, 4, 4),
 							ControlPadding = new ControlPadding(4, 4),
@@ -122,9 +128,30 @@ namespace Caves
 								// The list pops out of the dropper, as in TextureDialog.
 								this.AddDropTarget(lightingList);
 								this.lightingDropper.Target = lightingList;
-								this.lightingLow = addListButton("Low");
-								this.lightingMed = addListButton("Medium");
-								this.lightingHigh = addListButton("High");
+								this.lightingLow = addListButton(lightingList, "Low");
+								this.lightingMed = addListButton(lightingList, "Medium");
+								this.lightingHigh = addListButton(lightingList, "High");
+
+					row = addRow("Full Screen Mode:");
+						this.modeDropper = new ListDropper
+							( app.Display, sr.TreeDeserialize<DropButton.DropButtonSettings>(node, "ListDropper") )
+							{
+								DockMode = DockMode.Fill,
+							};
+							row.Add(modeDropper);
+
+							this.modeList = new ListBox
+								( app.Display, sr.TreeDeserialize<Box.BoxSettings>(node, "Box") )
+								{
+									AutoSize = true,
+								};
+								this.AddDropTarget(modeList);
+								this.modeDropper.Target = modeList;
+								// Only the display's modes the game can use, each its own list item.
+								this.modes = app.Display.GetAvailableModes().Where(m => m.Width >= Constants.MinResolutionWidth
+									&& m.Height >= Constants.MinResolutionHeight && m.ColorDepth >= Constants.MinResolutionDepth).ToArray();
+								foreach (ScreenMode m in modes)
+									addListButton(modeList, m.ToString());
 				}
 
 				private Box addRow(string text)
@@ -178,7 +205,7 @@ namespace Caves
 					return check;
 				}
 
-				private ListButton addListButton(string text)
+				private ListButton addListButton(ListBox list, string text)
 				{
 					ListButton lb = new ListButton
 						( app.Display, app.Serializer.TreeDeserialize<Button.ButtonSettings>(node, "ListButton") )
@@ -186,7 +213,7 @@ namespace Caves
 							Size = new System.Drawing.Size(0, 24),
 							Text = text,
 						};
-					lightingList.Add(lb);
+					list.Add(lb);
 					return lb;
 				}
 
@@ -211,6 +238,12 @@ namespace Caves
 						case Settings.LightingDetailSetting.High: lightingHigh.Selected = true; break;
 						default: lightingMed.Selected = true; break;
 					}
+					// The mode in force, or none when the display's list lacks it.
+					int i = Array.IndexOf(modes, app.Display.FullscreenMode);
+					if (i >= 0)
+						modeList[i].Selected = true;
+					else
+						modeList.SelectNone();
 				}
 
 				protected override void draw(Controller con, StateMethodInvoker drawParent)
@@ -236,6 +269,8 @@ namespace Caves
 						s.LightingDetail = Settings.LightingDetailSetting.High;
 					else
 						s.LightingDetail = Settings.LightingDetailSetting.Med;
+					if (modeList.SelectedChildren.Count > 0)
+						app.Display.FullscreenMode = modes[modeList.IndexOf(modeList.SelectedChildren[0])];
 
 					app.Controller.PopState();
 				}
