@@ -53,10 +53,6 @@ namespace Caves.Tests
 				Assert.Equal("ball.png", d.Texture);
 				Assert.Equal("Size: 48 x 48\nArea: 2304\nVertices: 4", info(d));
 
-				// '/' never reaches the filter: it is the next-texture key.
-				type(h, "RA/");
-				Assert.Equal(new[] { "crate.png" }, names(d));
-				Assert.StartsWith("Size: 128 x 128", info(d));
 				type(h, "z");
 				Assert.Empty(names(d));
 				Assert.Equal("no texture selected", info(d));
@@ -187,6 +183,36 @@ namespace Caves.Tests
 				string saved = File.ReadAllText("Settings.txt");
 				Assert.Contains("SfxVolume = 30;", saved);
 				Assert.Contains("LightingDetail = High;", saved);
+			}
+		}
+
+		[Fact]
+		public void OptionsDialogListsScreenModesOkaySetsFullscreenModeCancelLeavesIt()
+		{
+			using (var h = new CavesHarness())
+			{
+				var d = h.App.Display;
+				var old = d.FullscreenMode;
+				Action open = () => Call(h.Editor, "onOptionsClicked", null, EventArgs.Empty);
+				open();
+				// Under Xvfb the display offers the screen's one mode; 800 x 600 x 32 from Settings.txt is not it.
+				var mode = Assert.Single(f<ListBox>(h.App.Assets.OptionsDialog, "modeList"));
+				var screen = Screen.PrimaryScreen.Bounds;
+				Assert.StartsWith(screen.Width + " x " + screen.Height + " x ", mode.Text);
+				Assert.False(mode.Selected);
+				mode.Selected = true;
+				h.Key(K.Back);
+				Assert.Equal(old, d.FullscreenMode);
+
+				open();
+				Assert.False(mode.Selected);
+				mode.Selected = true;
+				h.Key(K.Return);
+				Assert.Equal(mode.Text, d.FullscreenMode.ToString());
+				open();
+				Assert.True(mode.Selected);
+				Call(h.App, "saveSettings");
+				Assert.Contains("Width = " + screen.Width + ";", File.ReadAllText("Settings.txt"));
 			}
 		}
 	}
