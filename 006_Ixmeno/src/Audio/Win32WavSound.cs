@@ -48,7 +48,8 @@ namespace Ixmeno.Audio
 
 		public override void Dispose()
 		{
-			buf.Dispose();
+			if(buf != null)
+				buf.Dispose();
 
 			GC.SuppressFinalize(this);
 		}
