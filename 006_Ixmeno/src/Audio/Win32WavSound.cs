@@ -96,7 +96,7 @@ namespace Ixmeno.Audio
 			newBuf.Frequency = (int)(normalFrequency * speed);
 			newBuf.Play(0, loop ? BufferPlayFlags.Looping : BufferPlayFlags.Default);
 
-			Win32WavSoundInstance ins = new Win32WavSoundInstance(this, newBuf, loop);
+			Win32WavSoundInstance ins = new Win32WavSoundInstance(this, newBuf, volume, speed, loop);
 
 			instances.Add(ins);
 

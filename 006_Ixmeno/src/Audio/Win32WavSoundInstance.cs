@@ -21,10 +21,12 @@ namespace Ixmeno.Audio
 
 		private object syncRoot = new object();
 
-		internal Win32WavSoundInstance(Win32WavSound sound, SecondaryBuffer buf, bool loop)
+		internal Win32WavSoundInstance(Win32WavSound sound, SecondaryBuffer buf, double volume, double speed, bool loop)
 		{
 			this.sound = sound;
 			this.buf = buf;
+			this.volume = volume;
+			this.speed = speed;
 			this.loop = loop;
 		}
 
