@@ -1,7 +1,9 @@
 // Stand-in for Managed DirectX 1.1 DirectSound (Microsoft.DirectX.DirectSound): a secondary buffer reads
-// its WAV file's header (format, data length) and plays nothing, so it never reports playing. Only the
-// members the project calls.
+// its WAV file's header (format, data length) and plays silently: its play cursor moves with the clock at
+// its Frequency, so it reports playing until its data's length has elapsed (a looping one until Stop).
+// Only the members the project calls.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 
@@ -31,7 +33,7 @@ namespace Microsoft.DirectX.DirectSound
 
 	public struct WaveFormat
 	{
-		public short Channels, BitsPerSample, BlockAlign;
+		public short BlockAlign;
 		public int SamplesPerSecond, AverageBytesPerSecond;
 	}
 
@@ -48,16 +50,31 @@ namespace Microsoft.DirectX.DirectSound
 	public class Buffer : IDisposable
 	{
 		private int frequency, volume, position;
+		private bool looping;
+		// Runs while playing: the time played since position was last set.
+		private Stopwatch played = new Stopwatch();
 
 		public WaveFormat Format { get; protected set; }
 		public BufferCaps Caps { get; protected set; }
-		public BufferStatus Status { get { return new BufferStatus(); } }
-		public int PlayPosition { get { return position; } }
+		public BufferStatus Status { get { return new BufferStatus { Playing = played.IsRunning && (looping || PlayPosition < Caps.BufferBytes) }; } }
+
+		/// <summary>
+		/// Bytes: position plus the samples played at Frequency since; a looping buffer wraps, another stops at
+		/// the end.
+		/// </summary>
+		public int PlayPosition
+		{
+			get
+			{
+				long p = position + (long)(played.Elapsed.TotalSeconds * frequency) * Format.BlockAlign;
+				return (int)(looping ? p % Math.Max(1, Caps.BufferBytes) : Math.Min(p, Caps.BufferBytes));
+			}
+		}
 
 		/// <summary>
 		/// Clamped to 100..200000 Hz.
 		/// </summary>
-		public int Frequency { get { return frequency; } set { frequency = Math.Max(100, Math.Min(200000, value)); } }
+		public int Frequency { get { return frequency; } set { mark(); frequency = Math.Max(100, Math.Min(200000, value)); } }
 
 		/// <summary>
 		/// Hundredths of a decibel, clamped to -10000..0.
@@ -66,14 +83,37 @@ namespace Microsoft.DirectX.DirectSound
 
 		public void SetCurrentPosition(int newPosition)
 		{
+			mark();
 			position = Math.Max(0, Math.Min(Caps.BufferBytes, newPosition));
 		}
 
-		public void Play(int priority, BufferPlayFlags flags) {}
+		public void Play(int priority, BufferPlayFlags flags)
+		{
+			mark();
+			looping = (flags & BufferPlayFlags.Looping) != 0;
+			played.Start();
+		}
 
-		public void Stop() {}
+		/// <summary>
+		/// Keeps the play cursor, so a later Play continues from it.
+		/// </summary>
+		public void Stop()
+		{
+			mark();
+			played.Reset();
+		}
 
 		public void Dispose() {}
+
+		/// <summary>
+		/// Moves the time played so far into position and restarts the clock from there if it runs.
+		/// </summary>
+		private void mark()
+		{
+			position = PlayPosition;
+			if(played.IsRunning)
+				played.Restart();
+		}
 	}
 
 	public class SecondaryBuffer : Buffer
@@ -105,11 +145,10 @@ namespace Microsoft.DirectX.DirectSound
 					if(id == "fmt ")
 					{
 						r.ReadInt16();
-						f.Channels = r.ReadInt16();
+						r.ReadInt16();
 						f.SamplesPerSecond = r.ReadInt32();
 						f.AverageBytesPerSecond = r.ReadInt32();
 						f.BlockAlign = r.ReadInt16();
-						f.BitsPerSample = r.ReadInt16();
 					}
 					r.BaseStream.Position = next;
 				}
