@@ -71,7 +71,6 @@ namespace Ixmeno.Audio
             // playing.
             System.Threading.ThreadStart ts = delegate
             {
-                this.starting = true;
                 this.curInstance = this.squawker.Play(effect.Sound, effect.Volume * this.volume, effect.Speed * this.speed, false);
                 // The Finished handler advances to the next effect, which is what keeps the
                 // playlist going.
@@ -79,6 +78,7 @@ namespace Ixmeno.Audio
                 this.starting = false;
             };
             System.Threading.Thread t = new System.Threading.Thread(ts);
+            this.starting = true;
             t.Start();
         }
 
@@ -115,7 +115,8 @@ namespace Ixmeno.Audio
             if (!this.IsPlaying)
                 throw new InvalidOperationException("This PlayList is not playing any sounds.");
             while (this.starting) ;
-            this.curInstance.Stop();
+            if (!this.curInstance.IsStopped)
+                this.curInstance.Stop();
             // Unhooked after stopping so the Stop itself can't trigger onFinished and start the
             // next effect.
             this.curInstance.Finished -= this.onFinished;
