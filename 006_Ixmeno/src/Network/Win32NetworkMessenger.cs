@@ -540,18 +540,21 @@ namespace Ixmeno.Network
 			bool accept = true;
 			byte[] reply = null;
 			int priority = 128;
+			endPoints.Add(sourceID, ep);
 			invokeConnectionRequested(rc, message, ref accept, ref reply, ref priority);
 			// A new session starts with fresh packet numbering.
 			infos[ep] = new ClientInfo();
 			if (accept)
 			{
 				remoteClients.Add(sourceID, rc);
-				endPoints.Add(sourceID, ep);
 				enqueueMessage(PacketType.Garaunteed, makeMessage(MessageType.ConnectionAccept, reply), ep, priority);
 				invokeClientConnected(rc);
 			}
 			else
+			{
+				endPoints.Remove(sourceID);
 				enqueueMessage(PacketType.Garaunteed, makeMessage(MessageType.ConnectionDeny, reply), ep, priority);
+			}
 		}
 		#endregion
 
