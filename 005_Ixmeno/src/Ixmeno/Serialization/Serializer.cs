@@ -63,6 +63,7 @@ namespace Ixmeno.Serialization
 			ser.RegisterCustomSerializer((IGenericSerializer)CSD_PointF.Instance);
 			ser.RegisterCustomSerializer((IGenericSerializer)CSD_Size.Instance);
 			ser.RegisterCustomSerializer((IGenericSerializer)CSD_SizeF.Instance);
+			ser.RegisterCustomSerializer((IGenericSerializer)CSD_Type.Instance);
 
 			// Add Deserializers that could utilize the other deserializers
 			ser.RegisterCustomDeserializer((IXmlDeserializer)CSD_XmlNode.Instance);
@@ -100,6 +101,7 @@ namespace Ixmeno.Serialization
 			ser.RegisterCustomDeserializer((ITreeDeserializer)CSD_Size.Instance);
 			ser.RegisterCustomDeserializer((IGenericDeserializer)CSD_SizeF.Instance);
 			ser.RegisterCustomDeserializer((ITreeDeserializer)CSD_SizeF.Instance);
+			ser.RegisterCustomDeserializer((IGenericDeserializer)CSD_Type.Instance);
 
 			// Default is assigned only after every registration, so readers of Default never see a
 			// partly registered instance.
