@@ -34,13 +34,13 @@ namespace Ixmeno.Win32.Tests
 			DeviceFactory f = DeviceFactory.CurrentPlatform;
 			NetworkMessenger a = f.CreateNetworkMessenger(7, 0), b = f.CreateNetworkMessenger(7, 0);
 			List<string> log = new List<string>();
-			b.ConnectionRequested += (s, e) => { log.Add("asked " + e.Data[0]); e.ReturnMessage = new byte[] { 2 }; };
+			b.ConnectionRequested += (s, e) => { log.Add("asked " + e.Data[0] + " from " + e.Client.IPAddress + ":" + e.Client.Port); e.ReturnMessage = new byte[] { 2 }; };
 			a.ConnectionAccepted += (s, e) => log.Add("accepted " + e.Data[0]);
 			b.ClientDisconnected += (s, e) => log.Add("left " + e.Cause);
 			a.ConnectTo(At(b), new byte[] { 1 }, 128);
 			Assert.True(a.IsConnectingTo(At(b)));
 			Pump(() => a.GetRemoteClients().Length == 1 && b.GetRemoteClients().Length == 1, a, b);
-			Assert.Equal(new[] { "asked 1", "accepted 2" }, log);
+			Assert.Equal(new[] { "asked 1 from 127.0.0.1:" + a.Port, "accepted 2" }, log);
 			Assert.Equal(b.UniqueID, a.GetRemoteClients()[0].UniqueID);
 			Assert.Empty(a.GetPendingConnections());
 
