@@ -48,7 +48,8 @@ namespace Ixmeno.Audio
 
 		public override void Dispose()
 		{
-			buf.Dispose();
+			if(buf != null)
+				buf.Dispose();
 
 			GC.SuppressFinalize(this);
 		}
@@ -95,7 +96,7 @@ namespace Ixmeno.Audio
 			newBuf.Frequency = (int)(normalFrequency * speed);
 			newBuf.Play(0, loop ? BufferPlayFlags.Looping : BufferPlayFlags.Default);
 
-			Win32WavSoundInstance ins = new Win32WavSoundInstance(this, newBuf, loop);
+			Win32WavSoundInstance ins = new Win32WavSoundInstance(this, newBuf, volume, speed, loop);
 
 			instances.Add(ins);
 
