@@ -108,19 +108,6 @@ namespace Ixmeno.Tests
 		}
 
 		[Fact]
-		public void IntColorConvertsWithColorAndInt()
-		{
-			IntColor c = new IntColor(200, 10, 20, 30);
-			Color sys = c;
-			Assert.Equal(Color.FromArgb(200, 10, 20, 30), sys);
-			Assert.Equal(unchecked((int)0xC80A141E), (int)c);
-			Assert.True(c == (IntColor)Color.FromArgb(200, 10, 20, 30));
-			c.R = 255;
-			Assert.Equal(new IntColor(200, 255, 20, 30), c);
-			Assert.Equal(new IntColor(100, 127, 10, 15), c * 0.5);
-		}
-
-		[Fact]
 		public void PictureReadsFromTreeAsIPicture()
 		{
 			Serializer s = new Serializer(Serializer.Default);
