@@ -11,8 +11,6 @@ using Ixmeno.Geometry.Dim2;
 using Caves.Game;
 using Caves.Game.Characters;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Caves.Tests")]
-
 namespace Caves
 {
 	class App : StandardApplication

@@ -8,8 +8,8 @@ using Ixmeno.Time;
 
 namespace Ixmeno.Factories {
   /// <summary>
-  /// Win32 is the only member, so every default branch below is reached only when a value outside
-  /// the declared members is cast to Platform.
+  /// Win32 is the only platform with devices; Unspecified is accepted only by the static ShowErrorBox,
+  /// so every other default branch below is reached with Unspecified or a value cast to Platform.
   /// </summary>
   public enum Platform { Win32, Unspecified };
 
@@ -39,8 +39,8 @@ namespace Ixmeno.Factories {
 
     /// <summary>
     /// Maps the runtime PlatformID onto the narrower Platform enum; both Win32Windows and Win32NT
-    /// become Win32, and any other value throws NotSupportedException, so CurrentPlatform's static
-    /// initializer fails on such systems.
+    /// become Win32, and so does Unix (Mono); any other value throws NotSupportedException, so
+    /// CurrentPlatform's static initializer fails on such systems.
     /// </summary>
     public DeviceFactory(PlatformID platform) {
       switch (platform) {

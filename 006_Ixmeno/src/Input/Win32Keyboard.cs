@@ -245,13 +245,13 @@ namespace Ixmeno.Input
         #region Utilities
         /// <summary>
         /// Counts how many of the keys satisfy func. If any Shift, Ctrl or Alt is held without its
-        /// LR_ key being asked for, the count becomes 0. For example, with Ctrl and A held,
-        /// querying {A} gives 0, while querying {LR_Control, A} gives 2.
+        /// LR_ key or one of its sided keys being asked for, the count becomes 0. For example, with
+        /// Ctrl and A held, querying {A} gives 0, while querying {LR_Control, A} gives 2.
         /// </summary>
         private static int numKeysDown(KeyStateCallback func, Key[] keys)
         {
             int result = 0;
-            // These flags mark modifiers that are held but not yet accounted for by an LR_ entry
+            // These flags mark modifiers that are held but not yet accounted for by an entry
             // in keys.
             bool lshift = func(Key.LeftShift) || func(Key.RightShift);
             bool lctrl = func(Key.LeftControl) || func(Key.RightControl);

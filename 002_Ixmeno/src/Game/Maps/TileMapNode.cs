@@ -196,7 +196,7 @@ namespace Ixmeno.Game.Maps
             var key = new BatchKey(tex, tMode);
 
             // Draw if we intersect with the tile set.
-            if (drawIndices.ContainsKey(key) && drawIndices[key].High >= drawIndices[key].Low)
+            if (drawIndices.ContainsKey(key))
             {
                 var indices = drawIndices[key];
 

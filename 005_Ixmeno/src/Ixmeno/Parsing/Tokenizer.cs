@@ -52,7 +52,7 @@ namespace Ixmeno.Parsing {
         /// <param name="fsm">The FSM to follow in tokenizing characters.</param>
         /// <exception cref="System.ArgumentException">'stream.BaseStream.CanRead' or 'stream.BaseStream.CanSeek' is false.</exception>
         public Tokenizer(System.IO.StreamReader stream, Position pos, TokenizerFSM fsm) {
-            // The Back task keeps the character it gives back, so seeking is not used while reading.
+            // The stream must be seekable as well as readable, although reading never seeks it.
             if ((stream.BaseStream.CanRead == false)) {
                 throw new System.ArgumentException("The specified stream does not support reading.");
             }
@@ -115,8 +115,8 @@ namespace Ixmeno.Parsing {
                         // Back needs at least one accepted character; with an empty list, RemoveAt
                         // throws ArgumentOutOfRangeException.
                         if ((state.Task == Task.Back)) {
-                            // The reader has buffered past the character, so it is kept to be read
-                            // again instead of moving the stream back.
+                            // The character given back is kept in pending, which is read before
+                            // the stream.
                             pending = chars[(chars.Count - 1)].Value;
                             chars.RemoveAt((chars.Count - 1));
                             continue;

@@ -7,7 +7,6 @@ namespace Ixmeno.Serialization
 	/// </summary>
 	public class SerializeException : ApplicationException
 	{
-		public SerializeException() { }
 		public SerializeException(string message) : base(message) { }
 		public SerializeException(string message, Exception innerException) : base(message, innerException) { }
 	}
@@ -17,7 +16,6 @@ namespace Ixmeno.Serialization
 	/// </summary>
 	public class DeserializeException : ApplicationException
 	{
-		public DeserializeException() { }
 		public DeserializeException(string message) : base(message) { }
 		public DeserializeException(string message, Exception innerException) : base(message, innerException) { }
 	}

@@ -47,7 +47,7 @@ namespace Ixmeno.Game.Maps.Terrain
 		}
 
 		public TileSet(Serializer s, SerialReader stream, ProgressTracker progressTracker) :
-			this(s.GenericDeserialize<KeyValuePair<int, T>[]>(stream, ""))
+			this(s.GenericDeserialize<KeyValuePair<int, T>[]>(stream))
 		{
 		}
 		public TileSet(Serializer s, XmlNode node, ProgressTracker progressTracker)
