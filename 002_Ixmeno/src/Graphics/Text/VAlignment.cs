@@ -1,12 +1,12 @@
 namespace Ixmeno.Graphics.Text
 {
-	/// <summary>
-	/// Vertical alignment of text.
-	/// </summary>
-	public enum VAlignment
-	{
-		Top = 0,
-		Center,
-		Bottom,
-	}
+    /// <summary>
+    /// Vertical alignment of text.
+    /// </summary>
+    public enum VAlignment
+    {
+        Top = 0,
+        Center,
+        Bottom,
+    }
 }
