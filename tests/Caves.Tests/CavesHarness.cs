@@ -16,7 +16,8 @@ namespace Caves.Tests
 	/// Starts the program's own objects in the test process: a private working directory with copies of Data and
 	/// Settings.txt, the real App (private constructor), the loader finished, then App.StartEditor as the loading
 	/// screen does. Frames run the Controller's own frame; keys go through the window control's key events, which
-	/// feed the keyboard. Needs an X display. Dispose shuts the devices down and restores the directory.
+	/// feed the keyboard. Needs an X display. Dispose shuts the devices down, restores the directory and deletes the
+	/// private one.
 	/// </summary>
 	sealed class CavesHarness : IDisposable
 	{
@@ -82,22 +83,53 @@ namespace Caves.Tests
 			}, action);
 		}
 
+		/// <summary>
+		/// Runs action; on each tick, answers the topmost modal form if which picks it. Once one has stayed on top for
+		/// 10 s, every modal form is cancelled and the test fails.
+		/// </summary>
 		static string onModal(Func<Form, bool> which, Action<Form> answer, Action action)
 		{
-			string caption = null;
+			string caption = null, stuck = null;
+			Form shown = null;
+			bool answering = false, done = false;
+			var open = new System.Diagnostics.Stopwatch();
 			var timer = new System.Windows.Forms.Timer { Interval = 100 };
 			timer.Tick += (s, e) =>
 			{
-				Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && which(x));
-				if (f != null && caption == null)
+				Form top = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
+				if (top != shown)
 				{
-					caption = f.Text;
-					answer(f);
+					shown = top;
+					open.Restart();
+				}
+				if (top == null)
+					return;
+				if (stuck != null || open.Elapsed.TotalSeconds >= 10)
+				{
+					stuck = stuck ?? top.Text;
+					top.DialogResult = DialogResult.Cancel;
+				}
+				else if (which(top) && !answering)
+				{
+					caption = top.Text;
+					answering = true;
+					// After the tick, so that a message box the answer brings up leaves the timer running.
+					top.BeginInvoke((Action)(() =>
+					{
+						if (!done && top.Visible)
+							answer(top);
+						answering = false;
+					}));
 				}
 			};
 			timer.Start();
 			try { action(); }
-			finally { timer.Dispose(); }
+			finally
+			{
+				done = true;
+				timer.Dispose();
+				Assert.True(stuck == null, "the dialog \"" + stuck + "\" was still open after 10 s");
+			}
 			Assert.True(caption != null, "no dialog was shown");
 			return caption;
 		}
@@ -132,6 +164,7 @@ namespace Caves.Tests
 			// Closes the window, so a later search by the window's title finds only a started program's.
 			Control.Dispose();
 			Directory.SetCurrentDirectory(oldDir);
+			Directory.Delete(Dir, true);
 		}
 	}
 }

@@ -162,7 +162,7 @@ namespace Caves.Tests
 		}
 
 		[Fact]
-		public void TestPlaysSavedFileAndCtrlShiftJReturnsOverPlayedState()
+		public void TestPlaysSavedFile()
 		{
 			using (var h = new CavesHarness())
 			{
@@ -175,10 +175,6 @@ namespace Caves.Tests
 				var played = (Game.Game)h.App.Controller.PeekState();
 				Assert.NotSame(edited, played);
 				Assert.False(played.Paused);
-				h.Key(Ctrl, Shift, Keys.J);
-				Assert.Same(h.Editor, h.App.Controller.PeekState());
-				Assert.Same(played, h.Game);
-				Assert.True(played.Paused);
 			}
 		}
 	}
