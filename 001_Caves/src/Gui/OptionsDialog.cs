@@ -29,13 +29,11 @@ namespace Caves
 				CheckButton softShadowsSingle;
 				CheckButton softShadowsCoOp;
 				CheckButton superHQ2PShadows;
-				ListDropper lightingDropper;
-					ListBox lightingList;
-						ListButton lightingLow;
-						ListButton lightingMed;
-						ListButton lightingHigh;
-				ListDropper modeDropper;
-					ListBox modeList;
+				ListBox lightingList;
+					ListButton lightingLow;
+					ListButton lightingMed;
+					ListButton lightingHigh;
+				ListBox modeList;
 					ScreenMode[] modes;
 				Box bottomBox;
 					Button okay;
@@ -112,46 +110,39 @@ namespace Caves
 					this.softShadowsCoOp = addCheck("Soft shadows (co-op)");
 					this.superHQ2PShadows = addCheck("High quality co-op shadows");
 
-					Box row = addRow("Lighting Detail:");
-						this.lightingDropper = new ListDropper
+					this.lightingList = addList("Lighting Detail:");
+						this.lightingLow = addListButton(lightingList, "Low");
+						this.lightingMed = addListButton(lightingList, "Medium");
+						this.lightingHigh = addListButton(lightingList, "High");
+
+					this.modeList = addList("Full Screen Mode:");
+						// Only the display's modes the game can use, each its own list item.
+						this.modes = app.Display.GetAvailableModes().Where(m => m.Width >= Constants.MinResolutionWidth
+							&& m.Height >= Constants.MinResolutionHeight && m.ColorDepth >= Constants.MinResolutionDepth).ToArray();
+						foreach (ScreenMode m in modes)
+							addListButton(modeList, m.ToString());
+				}
+
+				/// <summary>A row with a dropper that pops out the returned list, as in TextureDialog.</summary>
+				private ListBox addList(string text)
+				{
+					var sr = app.Serializer;
+					Box row = addRow(text);
+						ListDropper dropper = new ListDropper
 							( app.Display, sr.TreeDeserialize<DropButton.DropButtonSettings>(node, "ListDropper") )
 							{
 								DockMode = DockMode.Fill,
 							};
-							row.Add(lightingDropper);
+							row.Add(dropper);
 
-							this.lightingList = new ListBox
+							ListBox list = new ListBox
 								( app.Display, sr.TreeDeserialize<Box.BoxSettings>(node, "Box") )
 								{
 									AutoSize = true,
 								};
-								// The list pops out of the dropper, as in TextureDialog.
-								this.AddDropTarget(lightingList);
-								this.lightingDropper.Target = lightingList;
-								this.lightingLow = addListButton(lightingList, "Low");
-								this.lightingMed = addListButton(lightingList, "Medium");
-								this.lightingHigh = addListButton(lightingList, "High");
-
-					row = addRow("Full Screen Mode:");
-						this.modeDropper = new ListDropper
-							( app.Display, sr.TreeDeserialize<DropButton.DropButtonSettings>(node, "ListDropper") )
-							{
-								DockMode = DockMode.Fill,
-							};
-							row.Add(modeDropper);
-
-							this.modeList = new ListBox
-								( app.Display, sr.TreeDeserialize<Box.BoxSettings>(node, "Box") )
-								{
-									AutoSize = true,
-								};
-								this.AddDropTarget(modeList);
-								this.modeDropper.Target = modeList;
-								// Only the display's modes the game can use, each its own list item.
-								this.modes = app.Display.GetAvailableModes().Where(m => m.Width >= Constants.MinResolutionWidth
-									&& m.Height >= Constants.MinResolutionHeight && m.ColorDepth >= Constants.MinResolutionDepth).ToArray();
-								foreach (ScreenMode m in modes)
-									addListButton(modeList, m.ToString());
+								this.AddDropTarget(list);
+								dropper.Target = list;
+					return list;
 				}
 
 				private Box addRow(string text)
