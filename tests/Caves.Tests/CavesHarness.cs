@@ -78,8 +78,22 @@ namespace Caves.Tests
 		{
 			onModal(f => f == Get<Form>(d, "form"), f =>
 			{
-				Get<ComboBox>(d, "fileNameComboBox").Text = file;
-				Get<Button>(d, "openSaveButton").PerformClick();
+				// Mono's dialog makes thumbnails on a thread that holds a lock while it waits for this thread, and
+				// Open takes that lock: pressed only while the lock is free, else on a later tick.
+				object thumbs = Get<object>(Get<object>(d, "mwfFileView"), "thumbCreator");
+				object busy = thumbs == null ? null : Get<object>(thumbs, "lockobject");
+				if (busy != null && !Monitor.TryEnter(busy))
+					return;
+				try
+				{
+					Get<ComboBox>(d, "fileNameComboBox").Text = file;
+					Get<Button>(d, "openSaveButton").PerformClick();
+				}
+				finally
+				{
+					if (busy != null)
+						Monitor.Exit(busy);
+				}
 			}, action);
 		}
 
