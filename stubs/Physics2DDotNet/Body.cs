@@ -37,14 +37,19 @@ namespace Physics2DDotNet
 			State.ForceAccumulator.Linear += force;
 		}
 
-		/// <summary>A static body, an infinite mass or inertia, or none at all, takes no impulse in that part.</summary>
+		/// <summary>A static body, or an infinite mass or inertia, keeps that part still.</summary>
+		private bool moves(float massOrInertia)
+		{
+			return !IsStatic && !float.IsPositiveInfinity(massOrInertia);
+		}
+		/// <summary>A part that does not move, or has no mass or inertia at all, takes no force or impulse.</summary>
 		internal float InvMass
 		{
-			get { return IsStatic || !(Mass.Mass > 0) || float.IsPositiveInfinity(Mass.Mass) ? 0 : 1 / Mass.Mass; }
+			get { return moves(Mass.Mass) && Mass.Mass > 0 ? 1 / Mass.Mass : 0; }
 		}
 		internal float InvInertia
 		{
-			get { return IsStatic || !(Mass.MomentOfInertia > 0) || float.IsPositiveInfinity(Mass.MomentOfInertia) ? 0 : 1 / Mass.MomentOfInertia; }
+			get { return moves(Mass.MomentOfInertia) && Mass.MomentOfInertia > 0 ? 1 / Mass.MomentOfInertia : 0; }
 		}
 		/// <summary>The solver's position correction for this step, moved by but not kept in the velocity.</summary>
 		internal ALVector2D Bias;
@@ -98,17 +103,13 @@ namespace Physics2DDotNet
 		internal void IntegrateVelocity(float dt)
 		{
 			PhysicsState s = State;
-			if (!IsStatic && !float.IsPositiveInfinity(Mass.Mass))
+			if (moves(Mass.Mass))
 			{
-				float inv = Mass.Mass > 0 ? 1 / Mass.Mass : 0;
-				s.Velocity.Linear.X += (s.Acceleration.Linear.X + s.ForceAccumulator.Linear.X * inv) * dt;
-				s.Velocity.Linear.Y += (s.Acceleration.Linear.Y + s.ForceAccumulator.Linear.Y * inv) * dt;
+				s.Velocity.Linear.X += (s.Acceleration.Linear.X + s.ForceAccumulator.Linear.X * InvMass) * dt;
+				s.Velocity.Linear.Y += (s.Acceleration.Linear.Y + s.ForceAccumulator.Linear.Y * InvMass) * dt;
 			}
-			if (!IsStatic && !float.IsPositiveInfinity(Mass.MomentOfInertia))
-			{
-				float inv = Mass.MomentOfInertia > 0 ? 1 / Mass.MomentOfInertia : 0;
-				s.Velocity.Angular += (s.Acceleration.Angular + s.ForceAccumulator.Angular * inv) * dt;
-			}
+			if (moves(Mass.MomentOfInertia))
+				s.Velocity.Angular += (s.Acceleration.Angular + s.ForceAccumulator.Angular * InvInertia) * dt;
 			s.Acceleration = ALVector2D.Zero;
 			s.ForceAccumulator = ALVector2D.Zero;
 		}
@@ -116,12 +117,12 @@ namespace Physics2DDotNet
 		internal void IntegratePosition(float dt)
 		{
 			PhysicsState s = State;
-			if (!IsStatic && !float.IsPositiveInfinity(Mass.Mass))
+			if (moves(Mass.Mass))
 			{
 				s.Position.Linear.X += (s.Velocity.Linear.X + Bias.Linear.X) * dt;
 				s.Position.Linear.Y += (s.Velocity.Linear.Y + Bias.Linear.Y) * dt;
 			}
-			if (!IsStatic && !float.IsPositiveInfinity(Mass.MomentOfInertia))
+			if (moves(Mass.MomentOfInertia))
 				s.Position.Angular += (s.Velocity.Angular + Bias.Angular) * dt;
 			Bias = ALVector2D.Zero;
 		}

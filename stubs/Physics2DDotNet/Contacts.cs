@@ -129,12 +129,24 @@ namespace Physics2DDotNet.Detectors
 		internal List<Contact> Detect(IList<Body> bodies, IList<Joint> joints)
 		{
 			Vector2D[][] verts = bodies.Select(b => b.WorldVertexes()).ToArray();
+			// Each body's bounding box as min X, min Y, max X, max Y; an empty outline has none.
+			float[][] boxes = verts.Select(v => v.Length == 0 ? null
+				: new[] { v.Min(p => p.X), v.Min(p => p.Y), v.Max(p => p.X), v.Max(p => p.Y) }).ToArray();
+			List<Body[]> joined = new List<Body[]>();
+			foreach (Joint jt in joints)
+			{
+				Body b1, b2;
+				Vector2D p1, p2;
+				jt.Anchors(out b1, out p1, out b2, out p2);
+				joined.Add(new[] { b1, b2 });
+			}
 			List<Contact> ret = new List<Contact>();
 			for (int i = 0; i < bodies.Count; i++)
 				for (int j = i + 1; j < bodies.Count; j++)
 				{
 					Body a = bodies[i], b = bodies[j];
-					if (!overlap(verts[i], verts[j]) || (fixedBody(a) && fixedBody(b)) || !Ignorer.CanCollide(a, b) || joined(joints, a, b)) continue;
+					if (!overlap(boxes[i], boxes[j]) || (fixedBody(a) && fixedBody(b)) || !Ignorer.CanCollide(a, b)
+						|| joined.Exists(p => (p[0] == a && p[1] == b) || (p[0] == b && p[1] == a))) continue;
 					List<ContactPoint> points = new List<ContactPoint>();
 					addInside(verts[i], verts[j], 1, points);
 					addInside(verts[j], verts[i], -1, points);
@@ -147,21 +159,9 @@ namespace Physics2DDotNet.Detectors
 		{
 			return b.InvMass == 0 && b.InvInertia == 0;
 		}
-		private static bool joined(IList<Joint> joints, Body a, Body b)
+		private static bool overlap(float[] a, float[] b)
 		{
-			foreach (Joint j in joints)
-			{
-				Body b1, b2;
-				Vector2D p1, p2;
-				j.Anchors(out b1, out p1, out b2, out p2);
-				if ((b1 == a && b2 == b) || (b1 == b && b2 == a)) return true;
-			}
-			return false;
-		}
-		private static bool overlap(Vector2D[] a, Vector2D[] b)
-		{
-			return a.Length > 0 && b.Length > 0 && a.Min(v => v.X) <= b.Max(v => v.X) && b.Min(v => v.X) <= a.Max(v => v.X)
-				&& a.Min(v => v.Y) <= b.Max(v => v.Y) && b.Min(v => v.Y) <= a.Max(v => v.Y);
+			return a != null && b != null && a[0] <= b[2] && b[0] <= a[2] && a[1] <= b[3] && b[1] <= a[3];
 		}
 		/// <summary>
 		/// A point for each vertex of from inside the outline to, as deep as its nearest edge of to,
