@@ -289,6 +289,8 @@ namespace Caves
 							Size = new System.Drawing.Size(0, 32),
 							AutoFocus = false,
 							Focused = true,
+							// '/' is the next-texture key, and no texture name holds one.
+							CharFilter = CharFilters.Filename,
 						};
 						this.texFilter.TextChanged += onFilterChanged;
 						root.Add(texFilter);

@@ -1,5 +1,5 @@
 // Stand-in for the Physics2DDotNet engine (plain): contacts between the bodies' outlines, found
-// by bounding boxes and then by each vertex that lies inside the other outline.
+// by bounding boxes and then by each vertex that lies inside the other outline or on it.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,7 +23,7 @@ namespace Physics2DDotNet
 		internal readonly float Depth;
 		// The solver's values for the step: arms, effective masses, target speeds and the impulses so far.
 		internal Vector2D R1, R2;
-		internal float MassN, MassT, Bounce, BiasSpeed, Friction, Pn, Pt, Pb;
+		internal float MassN, MassT, Bounce, BiasSpeed, Friction, Pn, Pt, Pb, Ptb;
 	}
 
 	internal sealed class Contact : IContact
@@ -60,7 +60,7 @@ namespace Physics2DDotNet
 				p.Bounce = vn < 0 ? -vn * c1.Restitution * c2.Restitution : 0;
 				p.Friction = Math.Abs(vt) * dt < allowedPenetration ? c1.StaticFriction * c2.StaticFriction : c1.DynamicFriction * c2.DynamicFriction;
 				p.BiasSpeed = biasFactor / dt * Math.Max(0, p.Depth - allowedPenetration);
-				p.Pn = p.Pt = p.Pb = 0;
+				p.Pn = p.Pt = p.Pb = p.Ptb = 0;
 			}
 		}
 		/// <summary>Pushes the bodies apart along the normal (never pulls) and rubs them along it, up to friction times the push.</summary>
@@ -73,16 +73,13 @@ namespace Physics2DDotNet
 				float old = bias ? p.Pb : p.Pn;
 				float total = Math.Max(0, old + p.MassN * ((bias ? p.BiasSpeed : p.Bounce) - dot(relative(p, bias), n)));
 				push(p, n, total - old, bias);
-				if (bias)
-				{
-					p.Pb = total;
-					continue;
-				}
-				p.Pn = total;
-				float max = p.Friction * p.Pn;
-				old = p.Pt;
-				p.Pt = Math.Max(-max, Math.Min(max, old - p.MassT * dot(relative(p, false), t)));
-				push(p, t, p.Pt - old, false);
+				if (bias) p.Pb = total; else p.Pn = total;
+				// Friction holds in the position correction too, else resting bodies creep sideways.
+				float max = p.Friction * total;
+				old = bias ? p.Ptb : p.Pt;
+				float rub = Math.Max(-max, Math.Min(max, old - p.MassT * dot(relative(p, bias), t)));
+				if (bias) p.Ptb = rub; else p.Pt = rub;
+				push(p, t, rub - old, bias);
 			}
 		}
 
@@ -165,18 +162,21 @@ namespace Physics2DDotNet.Detectors
 		}
 		/// <summary>
 		/// A point for each vertex of from inside the outline to, as deep as its nearest edge of to,
-		/// with that edge's outward normal; sign turns it to point toward the contact's Body1.
+		/// with that edge's outward normal; sign turns it to point toward the contact's Body1. Edges
+		/// that have the centre of from on their outer side come first, so a vertex that lies on a
+		/// side edge (outlines that meet squarely) is pushed back out through the face it came in by.
 		/// </summary>
 		private static void addInside(Vector2D[] from, Vector2D[] to, float sign, List<ContactPoint> points)
 		{
-			float area = 0;
+			float area = 0, cx = from.Average(v => v.X), cy = from.Average(v => v.Y);
 			for (int k = 0; k < to.Length; k++)
 				area += Contact.cross(to[k], to[(k + 1) % to.Length]);
-			sign *= area > 0 ? 1 : -1;
+			float outward = area > 0 ? 1 : -1;
+			sign *= outward;
 			foreach (Vector2D p in from)
 			{
-				if (!inside(to, p)) continue;
-				float depth = float.MaxValue;
+				float depth = float.MaxValue, gap = float.MaxValue;
+				bool faced = false;
 				Vector2D normal = new Vector2D();
 				for (int k = 0; k < to.Length; k++)
 				{
@@ -185,11 +185,16 @@ namespace Physics2DDotNet.Detectors
 					if (len2 == 0) continue;
 					float f = Math.Max(0, Math.Min(1, ((p.X - e0.X) * dx + (p.Y - e0.Y) * dy) / len2));
 					float ex = e0.X + f * dx - p.X, ey = e0.Y + f * dy - p.Y, d = (float)Math.Sqrt(ex * ex + ey * ey);
-					if (d >= depth) continue;
+					gap = Math.Min(gap, d);
+					bool faces = outward * ((cx - e0.X) * dy - (cy - e0.Y) * dx) > 0;
+					if (faced && !faces || faced == faces && d >= depth) continue;
 					float len = (float)Math.Sqrt(len2);
 					depth = d;
+					faced = faces;
 					normal = new Vector2D(sign * dy / len, -sign * dx / len);
 				}
+				// A vertex on an edge counts as inside, whichever side the even-odd rule puts it.
+				if (gap > 0.001f && !inside(to, p)) continue;
 				points.Add(new ContactPoint(p, normal, depth));
 			}
 		}

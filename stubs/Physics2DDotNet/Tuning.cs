@@ -32,7 +32,8 @@ namespace Physics2DDotNet.Solvers
 	/// <summary>
 	/// Resolves contacts and joints with impulses, Iterations times over each step. Their position
 	/// error (a contact's depth past AllowedPenetration, a joint's gap) is corrected by BiasFactor of
-	/// it a step, through a bias velocity that moves the bodies but is not kept (split impulses).
+	/// it a step, through a bias velocity that moves the bodies but is not kept (split impulses);
+	/// friction holds in it as in the velocity pass.
 	/// </summary>
 	public class SequentialImpulsesSolver
 	{

@@ -42,7 +42,9 @@ namespace Caves.Tests
 			using (var h = new CavesHarness())
 			{
 				var d = newPj(h);
-				type(h, "ra");
+				type(h, "RA/");
+				Assert.Equal("RA", f<InputButton>(d, "texFilter").Text);
+				Assert.Equal(new[] { "crate.png" }, names(d));
 				d.Source = TextureSource.Level;
 				h.Key(K.Back);
 				d = newPj(h);
@@ -60,6 +62,7 @@ namespace Caves.Tests
 				Assert.Same(d, h.App.Controller.PeekState());
 
 				f<InputButton>(d, "texFilter").Text = "";
+				type(h, "/");
 				h.Key(K.OemQuestion);
 				h.Key(K.OemQuestion);
 				Assert.Equal("discoInferno.png", d.Texture);

@@ -43,6 +43,22 @@ namespace Caves.Tests
 		}
 
 		[Fact]
+		public void CratesStackedSquarelyOnAFloorCrateStayStacked()
+		{
+			using (var h = new CavesHarness())
+			{
+				foreach (int x in new[] { -256, -128, 0, 128, 256 })
+					crate(h.Game, new Vector(x, 300), 1, true);
+				Polyject lower = crate(h.Game, new Vector(0, 0)), upper = crate(h.Game, new Vector(0, -150));
+				Vector last = run(h.Game, upper, 600).Last();
+				// The floor's top is at 300 - 64 = 236; over 10 s neither crate sinks nor creeps off.
+				Assert.InRange(lower.Polygon.Centroid.Y, 170, 174);
+				Assert.InRange(last.Y, 42, 46);
+				Assert.InRange(last.X, -2, 2);
+			}
+		}
+
+		[Fact]
 		public void NailedPolyjectSwingsAboutItsNail()
 		{
 			using (var h = new CavesHarness())

@@ -27,14 +27,15 @@ namespace Ixmeno.Win32.Tests
 			File.Delete(path);
 		}
 
-		/// <summary>An 8-bit mono sound of the given length at 8820 bytes per second.</summary>
-		Sound Wav(int ms)
+		/// <summary>A sound of the given length, 8-bit mono at 8820 bytes per second unless told otherwise.</summary>
+		Sound Wav(int ms, int rate = 8820, short channels = 1, short bits = 8)
 		{
+			int align = channels * bits / 8, size = (int)((long)ms * rate * align / 1000);
 			using(BinaryWriter w = new BinaryWriter(File.Create(path)))
 			{
-				w.Write("RIFF".ToCharArray()); w.Write(36 + ms * 882 / 100); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
-				w.Write((short)1); w.Write((short)1); w.Write(8820); w.Write(8820); w.Write((short)1); w.Write((short)8);
-				w.Write("data".ToCharArray()); w.Write(ms * 882 / 100); w.Write(new byte[ms * 882 / 100]);
+				w.Write("RIFF".ToCharArray()); w.Write(36 + size); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
+				w.Write((short)1); w.Write(channels); w.Write(rate); w.Write(rate * align); w.Write((short)align); w.Write(bits);
+				w.Write("data".ToCharArray()); w.Write(size); w.Write(new byte[size]);
 			}
 			return squawker.CreateSound(path);
 		}
@@ -46,6 +47,12 @@ namespace Ixmeno.Win32.Tests
 			Assert.Throws<InvalidDataException>(() => squawker.CreateSound(path));
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
+		}
+
+		[Fact]
+		public void LongCdQualityWavHasItsRealLength()
+		{
+			Assert.Equal(15000, Wav(15000, 44100, 2, 16).Length);
 		}
 
 		[Fact]

@@ -30,7 +30,7 @@ namespace Ixmeno.Audio
 
 			// Length in milliseconds, in integer math: a 88200-byte buffer at 44100 bytes per
 			// second gives 2000. Multiplying by 1000 before dividing keeps the fraction.
-			length = (1000 * buf.Caps.BufferBytes / buf.Format.AverageBytesPerSecond);
+			length = (int)(1000L * buf.Caps.BufferBytes / buf.Format.AverageBytesPerSecond);
 		}
 
 		#endregion
