@@ -611,9 +611,9 @@ namespace Caves.Game {
             }
 
             // Re-applies the stencil for the region triangle, so drawing is clipped to this view's
-            // half of a split screen. In the hard-shadow case this overwrites the shadow bits,
-            // which the branch above had written.
-            if (viewpoints != null) {
+            // half of a split screen. The hard-shadow case skips this, because the branch above
+            // already drew the region and its shadow bits must be kept.
+            else if (viewpoints != null) {
                 App.Display.State.ColorWritingEnable = false;
                 App.Display.State.StencilWritingEnable = true;
                 App.Display.State.StencilReference = getStencilReference(viewpoints.Length);
