@@ -95,7 +95,7 @@ namespace Caves.Game.Polyjects {
 			// The scale handler reloads the texture info at the new scale and clears the polygon
 			// cache. It also updates the spatial index, because the bounds have changed.
 			scale.ValueChanged += (c, e) => {
-				setTextureInternal(tik);
+				setTextureInternal(this.tik);
 				
 				curPoly = null;
 				
@@ -489,6 +489,9 @@ namespace Caves.Game.Polyjects {
 				
 				ret.Translate((Dim2.Vector) body.State.Position.Linear);
 				ret.Rotate((Angle) (double) body.State.Position.Angular);
+				
+				ret.body.State.Velocity = body.State.Velocity;
+				ret.updateInternal(app.Clock.Time, app.Clock.Time);
 			}
 			
 			return ret;
