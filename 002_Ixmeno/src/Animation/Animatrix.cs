@@ -67,7 +67,7 @@ namespace Ixmeno.Animation
                 return this.values[0];
 
             // Requires duration > 0; zero throws DivideByZeroException.
-            Int32 ltime = time % this.duration;
+            Int32 ltime = ((time % this.duration) + this.duration) % this.duration;
             Int32 fromInx = (Int32)((Single)ltime / this.duration * (this.values.Length - 1));
             var k = (ltime - fromInx * (this.duration / (this.values.Length - 1))) / ((Single)this.duration / (this.values.Length - 1));
             return this.values[fromInx] * (1 - k) + this.values[fromInx + 1] * k;
