@@ -293,7 +293,7 @@ namespace Ixmeno.Factories
 			bool compressed = s.GenericDeserialize<bool>(stream, "Compressed");
 			// A read filename is made absolute before creating, so it matches cached textures
 			// stored under absolute paths.
-			if (filename != null)
+			if (filename != null && filename != "")
 			{
 				AbsolutePath path = new AbsolutePath(filename);
 				return this.Create((string)path, colorKey, processAlpha, compressed);
