@@ -297,13 +297,13 @@ namespace Ixmeno.Game.Maps
                 var newTileType = (ITileType)tileSet[type];
 
                 // If different batches, recompute draw ranges for both batches.
-                if (oldTileType.Texture != newTileType.Texture)
+                if (oldTileType.Texture != newTileType.Texture || oldTileType.TextureMode != newTileType.TextureMode)
                 {
                     // Update original tile's batch.
                     var oldBatchKey = new BatchKey(oldTileType.Texture, oldTileType.TextureMode);
                     var oldDrawIndices = drawIndices[oldBatchKey];
 
-                    // Draw index is the batch's Low plus the number of earlier same-texture tiles
+                    // Draw index is the batch's Low plus the number of earlier same-batch tiles
                     // in this leaf. With Low 40 and two earlier matches, it is 42. It is computed
                     // before RemoveAt so the offset still counts the list as drawn.
                     int oldTileIndex = oldDrawIndices.Low + getBatchIndexOffset(tileIndex, tileSet);
@@ -334,7 +334,7 @@ namespace Ixmeno.Game.Maps
                 {
                     var oldBatchKey = new BatchKey(tileSet[t.Type].Texture, tileSet[t.Type].TextureMode);
                     var oldDrawIndices = drawIndices[oldBatchKey];
-                    // Same texture: the draw is swapped in place and no range changes.
+                    // Same batch: the draw is swapped in place and no range changes.
                     replace(oldDrawIndices.Low + getBatchIndexOffset(tileIndex, tileSet), newTileType.MakeDrawInfo(pos));
                     tiles[tileIndex] = new NodeTile<TKey>(pos, type);
                 }
@@ -389,7 +389,7 @@ namespace Ixmeno.Game.Maps
             for (int i = 0; i < tileIndex; i++)
             {
                 var checkTile = tiles[i];
-                if (tileSet[checkTile.Type].Texture == tileSet[t.Type].Texture)
+                if (tileSet[checkTile.Type].Texture == tileSet[t.Type].Texture && tileSet[checkTile.Type].TextureMode == tileSet[t.Type].TextureMode)
                     offset++;
             }
             return offset;
