@@ -90,7 +90,7 @@ namespace Ixmeno.Game.Units {
 					}
 
 					return true;
-				} else if(units.Contains(unit)) {
+				} else if(units.Contains(unit) && !deadUnits.Contains(unit)) {
 					deadUnits.Add(unit);
 					return true;
 				} else {
