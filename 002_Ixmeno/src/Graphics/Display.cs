@@ -99,10 +99,10 @@ namespace Ixmeno.Graphics {
 		/// <param name="bmp">The bitmap to use for the texture.</param>
 		public Texture CreateTexture(Bitmap bmp) { return this.CreateTexture(bmp,Texture.DefaultColorKey,false,false); }
 		/// <summary>
-		/// The colorKey argument is ignored here and the default color key is always passed on,
-		/// unlike the string overload above.
+		/// The colorKey argument is passed on as given,
+		/// like the string overload above.
 		/// </summary>
-		Texture Factories.ITextureFactory.Create(Bitmap bmp, IntColor colorKey, bool processAlpha, bool compressed) { return this.CreateTexture(bmp,Texture.DefaultColorKey,processAlpha,compressed); }
+		Texture Factories.ITextureFactory.Create(Bitmap bmp, IntColor colorKey, bool processAlpha, bool compressed) { return this.CreateTexture(bmp,colorKey,processAlpha,compressed); }
 		#endregion
 		#region Abstracts
 		/// <summary>Creates a texture with the specified properties.</summary>
