@@ -319,12 +319,12 @@ namespace Ixmeno.Graphics {
 		}
 
 		public static IntColor operator *(IntColor c, double factor) {
-			// The cast to byte truncates. A factor above 1 can overflow, for example 200 times 2
-			// gives 400, which wraps to 144 in the default unchecked context.
-			return new IntColor((byte)(c.A * factor),
-							   (byte)(c.R * factor),
-							   (byte)(c.G * factor),
-							   (byte)(c.B * factor));
+			// The cast to byte truncates. A factor above 1 saturates each channel at 255, for
+			// example 200 times 2 gives 255.
+			return new IntColor((byte)Math.Min(255.0, c.A * factor),
+							   (byte)Math.Min(255.0, c.R * factor),
+							   (byte)Math.Min(255.0, c.G * factor),
+							   (byte)Math.Min(255.0, c.B * factor));
 		}
 
 		public static IntColor operator *(double factor, IntColor c) {
