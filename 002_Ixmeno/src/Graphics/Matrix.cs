@@ -392,7 +392,7 @@ namespace Ixmeno.Graphics
         public Ixmeno.Geometry.Dim3.Vector UntransformVector(Ixmeno.Geometry.Dim3.Vector v)
         {
             // Uses the cached inverse. Throws InvalidOperationException when the determinant is 0,
-            // as for any Perspective matrix, whose Z row is all zero.
+            // as for any Perspective matrix, whose fourth column is all zero.
             return Invert().TransformVector(v);
         }
 
@@ -816,12 +816,12 @@ namespace Ixmeno.Graphics
         /// appear before being clipped away.).</param>
         public static Matrix Perspective(float d)
         {
-            // The Z row is zero, so Z comes out 0 for finite input and the matrix cannot be
+            // The Z row copies the input Z, and the fourth column is zero, so the matrix cannot be
             // inverted. The W row makes the divisor z / d: with d = 10, a point at z = 20 has X
             // and Y halved. An infinite d leaves WZ at 0, and d = 0 gives an infinite WZ.
             return new Matrix(1, 0, 0, 0,
                               0, 1, 0, 0,
-                              0, 0, 0, 0,
+                              0, 0, 1, 0,
                               0, 0, (d == float.PositiveInfinity || d == float.NegativeInfinity) ? 0 : (1 / d), 0);
         }
 
@@ -867,7 +867,9 @@ namespace Ixmeno.Graphics
             // Both inputs are negated, which moves the camera position to the origin before
             // turning.
             trans = trans.AddTransform(Matrix.Translation(-translation));
-            trans = trans.AddTransform(Matrix.Rotation(-rotation));
+            trans = trans.AddTransform(Matrix.RotationXY((Ixmeno.Geometry.Angle)(-rotation.Z)));
+            trans = trans.AddTransform(Matrix.RotationXZ((Ixmeno.Geometry.Angle)(-rotation.Y)));
+            trans = trans.AddTransform(Matrix.RotationYZ((Ixmeno.Geometry.Angle)(-rotation.X)));
             return trans;
         }
 
