@@ -215,9 +215,8 @@ namespace Ixmeno.Graphics
 
 		public void Draw(Display dis)
 		{
-			// Passes numQuads - 1 as the count argument, so this draws one quad fewer than the
-			// batch holds.
-			this.Draw(dis, 0, this.numQuads - 1);
+			// Passes numQuads as the count argument, so this draws every quad the batch holds.
+			this.Draw(dis, 0, this.numQuads);
 		}
 		public void Draw(Display dis, int index, int count)
 		{
