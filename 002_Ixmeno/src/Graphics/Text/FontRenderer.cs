@@ -72,8 +72,9 @@ namespace Ixmeno.Graphics.Text
         public void Dispose()
         {
             // Called from both Dispose and the finalizer; a second call finds tex already null and
-            // throws NullReferenceException.
-            this.tex.Dispose();
+            // skips it.
+            if (this.tex != null)
+                this.tex.Dispose();
             this.tex = null;
             GC.SuppressFinalize(this);
         }
@@ -182,9 +183,9 @@ namespace Ixmeno.Graphics.Text
                     c = ' ';
 
                 pos.X = pos.Right;
+                pos.Width = this.widths[c - this.charLow] * xscale;
                 if (pos.Right > bb.Right)
                     bb.Right = pos.Right;
-                pos.Width = this.widths[c - this.charLow] * xscale;
                 dis.State.SetToPicture(this.tex);
                 dis.Draw(new Quad(pos, depth, italics ? this.ItalicsXBend : 0, 0, 0, new Vector(.5, .5), col, this.charRects[c - this.charLow]));
 
