@@ -105,6 +105,21 @@ namespace Ixmeno.Graphics.Text
                 if (value != this.dis)
                 {
                     this.dis = value;
+                    if (this.qbBack != null)
+                    {
+                        this.qbBack.Dispose();
+                        this.qbBack = null;
+                    }
+                    if (this.qbFore != null)
+                    {
+                        this.qbFore.Dispose();
+                        this.qbFore = null;
+                    }
+                    if (this.qbUnder != null)
+                    {
+                        this.qbUnder.Dispose();
+                        this.qbUnder = null;
+                    }
                     this.needCalc = true;
                 }
             }
