@@ -61,11 +61,11 @@ namespace Ixmeno.Gui
             {
                 Root = deserializeGui(ser, rootNode, "");
                 positionRoot(dis);
-                // The root control is given the basic renderer after deserialization, replacing
-                // any renderer set from the constructor argument.
+                // The root control is given the supplied renderer after deserialization, or the
+                // basic renderer when none was given.
                 if (Root is Control)
                 {
-                    ((Control)Root).GuiRenderer = BasicGuiRenderer.Instance;
+                    ((Control)Root).GuiRenderer = guiRenderer ?? BasicGuiRenderer.Instance;
                 }
             }
         }
