@@ -45,9 +45,8 @@ namespace Ixmeno.Gui
             tr.YScale = scale.Y * tr.YScale;
 
             IntColor oldTarget = (IntColor)tr.Color;
-            // The text colour is multiplied by the hook's colour; with the default hook this
-            // multiplies the colour by itself.
-            tr.Color = (System.Drawing.Color)(oldTarget * getColor(oldTarget, gui));
+            // The text colour is passed through the colour hook, as picture colours are.
+            tr.Color = (System.Drawing.Color)getColor(oldTarget, gui);
 
             tr.Position = pos;
             tr.Draw(dis);
