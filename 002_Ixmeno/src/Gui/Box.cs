@@ -882,6 +882,7 @@ namespace Ixmeno.Gui
 				// SizeChanged and marks the box for another arrange on a later call instead of
 				// inside this one.
 				setNeedAutoPosition();
+				invokeChildrenArranged();
 			}
 		}
 
