@@ -279,9 +279,11 @@ namespace Ixmeno.Gui
 		/// <param name="width">The new width of the column.</param>
 		public void SetColumnWidth(int col, int width)
 		{
-			// Changing a size here does not set needArrange, and ColumnResized is not raised;
-			// children keep their old cells until something else forces an arrange.
+			// Changing a size here sets needArrange and raises ColumnResized;
+			// children move to their new cells at the next arrange.
 			colWidths[col] = width;
+			invokeColumnResized(col);
+			needArrange = true;
 		}
 
 		/// <summary>
@@ -356,8 +358,10 @@ namespace Ixmeno.Gui
 		/// <param name="height">The new height of the row.</param>
 		public void SetRowHeight(int row, int height)
 		{
-			// As with columns, this does not set needArrange or raise RowResized.
+			// As with columns, this sets needArrange and raises RowResized.
 			rowHeights[row] = height;
+			invokeRowResized(row);
+			needArrange = true;
 		}
 
 		/// <summary>
