@@ -163,7 +163,7 @@ namespace Ixmeno.Gui
         /// </summary>
         public void SetSelected(IEnumerable<TChild> guis, bool value)
         {
-            foreach (TChild gui in guis)
+            foreach (TChild gui in new List<TChild>(guis))
             {
                 this.SetSelected(gui, value);
             }
