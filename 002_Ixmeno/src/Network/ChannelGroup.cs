@@ -50,6 +50,7 @@ public class ChannelGroup : IChannel, ICollection<IChannel>, IEnumerable<IChanne
 		channel.MessageReceived -= onMessageReceived;
 		channel.MessageDequeued -= onMessageDequeued;
 		// Unsubscribing happens even if the channel is not a member.
+		messages.RemoveAll(c => Equals(c, channel));
 		return channels.Remove(channel);
 	}
 	public void Clear()
