@@ -16,16 +16,13 @@ namespace Ixmeno.Network
         public string Name
         {
             get { return this.name; }
-            // With Echo on, peers get a leave for the old name and a join for the new one. With
-            // Echo off nothing is sent, so peers keep the old name until the next join or refresh
-            // reply.
+            // Peers get a leave for the old name and a join for the new one. With Echo on, the
+            // matching local events are raised as well.
             set
             {
-                if (this.echo)
-                    this.sendPlayerLeave();
+                this.sendPlayerLeave();
                 this.name = value;
-                if (this.echo)
-                    this.sendPlayerJoin();
+                this.sendPlayerJoin();
             }
         }
         /// <summary>
@@ -108,6 +105,11 @@ namespace Ixmeno.Network
         {
             // The leave notice goes out before the channels are closed.
             this.sendPlayerLeave();
+
+            this.chat.MessageReceived -= this.onChatMessageReceived;
+            this.playerJoin.MessageReceived -= this.onPlayerJoinMessageReceived;
+            this.playerLeave.MessageReceived -= this.onPlayerLeaveMessageReceived;
+            this.refresh.MessageReceived -= this.onRefreshMessageReceived;
 
             if (this.closeChannels)
             {
