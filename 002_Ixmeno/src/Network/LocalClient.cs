@@ -150,10 +150,19 @@ namespace Ixmeno.Network
         /// </summary>
         internal void sendMessages()
         {
-            while (this.queuedOutgoingMessages.Count > 0)
+            while (true)
             {
-                QueuedLocalMessage qm = this.queuedOutgoingMessages.Dequeue();
-                this.target.queuedIncomingMessages.Enqueue(qm);
+                QueuedLocalMessage qm;
+                lock (this)
+                {
+                    if (this.queuedOutgoingMessages.Count == 0)
+                        break;
+                    qm = this.queuedOutgoingMessages.Dequeue();
+                }
+                lock (this.target)
+                {
+                    this.target.queuedIncomingMessages.Enqueue(qm);
+                }
             }
         }
         /// <summary>
@@ -162,9 +171,15 @@ namespace Ixmeno.Network
         /// </summary>
         internal void receiveMessages()
         {
-            while (this.queuedIncomingMessages.Count > 0)
+            while (true)
             {
-                QueuedLocalMessage qm = this.queuedIncomingMessages.Dequeue();
+                QueuedLocalMessage qm;
+                lock (this)
+                {
+                    if (this.queuedIncomingMessages.Count == 0)
+                        break;
+                    qm = this.queuedIncomingMessages.Dequeue();
+                }
                 if (this.ChannelIsOpen(qm.Channel))
                     this.GetChannelByID(qm.Channel).receiveMessage(qm.Data, qm.Mode);
             }
