@@ -85,7 +85,7 @@ namespace Ixmeno.Network
 		/// </summary>
 		public virtual void SendMessages()
 		{
-			foreach (LocalClient localClient in connectedClients.Values)
+			foreach (LocalClient localClient in GetLocalClients())
 			{
 				localClient.sendMessages();
 			}
@@ -100,7 +100,7 @@ namespace Ixmeno.Network
 			// and disconnects between two passes ends disconnected.
 			handlePendingConnections();
 			handlePendingDisconnections();
-			foreach (LocalClient localClient in connectedClients.Values)
+			foreach (LocalClient localClient in GetLocalClients())
 			{
 				localClient.receiveMessages();
 			}
@@ -159,7 +159,7 @@ namespace Ixmeno.Network
 		/// <remarks />
 		public virtual LocalClient ConnectTo(Messenger targetClient)
 		{
-			if (ClientIsConnected(targetClient))
+			if (ClientIsConnected(targetClient) || targetClient.ClientIsConnected(this))
 				throw new InvalidOperationException("Local client '"+targetClient.UniqueID+
 					"' is already connected.");
 
@@ -169,9 +169,11 @@ namespace Ixmeno.Network
 			LocalClient otherLocalClient=new LocalClient(targetClient, localClient);
 			// Connected clients are keyed by the peer's UniqueID, which is what
 			// ClientIsConnected(Messenger) looks up.
-			connectedClients.Add(localClient.UniqueID, localClient);
+			lock (connectedClients)
+				connectedClients.Add(localClient.UniqueID, localClient);
 			invokeClientConnected(localClient);
-			targetClient.pendingConnections.Enqueue(otherLocalClient);
+			lock (targetClient.pendingConnections)
+				targetClient.pendingConnections.Enqueue(otherLocalClient);
 			return localClient;
 		}
 
@@ -182,14 +184,19 @@ namespace Ixmeno.Network
 				throw new InvalidOperationException("Local client '"+clientID+
 					"' is not connected.");
 
-			LocalClient localClient=connectedClients[clientID];
+			LocalClient localClient;
 			// Removed before the events fire, so handlers already see the client as disconnected.
-			connectedClients.Remove(clientID);
+			lock (connectedClients)
+			{
+				localClient=connectedClients[clientID];
+				connectedClients.Remove(clientID);
+			}
 			invokeClientDisconnected(localClient, DisconnectionCause.DeliberateLocal, null);
 
 			// The peer is told by this messenger's UniqueID and drops the matching client on its
 			// next receive pass.
-			localClient.TargetClient.pendingDisconnections.Enqueue(UniqueID);
+			lock (localClient.TargetClient.pendingDisconnections)
+				localClient.TargetClient.pendingDisconnections.Enqueue(UniqueID);
 		}
 
 		/// <remarks />
@@ -209,7 +216,8 @@ namespace Ixmeno.Network
 		/// <remarks />
 		public virtual bool ClientIsConnected(int clientID)
 		{
-			return connectedClients.ContainsKey(clientID);
+			lock (connectedClients)
+				return connectedClients.ContainsKey(clientID);
 		}
 
 		/// <remarks />
@@ -228,8 +236,11 @@ namespace Ixmeno.Network
 		public LocalClient[] GetLocalClients()
 		{
 			// Snapshot copy that later connects and disconnects do not change.
-			List<LocalClient> list=new List<LocalClient>(connectedClients.Values);
-			return list.ToArray();
+			lock (connectedClients)
+			{
+				List<LocalClient> list=new List<LocalClient>(connectedClients.Values);
+				return list.ToArray();
+			}
 		}
 
 		#region IEnumerable Implementations
@@ -260,8 +271,7 @@ namespace Ixmeno.Network
 		{
 			get
 			{
-				// A live view of the dictionary; changing connections while enumerating it throws.
-				return connectedClients.Values;
+				return GetLocalClients();
 			}
 		}
 
@@ -329,19 +339,34 @@ namespace Ixmeno.Network
 
 		private void handlePendingConnections()
 		{
-			while (pendingConnections.Count>0)
+			while (true)
 			{
-				LocalClient c=pendingConnections.Dequeue();
-				connectedClients.Add(c.UniqueID, c);
+				LocalClient c;
+				lock (pendingConnections)
+				{
+					if (pendingConnections.Count==0)
+						break;
+					c=pendingConnections.Dequeue();
+				}
+				lock (connectedClients)
+				{
+					connectedClients.Add(c.UniqueID, c);
+				}
 				invokeClientConnected(c);
 			}
 		}
 
 		private void handlePendingDisconnections()
 		{
-			while (pendingDisconnections.Count>0)
+			while (true)
 			{
-				int clientID=pendingDisconnections.Dequeue();
+				int clientID;
+				lock (pendingDisconnections)
+				{
+					if (pendingDisconnections.Count==0)
+						break;
+					clientID=pendingDisconnections.Dequeue();
+				}
 				// Ids that are already gone are skipped, for example when both sides disconnected
 				// each other.
 				if (ClientIsConnected(clientID))
