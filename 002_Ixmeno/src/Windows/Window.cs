@@ -135,8 +135,9 @@ namespace Ixmeno.Windows
 		/// <summary>Closes the window.</summary>
 		void IDisposable.Dispose()
 		{
-			// Disposing only closes the window; an asynchronous handler thread is not stopped
-			// here.
+			// Disposing stops any asynchronous handler thread and then closes the window.
+			if (handlerThread != null)
+				StopAsyncEventHandler();
 			Close();
 		}
 
