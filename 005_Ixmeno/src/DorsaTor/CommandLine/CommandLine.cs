@@ -191,14 +191,14 @@ namespace DorsaTor.CommandLine
 			// Lower-cased before the duplicate check, so "/A" and "/a" count as the same switch.
 			name = name.ToLower();
 
-			// With throwOnError false, the duplicate check is skipped and Dictionary.Add still
-			// throws ArgumentException on a repeated name.
+			// With throwOnError false, the duplicate check is skipped and a repeated name
+			// replaces the earlier entry.
 			if (throwOnError && Contains(name))
 				throw new ArgumentParseException("Argument of name \"" + name + "\" already specified.");
 
 			Argument arg = new Argument(name, val);
 
-			args.Add(name, arg);
+			args[name] = arg;
 		}
 	}
 
