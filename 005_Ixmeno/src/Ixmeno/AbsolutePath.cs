@@ -100,6 +100,7 @@ namespace Ixmeno
             this.path = (string)s.TreeDeserialize(node, typeof(string));
             if (!System.IO.Path.IsPathRooted(path))
                 path = System.IO.Path.Combine(node.FileRoot.FilePath.Directory, path);
+            path = System.IO.Path.GetFullPath(path);
         }
         #endregion
 
