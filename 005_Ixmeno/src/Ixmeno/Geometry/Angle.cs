@@ -17,33 +17,33 @@ namespace Ixmeno.Geometry {
         }
         /// <summary>
         /// A "d" suffix means degrees, an "r" suffix or no suffix means radians, so "180d" becomes
-        /// π. double.Parse uses the current culture.
+        /// π. double.Parse uses the invariant culture.
         /// </summary>
         public Angle(Ixmeno.Serialization.Serializer s, System.Xml.XmlNode node, Ixmeno.Serialization.ProgressTracker progressTracker) {
             string t = node.InnerText;
             if (t.EndsWith("d")) {
-                this = Angle.FromDegrees(double.Parse(t.Substring(0, (t.Length - 1))));
+                this = Angle.FromDegrees(double.Parse(t.Substring(0, (t.Length - 1)), System.Globalization.CultureInfo.InvariantCulture));
             }
             else {
                 if (t.EndsWith("r")) {
-                    this = double.Parse(t.Substring(0, (t.Length - 1)));
+                    this = double.Parse(t.Substring(0, (t.Length - 1)), System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else {
-                    this = double.Parse(t);
+                    this = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
         }
         public Angle(Ixmeno.Serialization.Serializer s, Ixmeno.TreeData.INode node, Ixmeno.Serialization.ProgressTracker progressTracker) {
             string t = ((string)(s.TreeDeserialize(node, typeof(string))));
             if (t.EndsWith("d")) {
-                this = Angle.FromDegrees(double.Parse(t.Substring(0, (t.Length - 1))));
+                this = Angle.FromDegrees(double.Parse(t.Substring(0, (t.Length - 1)), System.Globalization.CultureInfo.InvariantCulture));
             }
             else {
                 if (t.EndsWith("r")) {
-                    this = double.Parse(t.Substring(0, (t.Length - 1)));
+                    this = double.Parse(t.Substring(0, (t.Length - 1)), System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else {
-                    this = double.Parse(t);
+                    this = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
         }
