@@ -425,7 +425,7 @@ namespace Ixmeno.Geometry.Containers.Dim2
 
                         if (contains(child1.region, area))
                             child1.FindContains(area, found, contains);
-                        else if (contains(child2.region, area))
+                        if (contains(child2.region, area))
                             child2.FindContains(area, found, contains);
 
                     }
