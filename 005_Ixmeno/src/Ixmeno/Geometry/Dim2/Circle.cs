@@ -339,7 +339,7 @@ namespace Ixmeno.Geometry.Dim2
         public IShape FindIntersection(IShape s)
         {
             // Circle, Rect, Polygon and any other shape throw NotSupportedException.
-            if (s is Vector) return (Vector)s;
+            if (s is Vector) return Contains((Vector)s) ? s : null;
             else if (s is Segment) return FindIntersection((Segment)s);
             else if (s is Ray) return FindIntersection((Ray)s);
             else if (s is Line) return FindIntersection((Line)s);
