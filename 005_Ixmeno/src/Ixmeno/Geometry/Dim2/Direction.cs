@@ -1,6 +1,7 @@
 using System;
 using Ixmeno.Serialization;
 using System.Xml;
+using System.Globalization;
 using Ixmeno.Xml;
 using Ixmeno.TreeData;
 
@@ -38,13 +39,13 @@ namespace Ixmeno.Geometry.Dim2
 		public Direction(Serializer s, XmlNode node, ProgressTracker progressTracker) {
 			string inner = node.InnerText;
 			// A trailing "d" means degrees, while "r" or no suffix means radians. Parsing uses the
-			// current culture.
+			// invariant culture.
 			if(inner.EndsWith("d"))
-				this = Direction.FromDegrees(double.Parse(inner.Substring(0, inner.Length-1)));
+				this = Direction.FromDegrees(double.Parse(inner.Substring(0, inner.Length-1), CultureInfo.InvariantCulture));
 			else if(inner.EndsWith("r"))
-				this = (Direction)double.Parse(inner.Substring(0, inner.Length-1));
+				this = (Direction)double.Parse(inner.Substring(0, inner.Length-1), CultureInfo.InvariantCulture);
 			else
-				this = (Direction)double.Parse(inner);
+				this = (Direction)double.Parse(inner, CultureInfo.InvariantCulture);
 		}
 		
 		/// <summary>
@@ -53,11 +54,11 @@ namespace Ixmeno.Geometry.Dim2
 		public Direction(Serializer s, INode node, ProgressTracker progressTracker) {
 			string inner = (string)s.TreeDeserialize(node, typeof(string));
 			if(inner.EndsWith("d"))
-				this = FromDegrees(double.Parse(inner.Substring(0, inner.Length-1)));
+				this = FromDegrees(double.Parse(inner.Substring(0, inner.Length-1), CultureInfo.InvariantCulture));
 			else if(inner.EndsWith("r"))
-				this = (Direction)double.Parse(inner.Substring(0, inner.Length-1));
+				this = (Direction)double.Parse(inner.Substring(0, inner.Length-1), CultureInfo.InvariantCulture);
 			else
-				this = (Direction)double.Parse(inner);
+				this = (Direction)double.Parse(inner, CultureInfo.InvariantCulture);
 		}
 
 		public Direction(Serializer s, SerialReader stream, ProgressTracker progressTracker) {
@@ -106,6 +107,8 @@ namespace Ixmeno.Geometry.Dim2
 		public Direction RotateToward(Direction d, Angle amount) {
 			// The result is bounded again by the implicit conversion, so crossing -pi/pi wraps
 			// around.
+			if((double)DistanceTo(d) <= (double)amount)
+				return d;
 			if(direction >= d.direction) {
 				// take the shorter path
 				if(direction - d.direction > Math.PI)
