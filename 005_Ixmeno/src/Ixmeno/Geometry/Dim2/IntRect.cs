@@ -14,7 +14,7 @@ namespace Ixmeno.Geometry.Dim2
 		/// <summary>A common instance of an empty rectangle.</summary>
 		public static readonly IntRect Empty = new IntRect( 0, 0, 0, 0 );
 		/// <summary>A common instance of the rect representing the whole cartesian coordinate field.</summary>
-		public static readonly IntRect Full = new IntRect( 0, 0, int.MaxValue, int.MinValue );
+		public static readonly IntRect Full = new IntRect( 0, 0, int.MaxValue, int.MaxValue );
 
 		/// <summary>The X position of the rectangle.</summary>
 		[Serial] public int X;
