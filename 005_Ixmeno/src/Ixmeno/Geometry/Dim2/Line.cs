@@ -74,7 +74,7 @@ namespace Ixmeno.Geometry.Dim2
         }
 
         /// <summary>
-        /// Gets the a value of the line in the equation Ax + By = C.
+        /// Gets the a value of the line in the equation Ax + By + C = 0.
         /// </summary>
         public double ImplA
         {
@@ -86,19 +86,19 @@ namespace Ixmeno.Geometry.Dim2
         }
 
         /// <summary>
-        /// Gets the b value of the line in the equation Ax + By = C.
+        /// Gets the b value of the line in the equation Ax + By + C = 0.
         /// </summary>
         public double ImplB
         {
             [Pure]
             get
             {
-                return Point1.X - Point2.X;
+                return Point2.X - Point1.X;
             }
         }
 
         /// <summary>
-        /// Gets the c value of the line in the equation Ax + By = C.
+        /// Gets the c value of the line in the equation Ax + By + C = 0.
         /// </summary>
         public double ImplC
         {
@@ -135,6 +135,12 @@ namespace Ixmeno.Geometry.Dim2
             if (ReferenceEquals(this, line))
             {
                 return true;
+            }
+
+            if (IsVertical || line.IsVertical)
+            {
+                // Vertical lines have no finite slope or intercept, so they are compared by x.
+                return IsVertical && line.IsVertical && Point1.X == line.Point1.X;
             }
 
             // Equality compares the derived slope and intercept, not the stored points, so two
@@ -195,6 +201,11 @@ namespace Ixmeno.Geometry.Dim2
         {
             // Hashes the same two values Equals compares. If Equals changes, this must change with
             // it so that equal lines keep hashing alike.
+            if (IsVertical)
+            {
+                return Point1.X.GetHashCode();
+            }
+
             return ExplB.GetHashCode() ^ ExplM.GetHashCode();
         }
 
@@ -384,7 +395,7 @@ namespace Ixmeno.Geometry.Dim2
 
             if (d == 0)
             {
-                return false;
+                return Contains(segment.Point1);
             }
 
             // ua is the position of the crossing along the segment: 0 at Point1 and 1 at Point2.
@@ -423,7 +434,7 @@ namespace Ixmeno.Geometry.Dim2
 
             if (d == 0)
             {
-                return false;
+                return Contains(ray.Point1);
             }
 
             double n_a = (x4 - x3) * (y1 - y3) - (y4 - y3) * (x1 - x3);
@@ -459,7 +470,7 @@ namespace Ixmeno.Geometry.Dim2
 
             // Two infinite lines that are not parallel always meet, so neither the sign nor the
             // size of d matters, only whether it is zero.
-            return d != 0;
+            return d != 0 || Contains(line.Point1);
         }
 
         /// <summary>
