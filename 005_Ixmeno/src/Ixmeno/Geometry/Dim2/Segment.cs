@@ -306,13 +306,14 @@ namespace Ixmeno.Geometry.Dim2
 
             // Make sure the lines are NOT parallel with the demonominator (if the denominator is 0, then they are parallel)
             if (denominator == 0)
-                return false;
+                return ((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC)) == 0 && ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC)) == 0 &&
+                       (InBox(pA, pC, pD) || InBox(pB, pC, pD) || InBox(pC, pA, pB));
 
             // Calculate the numerator of the two line equations
             double ua = ((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC));
             // Both numerators share the denominator, which is zero for parallel and collinear
             // lines alike. A zero-length segment on either side also gives zero, so all these
-            // cases have already returned false above.
+            // cases have already been handled above.
             double ub = ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC));
 
             // Find the parameters for the intersecting point
@@ -430,7 +431,14 @@ namespace Ixmeno.Geometry.Dim2
 
             // Make sure the lines are NOT parallel with the demonominator (if the denominator is 0, then they are parallel)
             if (denominator == 0)
+            {
+                if (((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC)) != 0 || ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC)) != 0)
+                    return null;
+                if (InBox(pA, pC, pD)) return pA;
+                if (InBox(pB, pC, pD)) return pB;
+                if (InBox(pC, pA, pB)) return pC;
                 return null;
+            }
 
             // Calculate the numerator of the two line equations
             double ua = ((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC));
@@ -446,9 +454,16 @@ namespace Ixmeno.Geometry.Dim2
             // Return null if the lines only interesect out of the bounds of the segmentA
             if (a >= 0 && a <= 1 && b >= 0 && b <= 1)
                 return pA + a * (pB - pA);
-            // Parallel, collinear and non-crossing cases all end with null; this overload only
-            // ever returns a single point.
+            // Parallel and non-crossing cases end with null; this overload only ever returns a
+            // single point, even for overlapping collinear segments.
             return null;
+        }
+
+        // True if p lies within the axis-aligned box spanned by q1 and q2.
+        private static bool InBox(Vector p, Vector q1, Vector q2)
+        {
+            return p.X >= Math.Min(q1.X, q2.X) && p.X <= Math.Max(q1.X, q2.X) &&
+                   p.Y >= Math.Min(q1.Y, q2.Y) && p.Y <= Math.Max(q1.Y, q2.Y);
         }
 
         /// <summary>
