@@ -603,7 +603,7 @@ namespace Ixmeno.Geometry.Dim3
 
         public static Vector operator /(double f, Vector v)
         {
-            return new Vector(v.X / f, v.Y / f, v.Z / f);
+            return new Vector(f / v.X, f / v.Y, f / v.Z);
         }
 
         /// <summary>
