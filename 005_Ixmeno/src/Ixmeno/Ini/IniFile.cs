@@ -116,6 +116,14 @@ namespace Ixmeno.Ini
 		/// </summary>
 		public void RemoveSection(Section sec) {
 			sections.Remove(sec);
+			int index = lines.IndexOf(sec);
+			if(index >= 0) {
+				lines.RemoveAt(index);
+				while(index < lines.Count && !(lines[index] is Section)) {
+					if(lines[index] is Key) lines.RemoveAt(index);
+					else index++;
+				}
+			}
 			invokeSectionRemoved(sec);
 		}
 
