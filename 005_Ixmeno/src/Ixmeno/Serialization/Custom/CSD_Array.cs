@@ -110,6 +110,10 @@ namespace Ixmeno.Serialization.Custom {
                 dimensions[i] = -1;
 
             getArrayRankSizes(node, 0, numRanks, dimensions);
+            // Ranks below an empty outer rank are never visited, so they are empty too.
+            for(int i = 0; i < numRanks; i++)
+                if(dimensions[i] == -1)
+                    dimensions[i] = 0;
 
             int[] indices = new int[numRanks];
             for(int i = 0; i < numRanks; i++)
@@ -138,6 +142,10 @@ namespace Ixmeno.Serialization.Custom {
                 dimensions[i] = -1;
 
             getArrayRankSizes(l, 0, numRanks, dimensions);
+            // Ranks below an empty outer rank are never visited, so they are empty too.
+            for(int i = 0; i < numRanks; i++)
+                if(dimensions[i] == -1)
+                    dimensions[i] = 0;
 
             int[] indices = new int[numRanks];
             for(int i = 0; i < numRanks; i++)
