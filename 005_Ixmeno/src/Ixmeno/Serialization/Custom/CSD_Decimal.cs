@@ -29,13 +29,13 @@ namespace Ixmeno.Serialization.Custom {
         }
 
         public void Serialize(Serializer s, XmlNode node, object obj, ProgressTracker progressTracker) {
-            // Written with the current culture but read with the invariant culture, so the text
-            // round-trips only where the culture uses '.' as decimal separator.
-            node.InnerXml = ((decimal)obj).ToString();
+            // Written and read with the invariant culture, so the text round-trips under any
+            // current culture.
+            node.InnerXml = ((decimal)obj).ToString(CultureInfo.InvariantCulture);
         }
 
         public void Serialize(Serializer s, INode node, object obj, ProgressTracker progressTracker) {
-            Field.Replace(node, ((decimal)obj).ToString());
+            Field.Replace(node, ((decimal)obj).ToString(CultureInfo.InvariantCulture));
         }
 
         #endregion
