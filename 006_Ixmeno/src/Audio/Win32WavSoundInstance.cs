@@ -148,8 +148,11 @@ namespace Ixmeno.Audio
 					loop = value;
 					// Stopping and replaying is needed because the looping flag only takes effect
 					// on Play.
-					buf.Stop();
-					buf.Play(0, loop ? BufferPlayFlags.Looping : BufferPlayFlags.Default);
+					if(!IsStopped && !paused)
+					{
+						buf.Stop();
+						buf.Play(0, loop ? BufferPlayFlags.Looping : BufferPlayFlags.Default);
+					}
 				}
 			}
 		}
@@ -174,7 +177,7 @@ namespace Ixmeno.Audio
 						{
 							// Maps a linear 0..1 volume to hundredths of a decibel: 1 gives 0, 0.1
 							// gives -2000, and values at or below 0.0001 clamp to -8000.
-							buf.Volume = (int)(2000.0 * Math.Log10(Math.Max(value, 0.0001)));
+							buf.Volume = Math.Min(0, (int)(2000.0 * Math.Log10(Math.Max(value, 0.0001))));
 						}
 					}
 				}
