@@ -141,7 +141,7 @@ namespace Ixmeno.Graphics
             // Prepare window
 
             this.window = window;
-            window.Windowed = windowed;
+            window.Windowed = this.windowed;
 
             windowLoc = window.Location;
             windowSize = window.Size;
@@ -234,7 +234,8 @@ namespace Ixmeno.Graphics
 
         public override void Dispose()
         {
-            dev.Dispose();
+            if (dev != null)
+                dev.Dispose();
 
             GC.SuppressFinalize(this);
         }
@@ -1139,7 +1140,7 @@ namespace Ixmeno.Graphics
         {
             // With scissor support, or with no clipper, the projection is used as given. Otherwise
             // clipping is emulated by folding a translate and a scale into the projection.
-            if (supportsScissors || curClipper == IntRect.Empty)
+            if (supportsScissors || curClipper == null || curClipper == IntRect.Empty)
             {
                 dev.Transform.Projection = hgmToDxm(projectionTransform);
             }
@@ -1461,6 +1462,10 @@ namespace Ixmeno.Graphics
                 indexBuffer.Dispose();
             }
 
+            // The cached default surfaces hold references that would make Device.Reset fail.
+            normalRenderTarget.Dispose();
+            normalDepthTarget.Dispose();
+
             // This runs again because the pending settings copied in by BeginFrame may pick a
             // different mode. It also refreshes supportsStencil, which createPresentParameters
             // reads next.
@@ -1671,7 +1676,7 @@ namespace Ixmeno.Graphics
                     supportsStencil = true;
                 }
 
-                if (!Microsoft.DirectX.Direct3D.Manager.CheckDepthStencilMatch(adapter, DeviceType.Hardware, desktopFormat, desktopFormat, DepthFormat.D24S8))
+                if (supportsStencil && !Microsoft.DirectX.Direct3D.Manager.CheckDepthStencilMatch(adapter, DeviceType.Hardware, desktopFormat, desktopFormat, DepthFormat.D24S8))
                 {
                     throw new ArgumentException("Depth format \"D24S8\" does not match the desktop format.");
                 }
