@@ -60,7 +60,7 @@ namespace Ixmeno.Graphics
 
 			//release event handlers
 			dev.DeviceLost -= beforeResetHandler;
-			dev.DeviceLost -= afterResetHandler;
+			dev.DeviceReset -= afterResetHandler;
 			dev.Disposing -= disposingHandler;
 		}
 
@@ -149,11 +149,11 @@ namespace Ixmeno.Graphics
 			/*
 				Setup event handlers.
 			*/
-			dev.DeviceLost += (EventHandler)new WeakEventHandler(new EventHandler(onBeforeReset));
+			dev.DeviceLost += beforeResetHandler = (EventHandler)new WeakEventHandler(new EventHandler(onBeforeReset));
 			// Weak wrappers let the device events fire without keeping this target alive, so the
 			// finalizer can still run.
-			dev.DeviceReset += (EventHandler)new WeakEventHandler(new EventHandler(onAfterReset));
-			dev.Disposing += (EventHandler)new WeakEventHandler(new EventHandler(onDisposing));
+			dev.DeviceReset += afterResetHandler = (EventHandler)new WeakEventHandler(new EventHandler(onAfterReset));
+			dev.Disposing += disposingHandler = (EventHandler)new WeakEventHandler(new EventHandler(onDisposing));
 
 
 			/*
