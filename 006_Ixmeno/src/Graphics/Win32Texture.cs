@@ -124,7 +124,7 @@ namespace Ixmeno.Graphics
 
 		public override void Dispose()
 		{
-			texture.Dispose();
+			if(texture != null) texture.Dispose();
 
 			GC.SuppressFinalize(this);
 		}
