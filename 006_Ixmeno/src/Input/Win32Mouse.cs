@@ -39,9 +39,10 @@ namespace Ixmeno.Input
 		Point         sloc;   // mouse (screen) coords
 		bool          hidden;
 		/// <summary>
-		/// Clip rectangle to restore on Untrap, captured before each Trap changes it.
+		/// Clip rectangle to restore on Untrap, captured before the first Trap changes it.
 		/// </summary>
 		IntRect       untrapArea;
+		bool          trapped;
 
 		#region Constructors
 		/// <summary>
@@ -122,7 +123,7 @@ namespace Ixmeno.Input
 		public override bool ButtonIsDown (MouseButton b)
 		{
 			// Throws NotImplementedException for any button other than Left, Right or Middle.
-			if ((ms.GetMouseButtons()[buttonsToIndex(b)] & BUTTON_DOWN) != 0) {
+			if (ms.GetMouseButtons() != null && (ms.GetMouseButtons()[buttonsToIndex(b)] & BUTTON_DOWN) != 0) {
 				return true;
 			}
 			return false;
@@ -168,9 +169,12 @@ namespace Ixmeno.Input
 		/// </summary>
 		public override void Trap (IntRect area)
 		{
-			// The current clip is saved on every Trap, so a second Trap without an Untrap between
-			// them makes Untrap restore the first trap's area.
-			untrapArea = (IntRect)Cursor.Clip;
+			// The current clip is saved only on the first Trap since the last Untrap, so Untrap
+			// restores the area that was in effect before trapping.
+			if (!trapped) {
+				untrapArea = (IntRect)Cursor.Clip;
+				trapped = true;
+			}
 
 			// The area is given in client coordinates and converted to screen coordinates, which
 			// Cursor.Clip expects.
@@ -183,6 +187,7 @@ namespace Ixmeno.Input
 		public override void Untrap ()
 		{
 			Cursor.Clip = (Rectangle)untrapArea;
+			trapped = false;
 		}
 		#endregion
 		#region Properties (implementing Mouse)
