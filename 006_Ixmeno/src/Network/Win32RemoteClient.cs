@@ -467,8 +467,9 @@ namespace Ixmeno.Network
 					wrc.processMessage(data, TransmitMode.Ordered);
 				}
 
-				// Delivered entries stay in receivedOrderedMessages; only the next expected ID
-				// moves forward.
+				// Delivered entries are removed from receivedOrderedMessages, and the next expected
+				// ID moves forward.
+				receivedOrderedMessages[channelID].Remove(messageID);
 				advanceNextReadyOrderedMessage(channelID);
 			}
 		}
