@@ -220,7 +220,7 @@ namespace Ixmeno.Audio
 								// Linear gain is turned into hundredths of a decibel, floored at
 								// 0.0001, which gives -8000. For example, 1.0 gives 0 and 0.5
 								// gives -602.
-								fgm.Volume = (int)(2000.0*Math.Log10(Math.Max(volume, 0.0001)));
+								fgm.Volume = Math.Min(0, (int)(2000.0*Math.Log10(Math.Max(volume, 0.0001))));
 							} else {
 								// -10000 is the quietest setting the graph accepts, used as mute
 								// while the window is unfocused.
@@ -243,9 +243,9 @@ namespace Ixmeno.Audio
 					speed = value;
 
 					lock (syncRoot) {
-						// Unlike Volume, this has no stopped check, so it throws
-						// NullReferenceException on a stopped instance.
-						fgm.Rate = value;
+						if (!IsStopped) {
+							fgm.Rate = value;
+						}
 					}
 				}
 			}
@@ -320,7 +320,7 @@ namespace Ixmeno.Audio
 		{
 			windowHasFocus = true;
 			if (fgm != null) {
-				fgm.Volume = (int)(2000.0*Math.Log10(Math.Max(volume, 0.0001)));
+				fgm.Volume = Math.Min(0, (int)(2000.0*Math.Log10(Math.Max(volume, 0.0001))));
 			}
 		}
 	}
