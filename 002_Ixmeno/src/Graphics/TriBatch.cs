@@ -320,7 +320,7 @@ namespace Ixmeno.Graphics
 			// Nothing is drawn when the batch is empty, whatever range was asked for.
 			if (numTris == 0)
 				return;
-			dis.Draw(tris, firstIndex, lastIndex);
+			dis.Draw(tris, firstIndex, lastIndex - firstIndex + 1);
 		}
 
 		#region CopyTo and ToArray
