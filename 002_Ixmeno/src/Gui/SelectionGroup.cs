@@ -145,7 +145,7 @@ namespace Ixmeno.Gui
 		{
 			// Each object is handled on its own, so every change raises its own notices and a
 			// refusal by the limits is ignored.
-			foreach (T obj in objs)
+			foreach (T obj in new List<T>(objs))
 				SetSelected(obj, value);
 		}
 
