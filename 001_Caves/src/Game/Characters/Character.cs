@@ -691,6 +691,7 @@ namespace Caves.Game.Characters
 			{
 				AutoCloner.CopyMembers(this, clone);
 				clone.Translate(blockBody.State.Position.Linear);
+				clone.LinearVelocity=LinearVelocity;
 			}
 
 			return clone;
