@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Caves.Game;
 using Caves.Game.Pins;
 using Caves.Game.Polyjects;
+using Caves.Game.Textures;
 using Ixmeno.Geometry.Dim2;
 using Ixmeno.Gui;
 using Xunit;
@@ -310,6 +311,11 @@ namespace Caves.Tests
 				Assert.Equal(100, pj.Scale);
 				h.Key(K.ControlKey, K.Z);
 				Assert.Equal(1, pj.Scale);
+				// A texture set after the polyject was made stays when the scale changes.
+				pj.SetTexture(new TextureInfoKey("discoInferno.png", TextureSource.Common, 10));
+				((InputButton)scale[3]).Text = "2";
+				Assert.Equal(2, pj.Scale);
+				Assert.Equal("discoInferno.png", pj.TextureInfoKey.Texture.Name);
 
 				// Level > Properties: gravity and colours; a closed group is saved to Settings.txt.
  				h.Key(K.ControlKey, K.P);

@@ -57,6 +57,18 @@ namespace CoreTests
 		}
 
 		[Fact]
+		public void CollinearSegmentsAndLinesMeet()
+		{
+			Segment s = new Segment(new Vector(0, 0), new Vector(2, 0));
+			Assert.True(s.IntersectsWith(new Segment(new Vector(1, 0), new Vector(3, 0))));
+			Assert.False(s.IntersectsWith(new Segment(new Vector(3, 0), new Vector(4, 0))));
+			Ixmeno.Geometry.Dim2.Line l = new Ixmeno.Geometry.Dim2.Line(new Vector(0, 1), new Vector(1, 2));
+			Assert.Equal(1, l.ExplM, 9);
+			Assert.Equal(3, l.SolveY(2), 9);
+			Assert.True(l.IntersectsWith(l));
+		}
+
+		[Fact]
 		public void VcrUndoesAndRedoesRecordedValues()
 		{
 			Vcr vcr = new Vcr(10);
@@ -80,6 +92,8 @@ namespace CoreTests
 			IniFile ini = new IniFile();
 			ini.WriteInt("Video", "Width", 800);
 			ini.WriteBool("Video", "Full", true);
+			ini.WriteInt("Audio", "Volume", 5);
+			ini.RemoveSection("Audio");
 			ini.SaveAs(path);
 			IniFile back = new IniFile(path);
 			Assert.Equal(800, back.ReadInt("Video", "Width"));
@@ -110,6 +124,7 @@ namespace CoreTests
 			Assert.Equal("5", args.GetValue("framesleep"));
 			Assert.False(args.GetArgument("quiet").HasValue);
 			Assert.Throws<ArgumentParseException>(() => new ArgumentList(new[] { "framesleep" }));
+			Assert.Equal("2", new ArgumentList(new[] { "/a:1", "/A:2" }, false).GetValue("a"));
 		}
 	}
 }

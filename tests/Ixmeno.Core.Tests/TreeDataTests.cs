@@ -1,6 +1,9 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using Ixmeno.Geometry;
+using Ixmeno.Geometry.Dim2;
 using Ixmeno.Parsing;
 using Ixmeno.Serialization;
 using Ixmeno.TreeData;
@@ -60,6 +63,7 @@ namespace CoreTests
 			o.Mode = Mode.Alpha;
 			file.Write("Obj", o);
 			file.Write("New", o);
+			file.Write("Empty", new int[0, 3]);
 			string text = write(file);
 			Assert.StartsWith("// settings\nCount = 3; /* c **/ P = a /b;\n", text);
 			Assert.Contains("} // point\n", text);
@@ -70,6 +74,27 @@ namespace CoreTests
 			Assert.Equal(new[] { "x;y", "z", "w" }, back.Tags);
 			Assert.Equal(Mode.Alpha, back.Mode);
 			Assert.Equal(new Size(1024, 768), back.Size);
+			Assert.Empty(again.Read<int[,]>("Empty"));
+		}
+
+		[Fact]
+		public void NumbersReadBackTheSameUnderACommaCulture()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				TreeFile file = parse("A = 1.5;\nD = 0.5r;\n");
+				file.Write("M", 1.5m);
+				TreeFile back = parse(write(file));
+				Assert.Equal(1.5, back.Read<Angle>("A"), 9);
+				Assert.Equal(0.5, back.Read<Direction>("D"), 9);
+				Assert.Equal(1.5m, back.Read<decimal>("M"));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

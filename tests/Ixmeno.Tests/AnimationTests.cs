@@ -19,6 +19,8 @@ namespace Ixmeno.Tests
 			// At time 50 the x scale is halfway, 2; the translation follows the scaling.
 			V3 v = list.Compute(50).TransformVector(new V3(1, 1, 1));
 			Assert.Equal(new[] { 2.0, 1, 5 }, new[] { v.X, v.Y, v.Z }, new Close());
+			// A time before the start loops back as well.
+			Assert.Equal(list.Compute(50), list.Compute(-50));
 		}
 
 		[Fact]

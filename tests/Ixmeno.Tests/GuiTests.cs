@@ -225,6 +225,9 @@ namespace Ixmeno.Tests
 			Assert.Equal(new SelectableButton[] { b }, list.SelectedChildren);
 			Assert.Equal("B", dropper.Text);
 			Assert.False(list.Visible);
+			list.MinSelected = 0;
+			list.SetSelected(list.SelectedChildren, false);
+			Assert.Empty(list.SelectedChildren);
 		}
 	}
 }

@@ -13,10 +13,14 @@ namespace Ixmeno.Tests
 	class QuadDisplay : TestDisplay
 	{
 		public List<Quad> Drawn = new List<Quad>();
+		public List<TextureMode> Modes = new List<TextureMode>();
 		public override void Draw(QuadBuffer quads, int start, int count)
 		{
 			for (int i = start; i < start + count; i++)
+			{
 				Drawn.Add(quads.Read(i));
+				Modes.Add(State.TextureMode);
+			}
 		}
 	}
 
@@ -28,18 +32,24 @@ namespace Ixmeno.Tests
 			return new TileTypeArray<TileType>(new[] {
 				new TileType(new Picture(grass, TextureMode.Point, Color.White, Vector.Empty, new Rect(0, 0, 8, 8))),
 				new TileType(new Picture(grass, TextureMode.Point, Color.White, Vector.Empty, new Rect(8, 0, 8, 8))),
-				new TileType(new Picture(rock, TextureMode.Point, Color.White, Vector.Empty, new Rect(4, 0, 4, 8))) });
+				new TileType(new Picture(rock, TextureMode.Point, Color.White, Vector.Empty, new Rect(4, 0, 4, 8))),
+				new TileType(new Picture(grass, TextureMode.Smooth, Color.White, Vector.Empty, new Rect(12, 0, 4, 8))) });
 		}
 
-		/// <summary>Draws the map and gives the source x of the quad drawn at each tile position.</summary>
-		static Dictionary<Rect, float> Drawn(TileMap<int, TileType> map)
+		/// <summary>Draws the map and gives the source x of the quad drawn at each tile position, and into modes its texture mode.</summary>
+		static Dictionary<Rect, float> Drawn(TileMap<int, TileType> map, Dictionary<Rect, TextureMode> modes = null)
 		{
 			QuadDisplay dis = new QuadDisplay { ScreenSize = new Size(32, 32) };
 			dis.State.ProjectionTransform = Matrix.ProjectionOrthogonal(32, 32, 1);
 			map.Draw(dis);
 			Dictionary<Rect, float> ret = new Dictionary<Rect, float>();
-			foreach (Quad q in dis.Drawn)
+			for (int i = 0; i < dis.Drawn.Count; i++)
+			{
+				Quad q = dis.Drawn[i];
 				ret.Add(new Rect(q.V1.Pos.X, q.V1.Pos.Y, 8, 8), q.V1.Tex.X);
+				if (modes != null)
+					modes.Add(new Rect(q.V1.Pos.X, q.V1.Pos.Y, 8, 8), dis.Modes[i]);
+			}
 			return ret;
 		}
 
@@ -61,6 +71,23 @@ namespace Ixmeno.Tests
 			foreach (Tile<int, TileType> t in map)
 				Assert.Equal(t.Type.Picture.Source.X, drawn[t.Position]);
 			Assert.Equal(new[] { map[3, 0] }.Select(t => t.Position), map.FindIntersectsWith(new Rect(26, 2, 1, 1)).Select(t => t.Position));
+		}
+
+		[Fact]
+		public void TileOfTheSameTextureInAnotherModeDrawsInThatMode()
+		{
+			TileMap<int, TileType> map = new TileMap<int, TileType>(new QuadDisplay(), Set(), 4, 4, new Vector(8, 8), new Vector(16, 16), 0);
+			map.SetTile(0, 0, 3);
+			map.SetTile(1, 0, 3);
+			map.SetTile(0, 0, 1);
+			Dictionary<Rect, TextureMode> modes = new Dictionary<Rect, TextureMode>();
+			Dictionary<Rect, float> drawn = Drawn(map, modes);
+			Assert.Equal(16, drawn.Count);
+			foreach (Tile<int, TileType> t in map)
+			{
+				Assert.Equal(t.Type.Picture.Source.X, drawn[t.Position]);
+				Assert.Equal(t.Type.Picture.TextureMode, modes[t.Position]);
+			}
 		}
 
 		[Fact]

@@ -65,6 +65,16 @@ namespace Ixmeno.Tests
 		}
 
 		[Fact]
+		public void ConnectingBackBeforeThePeerReceivedIsRefused()
+		{
+			Messenger a = new Messenger(), b = new Messenger();
+			a.ConnectTo(b);
+			Assert.Throws<InvalidOperationException>(() => b.ConnectTo(a));
+			Pump(a, b);
+			Assert.Single(b.GetLocalClients());
+		}
+
+		[Fact]
 		public void DisconnectReachesThePeer()
 		{
 			Messenger a, b;

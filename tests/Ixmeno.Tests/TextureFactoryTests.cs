@@ -32,5 +32,15 @@ namespace Ixmeno.Tests
 			Assert.Equal(2, dis.FileLoads);
 			Assert.Null(s.TreeDeserialize<IPicture>(tree, "None").Texture);
 		}
+
+		[Fact]
+		public void NoTextureReadsBackFromBinary()
+		{
+			TextureFactory factory = new TextureFactory(new TestDisplay());
+			MemoryStream data = new MemoryStream();
+			factory.Serialize(Serializer.Default, new BinarySerialWriter(new BinaryWriter(data)), null, null);
+			data.Position = 0;
+			Assert.Null(factory.Deserialize(Serializer.Default, new BinarySerialReader(new BinaryReader(data)), typeof(Texture), null));
+		}
 	}
 }

@@ -41,7 +41,7 @@ namespace Ixmeno.Tests
 		{
 			UnitManager<Crate> m = new UnitManager<Crate>(new Rect(0, 0, 100, 100), new Vector(10, 10));
 			Crate a = new Crate(5, 0), c = new Crate(30, 0);
-			a.OnUpdate = () => { m.Remove(a); m.Add(c); Assert.Equal(new[] { c }, m.ToArray()); };
+			a.OnUpdate = () => { Assert.True(m.Remove(a)); Assert.False(m.Remove(a)); m.Add(c); Assert.Equal(new[] { c }, m.ToArray()); };
 			m.Add(a);
 			m.Update();
 			Assert.Equal(new[] { c }, m.ToArray());

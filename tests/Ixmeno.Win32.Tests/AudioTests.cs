@@ -71,6 +71,7 @@ namespace Ixmeno.Win32.Tests
 			SoundInstance once = squawker.Play(s), loop = squawker.Play(s, 1, 1, true);
 			once.Pause();
 			int at = once.Position;
+			once.Loop = true;
 			Thread.Sleep(400);
 			Assert.Equal(at, once.Position);
 			once.Resume();
@@ -78,6 +79,7 @@ namespace Ixmeno.Win32.Tests
 			Assert.False(loop.IsStopped);
 			once.Stop();
 			Assert.True(once.IsStopped);
+			once.Loop = false;
 			Assert.InRange(loop.Position, 0, 299);
 			loop.Stop();
 			Assert.True(loop.IsStopped);

@@ -54,6 +54,10 @@ namespace Ixmeno.Win32.Tests
 				IntColor c = tex.Read(2, 1);
 				Assert.Equal(new byte[] { 255, 10, 20, 30 }, new[] { c.A, c.R, c.G, c.B });
 				Assert.Equal(0, tex.Read(0, 0).A); // the colour key is transparent
+				// A missing file throws, and the half-built texture's finalizer keeps the process alive.
+				Assert.ThrowsAny<Exception>(() => display.CreateTexture(png + ".missing.png"));
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
 
 				window.HandleEvents();
 				Send(window.Form, 0x100, Keys.A);
