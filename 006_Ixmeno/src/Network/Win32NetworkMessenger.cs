@@ -125,7 +125,8 @@ namespace Ixmeno.Network
 		}
 		public override IPEndPoint[] GetPendingConnections()
 		{
-			return new List<IPEndPoint>(requests.Keys).ToArray();
+			lock (this)
+				return new List<IPEndPoint>(requests.Keys).ToArray();
 		}
 		protected override void disconnectClient(int clientID, byte[] message, int priority, DisconnectionCause cause)
 		{
@@ -143,11 +144,12 @@ namespace Ixmeno.Network
 		#region Lookups
 		public override IEnumerable<RemoteClient> RemoteClients
 		{
-			get { return remoteClients.Values; }
+			get { return GetRemoteClients(); }
 		}
 		public override RemoteClient[] GetRemoteClients()
 		{
-			return new List<RemoteClient>(RemoteClients).ToArray();
+			lock (this)
+				return new List<RemoteClient>(remoteClients.Values).ToArray();
 		}
 		public override Broadcaster Broadcaster
 		{
