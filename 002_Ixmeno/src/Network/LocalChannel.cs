@@ -32,9 +32,13 @@ namespace Ixmeno.Network
         /// </summary>
         public override byte[] ReceiveMessage()
         {
-            if (messages.Count == 0)
-                throw new InvalidOperationException("There are no queued messages to receive.");
-            byte[] result = messages.Dequeue();
+            byte[] result;
+            lock (messages)
+            {
+                if (messages.Count == 0)
+                    throw new InvalidOperationException("There are no queued messages to receive.");
+                result = messages.Dequeue();
+            }
             invokeMessageDequeued();
             return result;
         }
@@ -58,7 +62,8 @@ namespace Ixmeno.Network
                 // of the queue.
                 invokeMessageReceived(data, ref queueMessage);
                 if (queueMessage)
-                    messages.Enqueue(data);
+                    lock (messages)
+                        messages.Enqueue(data);
             }
         }
         protected override void sendMessage(byte[] message)
