@@ -29,6 +29,9 @@ namespace Ixmeno.Audio
 
 		public virtual void Dispose()
 		{
+			// Disposing stops any asynchronous handler thread.
+			if (this.handlerThread != null)
+				this.StopAsyncMessageHandling();
 		}
 
 		/// <summary>

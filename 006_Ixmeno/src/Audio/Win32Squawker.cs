@@ -78,6 +78,7 @@ namespace Ixmeno.Audio
 			checkerThread = null;
 
 			dev.Dispose();
+			base.Dispose();
 
 			GC.SuppressFinalize(this);
 		}
