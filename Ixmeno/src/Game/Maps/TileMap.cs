@@ -747,8 +747,8 @@ namespace Ixmeno.Game.Maps
 			QuadBatch batch = this.batches[key];
 			dis.State.Texture = tex;
 			dis.State.TextureMode = tMode;
-			// The third argument is high - low + 1, a count, though TriBatch.Draw takes a last
-			// index there; for low 3 and high 5 it passes 3.
+			// The third argument is high - low + 1, the count that QuadBatch.Draw takes; for low 3
+			// and high 5 it passes 3.
 			batch.Draw(dis, low, high - low + 1);
 		}
 
