@@ -634,11 +634,11 @@ namespace Caves
 									// taken as relative to the texture's corner rather than its
 									// center.
 									Vert v1 = new Vert (
-										((Vector)(seg.Point1)) + texQuad.Point1,
+										seg.Point1 + texQuad.Point1,
 										System.Drawing.Color.Magenta,
 										Vector.Empty);
 									Vert v2 = new Vert (
-										((Vector)(seg.Point2)) + texQuad.Point1,
+										seg.Point2 + texQuad.Point1,
 										System.Drawing.Color.Magenta,
 										Vector.Empty);
 

@@ -17,7 +17,7 @@ namespace Caves.Game.Backgrounds
         /// One submanager per parallax level, 0 through 6; a Background's ParallaxLevel must stay
         /// in that range or the indexing throws.
         /// </summary>
-        BackgroundSubmanager[] managers = new BackgroundSubmanager[7];
+        BackgroundSubmanager[] managers = new BackgroundSubmanager[Background.MaxParallaxLevel + 1];
 
         public BackgroundManager(Game game)
         {

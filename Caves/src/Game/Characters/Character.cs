@@ -243,7 +243,7 @@ namespace Caves.Game.Characters
 				// Frames are turned into seconds at 50 per second before being compared with
 				// JumpTime. For example, with JumpTime 0.5, holding jump keeps gravity off for
 				// frames 0 to 24 after the start frame, and gravity returns on frame 25.
-				if(jumpContinue && (game.Frame-jumpStartTime.Value.GetValueOrDefault())/50f<jumpTime.Value)
+				if(jumpContinue && (game.Frame-jumpStartTime.Value.GetValueOrDefault())/(float)Game.UpdatesPerSecond<jumpTime.Value)
 				{
 					blockBody.IgnoresGravity=true;
 					wheelBody.IgnoresGravity=true;
@@ -955,7 +955,7 @@ namespace Caves.Game.Characters
 			// phase.
 			Vector normal=e.Contact.Points[0].Normal;
 
-			if(e.Contact.Body1==(Body)e.Other)
+			if(e.Contact.Body1==e.Other)
 				normal=-normal;
 
 			if(normal.Y<0 && -normal.Y>Math.Abs(normal.X))

@@ -88,7 +88,7 @@ namespace Caves.Game.Pins
 				pj2.Value = renamedPjs[pj2.Value];
 			Body b1 = getBody(pj1.Value);
 			Body b2 = getBody(pj2.Value);
-			joint = new HingeJoint(b1, b2, (AdvanceMath.Vector2D)joint.Location, new Lifespan(), game.Vcr) { Softness = joint.Softness };
+			joint = new HingeJoint(b1, b2, joint.Location, new Lifespan(), game.Vcr) { Softness = joint.Softness };
 		}
 
 		protected override Texture getTexture()
