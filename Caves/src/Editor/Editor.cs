@@ -2060,7 +2060,7 @@ namespace Caves.Editor
         {
             if (!propInputFocused && app.Keyboard.KeyIsDown(Key.Comma))
             {
-                for (int i = 0; i < 3; ++i) game.ReverseFrame();
+                for (int i = 0; i < Game.Game.ReverseSpeedFactor; ++i) game.ReverseFrame();
             }
             else
                 updateParent();
@@ -2136,11 +2136,11 @@ namespace Caves.Editor
                         var lSerializer = new Serializer(app.Serializer);
                         // Shared by the polyject and pin deserializers so that pins can be
                         // reconnected to the polyjects loaded with them.
-                        var id = new Dictionary<int, int>();
-                        lSerializer.RegisterCustomDeserializer(new Game.Polyjects.PolyjectDeserializer(game, id));
+                        var renamedPjs = new Dictionary<int, int>();
+                        lSerializer.RegisterCustomDeserializer(new Game.Polyjects.PolyjectDeserializer(game, renamedPjs));
                         lSerializer.RegisterCustomDeserializer(new Game.Characters.CharacterDeserializer(game));
                         lSerializer.RegisterCustomDeserializer(new Game.Backgrounds.BackgroundDeserializer(game));
-                        lSerializer.RegisterCustomDeserializer(new Game.Pins.PinDeserializer(game, id));
+                        lSerializer.RegisterCustomDeserializer(new Game.Pins.PinDeserializer(game, renamedPjs));
 
                         int texCount = reader.ReadInt32();
                         var texTransfer = new Dictionary<string, string>();
@@ -2167,10 +2167,10 @@ namespace Caves.Editor
                             // parsed.
                             zip = new GZipStream(fileStream, CompressionMode.Decompress);
                             var decompressedStream = new MemoryStream();
-                            byte[] quartetBuffer = new byte[1024];
+                            byte[] buffer = new byte[1024];
                             int count;
-                            while ((count = zip.Read(quartetBuffer, 0, quartetBuffer.Length)) > 0)
-                                decompressedStream.Write(quartetBuffer, 0, count);
+                            while ((count = zip.Read(buffer, 0, buffer.Length)) > 0)
+                                decompressedStream.Write(buffer, 0, count);
                             decompressedStream.Position = 0;
                             txtReader = new StreamReader(decompressedStream);
                         }
@@ -2217,11 +2217,11 @@ namespace Caves.Editor
                 case ExportSaveVersion.Development1:
                     {
                         var lSerializer = new Serializer(app.Serializer);
-                        var id = new Dictionary<int, int>();
-                        lSerializer.RegisterCustomDeserializer(new Game.Polyjects.PolyjectDeserializer(game, id));
+                        var renamedPjs = new Dictionary<int, int>();
+                        lSerializer.RegisterCustomDeserializer(new Game.Polyjects.PolyjectDeserializer(game, renamedPjs));
                         lSerializer.RegisterCustomDeserializer(new Game.Characters.CharacterDeserializer(game));
                         lSerializer.RegisterCustomDeserializer(new Game.Backgrounds.BackgroundDeserializer(game));
-                        lSerializer.RegisterCustomDeserializer(new Game.Pins.PinDeserializer(game, id));
+                        lSerializer.RegisterCustomDeserializer(new Game.Pins.PinDeserializer(game, renamedPjs));
 
                         var unzip = reader.ReadBoolean();
                         GZipStream zip = null;
@@ -2230,10 +2230,10 @@ namespace Caves.Editor
                         {
                             zip = new GZipStream(fileStream, CompressionMode.Decompress);
                             var decompressedStream = new MemoryStream();
-                            byte[] quartetBuffer = new byte[1024];
+                            byte[] buffer = new byte[1024];
                             int count;
-                            while ((count = zip.Read(quartetBuffer, 0, quartetBuffer.Length)) > 0)
-                                decompressedStream.Write(quartetBuffer, 0, count);
+                            while ((count = zip.Read(buffer, 0, buffer.Length)) > 0)
+                                decompressedStream.Write(buffer, 0, count);
                             decompressedStream.Position = 0;
                             txtReader = new StreamReader(decompressedStream);
                         }
@@ -2277,7 +2277,7 @@ namespace Caves.Editor
             var fileStream = new FileStream(pjsfd.FileName, FileMode.Create);
             var writer = new BinaryWriter(fileStream);
 
-            writer.Write((Int16)1);
+            writer.Write((short)ExportSaveVersion.Development2);
             // Flushed before the raw texture bytes are written to fileStream, so the
             // BinaryWriter's buffered output keeps its place in the file.
             writer.Flush();
@@ -2294,7 +2294,7 @@ namespace Caves.Editor
                                System.Drawing.Imaging.ImageFormat.Jpeg : System.Drawing.Imaging.ImageFormat.Png);
             }
 
-            writer.Write(true);
+            writer.Write(zip);
             writer.Flush();
 
             TextWriter txtStream;

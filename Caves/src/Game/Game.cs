@@ -31,7 +31,6 @@ using Caves.Editor;
 using Caves.Game.Pins;
 using Caves.Game.Physics;
 using Caves.Game.Backgrounds;
-using Entity = Caves.Game.Polyjects.Polyject;
 using Caves.Game.Textures;
 using Caves.Game.Vertices;
 
@@ -416,8 +415,8 @@ namespace Caves.Game {
         #endregion
 
         public void AddObject(IGameObject obj) {
-            if (obj is Entity) {
-                Polyjects.Add((Entity)obj);
+            if (obj is Polyject) {
+                Polyjects.Add((Polyject)obj);
             }
             else if (obj is Character) {
                 Characters.Add((Character)obj);
@@ -434,8 +433,8 @@ namespace Caves.Game {
         }
 
         public bool RemoveObject(IGameObject obj) {
-            if (obj is Entity) {
-                return Polyjects.Remove((Entity)obj);
+            if (obj is Polyject) {
+                return Polyjects.Remove((Polyject)obj);
             }
             else if (obj is Character) {
                 return Characters.Remove((Character)obj);
@@ -452,8 +451,8 @@ namespace Caves.Game {
         }
 
         public bool ContainsObject(IGameObject obj) {
-            if (obj is Entity) {
-                return Polyjects.Contains((Entity)obj);
+            if (obj is Polyject) {
+                return Polyjects.Contains((Polyject)obj);
             }
             else if (obj is Character) {
                 return Characters.Contains((Character)obj);
@@ -1093,7 +1092,7 @@ namespace Caves.Game {
                 double interpFactor = splitThickness / 40;
                 IntColor splitMiddleColor = (IntColor)((int)(SplitFarColor * interpFactor) + (int)(SplitNearColor * (1 - interpFactor)));
                 IntColor splitInnerColor = new IntColor((byte)Math.Min(255f, 255f * (splitThickness / 10f)), splitMiddleColor.R, splitMiddleColor.G, splitMiddleColor.B);
-                IntColor splitEdgeColor = new IntColor(0, (byte)splitInnerColor.R, (byte)splitInnerColor.G, (byte)splitInnerColor.B);
+                IntColor splitEdgeColor = new IntColor(0, splitInnerColor.R, splitInnerColor.G, splitInnerColor.B);
                 Vector splitUp = boundingRect.Center + Vector.FromAngle(splitDir).Perp() * 10000 + Vector.FromAngle(splitDir) * splitThickness;
                 Vector splitMiddle = boundingRect.Center + Vector.FromAngle(splitDir).Perp() * 10000;
                 Vector splitDown = boundingRect.Center - Vector.FromAngle(splitDir).Perp() * 10000 + Vector.FromAngle(splitDir) * splitThickness;
@@ -1546,8 +1545,7 @@ namespace Caves.Game {
             foreach (var r in ActiveRootObjects) {
                 rect.Size = new Vector(ViewSize.X + ActiveAreaBuffer1 + r.BoundingRect.Width,
                                        ViewSize.Y + ActiveAreaBuffer1 + r.BoundingRect.Height);
-                var rectR = r.BoundingRect;
-                rect.Center = rectR.Center;
+                rect.Center = r.BoundingRect.Center;
                 combineActiveRect1(rect);
                 rect.Size = new Vector(ViewSize.X + ActiveAreaBuffer2 + r.BoundingRect.Width,
                                        ViewSize.Y + ActiveAreaBuffer2 + r.BoundingRect.Height);
@@ -1632,10 +1630,10 @@ namespace Caves.Game {
                     s.RegisterCustomDeserializer(new BackgroundDeserializer(res));
                     s.RegisterCustomDeserializer(new PinDeserializer(res, null));
                     res.Textures.LoadFromStream(fstream);
-                    bool write = fbinreader.ReadBoolean();
+                    bool compressed = fbinreader.ReadBoolean();
                     GZipStream gfs = null;
                     StreamReader reader;
-                    if (write) {
+                    if (compressed) {
                         gfs = new GZipStream(fstream, CompressionMode.Decompress);
 
                         // The whole level is decompressed into memory first. The tree reader then
@@ -1672,10 +1670,10 @@ namespace Caves.Game {
                     ds.RegisterCustomDeserializer(new CharacterDeserializer(res));
                     ds.RegisterCustomDeserializer(new BackgroundDeserializer(res));
                     ds.RegisterCustomDeserializer(new PinDeserializer(res, null));
-                    bool dwrite = fbinreader.ReadBoolean();
+                    bool dcompressed = fbinreader.ReadBoolean();
                     GZipStream dgfs = null;
                     StreamReader dreader;
-                    if (dwrite) {
+                    if (dcompressed) {
                         dgfs = new GZipStream(fstream, CompressionMode.Decompress);
 
                         MemoryStream decomp = new MemoryStream();
@@ -1716,22 +1714,22 @@ namespace Caves.Game {
         }
 
         public void SaveToFile(AbsolutePath file) {
-            const bool write = true;
+            const bool compressed = true;
             FileStream fstream = new FileStream((string)file, FileMode.Create);
             BinaryWriter fbinwriter = new BinaryWriter(fstream);
-            // The version is written as the raw short 1. It has to match the value LoadFromFile
-            // reads for the newest LevelSaveVersion.
-            fbinwriter.Write((short)1);
+            // The version written has to match the value LoadFromFile reads for the newest
+            // LevelSaveVersion.
+            fbinwriter.Write((short)LevelSaveVersion.Development2);
             fbinwriter.Flush();
             // Unused textures are trimmed before writing, so only textures the level's objects
             // reference are saved.
             Textures.TrimLevelTextures(AllObjects);
             Textures.SaveToStream(fstream);
-            fbinwriter.Write(write);
+            fbinwriter.Write(compressed);
             fbinwriter.Flush();
             TextWriter writer;
             GZipStream gfs = null;
-            if (write) {
+            if (compressed) {
                 // leaveOpen is true, so closing the gzip stream flushes its footer without closing
                 // fstream. fstream is then closed explicitly.
                 gfs = new GZipStream(fstream, CompressionMode.Compress, true);
@@ -1742,7 +1740,7 @@ namespace Caves.Game {
             }
             TreeFile treeFile = new TreeFile();
             App.Serializer.TreeSerialize(treeFile, this);
-            if (!write) {
+            if (!compressed) {
                 treeFile.Format(Formatters.Normal);
             }
             treeFile.WriteTo(writer);
