@@ -101,7 +101,7 @@ namespace Caves.Game.Polyjects
 		/// </summary>
 		public void MaintainPhysicsBodies()
 		{
-			List<Pin> joints = new List<Pin>();
+			List<Pin> pinsToJoin = new List<Pin>();
 			foreach (Polyject pj in this)
 			{
 				Body bod = getBody(pj);
@@ -118,7 +118,7 @@ namespace Caves.Game.Polyjects
                             pe.AddBody(bod);
                         }
                         foreach (Pin p in plist)
-                            joints.Add(p);
+                            pinsToJoin.Add(p);
                         break;
                     case ObjectActiveState.Active:
                         if (bod.Lifetime.IsExpired)
@@ -127,7 +127,7 @@ namespace Caves.Game.Polyjects
                             pe.AddBody(bod);
                         }
                         foreach (Pin p in plist)
-                            joints.Add(p);
+                            pinsToJoin.Add(p);
                         break;
                     case ObjectActiveState.Inactive:
                         bod.Lifetime.IsExpired = true;
@@ -142,9 +142,9 @@ namespace Caves.Game.Polyjects
 			// A pin may join an active object to an expired one. Both bodies are re-added to the
 			// engine before the joint is, so the joint never refers to a body the engine does not
 			// hold.
-			foreach (Pin j in joints)
+			foreach (Pin pin in pinsToJoin)
 			{
-				foreach (Polyject pj in j.Polyjects)
+				foreach (Polyject pj in pin.Polyjects)
 				{
 					Body b = getBody(pj);
 					if (b.Lifetime.IsExpired && !this.pe.Bodies.Contains(b))
@@ -153,7 +153,7 @@ namespace Caves.Game.Polyjects
 						this.pe.AddBody(b);
 					}
 				}
-				Joint jt = getJoint(j);
+				Joint jt = getJoint(pin);
 				if (jt.Lifetime.IsExpired)
 				{
 					jt.Lifetime.IsExpired = false;

@@ -3,7 +3,7 @@ using AdvanceMath;
 using Physics2DDotNet.Shapes;
 using Ixmeno.Geometry.Dim2;
 
-namespace Caves.Game.Executation
+namespace Caves.Game.Textures
 {
 	/// <summary>
 	/// A physics shape with the outline of an Ixmeno polygon, in the polygon's own coordinates. It

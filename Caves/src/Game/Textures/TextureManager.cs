@@ -8,7 +8,6 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Physics2DDotNet.Shapes;
-using Caves.Game.Executation;
 using System.Drawing.Drawing2D;
 using Ixmeno.Vcr;
 

@@ -96,14 +96,14 @@ namespace Caves.Game.Vertices
         private struct BufferKey
         {
             public Vector Size;
-            public Vector Cenroid;
+            public Vector Centroid;
             public IntColor Color;
             public Rect Source;
 
             public BufferKey(Vector size, Vector centroid, IntColor color, Rect source)
             {
                 Size = size;
-                Cenroid = centroid;
+                Centroid = centroid;
                 Color = color;
                 Source = source;
             }
@@ -114,11 +114,11 @@ namespace Caves.Game.Vertices
 			public override bool Equals(object obj)
 			{
 				BufferKey rhs = (BufferKey)obj;
-				return Size == rhs.Size && Cenroid == rhs.Cenroid && Color == rhs.Color && Source == rhs.Source;
+				return Size == rhs.Size && Centroid == rhs.Centroid && Color == rhs.Color && Source == rhs.Source;
 			}
 			public override int GetHashCode()
 			{
-				return Size.GetHashCode() ^ Cenroid.GetHashCode() ^ Color.GetHashCode() ^ Source.GetHashCode();
+				return Size.GetHashCode() ^ Centroid.GetHashCode() ^ Color.GetHashCode() ^ Source.GetHashCode();
 			}
 		}
     }
