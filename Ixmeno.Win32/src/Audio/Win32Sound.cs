@@ -10,7 +10,7 @@ namespace Ixmeno.Audio
 	#region Win32Sound
 	/// <summary>
 	/// Win32Sound and Win32SoundInstance are handled slightly different from most of the framework
-	/// classes because sounds (both .WAV and .MP3b) need to be loaded into each sound object. As a
+	/// classes because sounds (both .WAV and .MP3) need to be loaded into each sound object. As a
 	/// result, a Win32Sound object cannot point to a Win32SoundInstance object (the way normal sound
 	/// instances must point back to their sound so things can handle it). Instead, the Win32Squawker
 	/// object keeps a collection of SoundInstances so appropriate events can be

@@ -858,8 +858,7 @@ namespace Ixmeno.Graphics
             pp.SwapEffect = Microsoft.DirectX.Direct3D.SwapEffect.Copy;
             pp.Windowed = true;
 
-            SwapChain sc = new SwapChain(dev, pp);
-            return sc;
+            return new SwapChain(dev, pp);
         }
         internal void destroySwapChain(Microsoft.DirectX.Direct3D.SwapChain sc)
         {
@@ -1631,11 +1630,11 @@ namespace Ixmeno.Graphics
             int rate = 0;
             // Several DisplayModes share a size and depth and differ only in refresh rate. Only
             // the highest rate is kept.
-            foreach (DisplayMode liar in Microsoft.DirectX.Direct3D.Manager.Adapters[adapter].SupportedDisplayModes)
+            foreach (DisplayMode displayMode in Microsoft.DirectX.Direct3D.Manager.Adapters[adapter].SupportedDisplayModes)
             {
-                if (liar.Width == mode.Width && liar.Height == mode.Height && formatToDepth(liar.Format) == mode.ColorDepth &&
-                    liar.RefreshRate > rate)
-                    rate = liar.RefreshRate;
+                if (displayMode.Width == mode.Width && displayMode.Height == mode.Height && formatToDepth(displayMode.Format) == mode.ColorDepth &&
+                    displayMode.RefreshRate > rate)
+                    rate = displayMode.RefreshRate;
             }
             return rate;
         }

@@ -309,7 +309,7 @@ namespace Ixmeno.Input
                 default:
                     // A null state means the control had no focus at the last Poll, so the key
                     // counts as up.
-                    return keyState != null && (bool)keyState[hcKeyToDiKey(key)];
+                    return keyState != null && keyState[hcKeyToDiKey(key)];
             }
         }
 
@@ -331,7 +331,7 @@ namespace Ixmeno.Input
                 case Key.NumLock:
                     return wasNumLock;
                 default:
-                    return lastKeyState != null && (bool)lastKeyState[hcKeyToDiKey(key)];
+                    return lastKeyState != null && lastKeyState[hcKeyToDiKey(key)];
             }
         }
 

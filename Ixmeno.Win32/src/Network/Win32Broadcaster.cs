@@ -97,10 +97,10 @@ namespace Ixmeno.Network
             BinaryWriter writer = new BinaryWriter(ms);
 
             //write the packet type
-            writer.Write((byte)11);
+            writer.Write((byte)MessageType.BroadcastMessage);
 
-            writer.Write((int)nm.ApplicationID);
-            writer.Write((int)channelID);
+            writer.Write(nm.ApplicationID);
+            writer.Write(channelID);
             writer.Write(message);
             // Sent untracked to the broadcast address on the channel's port. Delivery is not
             // confirmed, and every listener on the subnet receives it.

@@ -33,10 +33,10 @@ namespace Ixmeno.Network
 				throw new InvalidOperationException("There are no queued messages to receive.");
 			}
 
-			object o = messages.Dequeue();
+			byte[] message = messages.Dequeue();
 			invokeMessageDequeued();
 
-			return (byte[])o;
+			return message;
 		}
 
 		#endregion

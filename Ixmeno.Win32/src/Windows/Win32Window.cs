@@ -17,8 +17,7 @@ namespace Ixmeno.Windows
 		{
 			if(m.Msg == WM_SYSCOMMAND)
 			{
-				System.IntPtr param = m.WParam;
-				if(param.ToInt32() == SC_SCREENSAVE || m.WParam.ToInt32() == SC_MONITORPOWER)
+				if(m.WParam.ToInt32() == SC_SCREENSAVE || m.WParam.ToInt32() == SC_MONITORPOWER)
 				{
 					m.Result = new System.IntPtr(0);
 					return true;

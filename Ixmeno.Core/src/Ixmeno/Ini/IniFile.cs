@@ -394,9 +394,9 @@ namespace Ixmeno.Ini
 		/// Writes the given string value to the given key in the given section, overwriting the current value.
 		/// Creates the section if it does not exist, and adds the key to it.
 		/// </summary>
-		public void WriteString(string sectionName, string keyName, string comment) {
-			// The argument named comment is stored as the value, trimmed.
-			WriteValue(sectionName, keyName, comment.Trim());
+		public void WriteString(string sectionName, string keyName, string val) {
+			// The value is stored trimmed.
+			WriteValue(sectionName, keyName, val.Trim());
 		}
 
 		/// <summary>

@@ -126,7 +126,7 @@ namespace Ixmeno.Ini
         /// </summary>
         public System.Collections.Generic.IEnumerator<Key> GetEnumerator()
         {
-            return (System.Collections.Generic.IEnumerator<Key>)keys.GetEnumerator();
+            return keys.GetEnumerator();
         }
 
         /// <summary>

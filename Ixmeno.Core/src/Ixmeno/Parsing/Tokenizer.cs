@@ -83,11 +83,11 @@ namespace Ixmeno.Parsing {
                 // any other input.
                 int c = (pending >= 0) ? pending : stream.Peek();
                 int next = state.GetNextState(c);
-                // -1 ends the token without consuming c. -2 rejects c.
-                if ((next == -1)) {
+                // Return ends the token without consuming c. Error rejects c.
+                if ((next == Transition.Return)) {
                     break;
                 }
-                if ((next == -2)) {
+                if ((next == Transition.Error)) {
                     // On rejection, pos moves past the accepted characters and the bad one. The
                     // exception therefore reports the position after c, and those characters stay
                     // consumed.

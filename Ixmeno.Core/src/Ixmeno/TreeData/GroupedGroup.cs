@@ -171,8 +171,8 @@ namespace Ixmeno.TreeData {
         /// Fires the NameChanged event.
         /// </summary>
         private void invokeNameChanged() {
-            if ((this.eu != null)) {
-                this.eu(this, System.EventArgs.Empty);
+            if ((this.nameChanged != null)) {
+                this.nameChanged(this, System.EventArgs.Empty);
             }
         }
 
@@ -183,15 +183,15 @@ namespace Ixmeno.TreeData {
             // Synchronized on an instance accessor locks this object during add and remove.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add {
-                eu = (System.EventHandler<System.EventArgs>)System.Delegate.Combine(eu, value);
+                nameChanged = (System.EventHandler<System.EventArgs>)System.Delegate.Combine(nameChanged, value);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove {
-                eu = (System.EventHandler<System.EventArgs>)System.Delegate.Remove(eu, value);
+                nameChanged = (System.EventHandler<System.EventArgs>)System.Delegate.Remove(nameChanged, value);
             }
         }
         
-        private System.EventHandler<System.EventArgs> eu;
+        private System.EventHandler<System.EventArgs> nameChanged;
         
         private Group parent;
         

@@ -8,7 +8,7 @@ namespace Ixmeno.Vcr
     /// <typeparam name="T">The type that is recorded</typeparam>
     public class RecordedValue<T> : ICloneable
     {
-        private EventHandler<ValueChangedEventArgs> dv;
+        private EventHandler<ValueChangedEventArgs> valueChanged;
         private Vcr undoVcr, redoVcr;
         private T value;
 
@@ -67,9 +67,9 @@ namespace Ixmeno.Vcr
             // Synchronized locks this instance, so concurrent subscribe and unsubscribe calls do
             // not lose handlers.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { dv += value; }
+            add { valueChanged += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { dv -= value; }
+            remove { valueChanged -= value; }
         }
 
         /// <summary>
@@ -154,8 +154,8 @@ namespace Ixmeno.Vcr
 
         private void invokeValueChanged(ValueChangedCause cause)
         {
-            if (dv != null)
-                dv(this, new ValueChangedEventArgs(cause));
+            if (valueChanged != null)
+                valueChanged(this, new ValueChangedEventArgs(cause));
         }
     }
 }

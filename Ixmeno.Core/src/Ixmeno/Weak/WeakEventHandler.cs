@@ -29,11 +29,11 @@ namespace Ixmeno.Weak
         {
         }
 
-        public static implicit operator CancelEventHandler(WeakCancelEventHandler wkpeh)
+        public static implicit operator CancelEventHandler(WeakCancelEventHandler handler)
         {
             // Lets the wrapper subscribe to events typed as CancelEventHandler, not only
             // EventHandler<CancelEventArgs>.
-            return new CancelEventHandler(wkpeh.Invoke);
+            return new CancelEventHandler(handler.Invoke);
         }
     }
 }

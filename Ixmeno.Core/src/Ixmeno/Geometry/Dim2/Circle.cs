@@ -142,7 +142,7 @@ namespace Ixmeno.Geometry.Dim2
 		public override int GetHashCode()
 		{
             // Combines the same two fields that Equals compares, so equal circles hash equally.
-            return (unchecked((int)((long)Center.GetHashCode() ^ (long)Radius.GetHashCode())));
+            return Center.GetHashCode() ^ Radius.GetHashCode();
 		}
 
         #region Methods - Contains

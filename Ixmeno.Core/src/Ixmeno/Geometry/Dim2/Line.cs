@@ -553,7 +553,7 @@ namespace Ixmeno.Geometry.Dim2
             {
                 // The cast to IShape routes the call through IntersectsWith(IShape), which tests
                 // containment of the point. The point itself is returned when it lies on the line.
-                if (IntersectsWith((IShape)(Vector)s))
+                if (IntersectsWith(s))
                 {
                     return s;
                 }

@@ -1332,7 +1332,7 @@ namespace Ixmeno.Geometry.Dim2
             {
                 // A read-only wrapper over the cached edge array, so it shares the cache rather
                 // than copying it.
-                return Array.AsReadOnly((Segment[])getEdges());
+                return Array.AsReadOnly(getEdges());
             }
         }
 

@@ -323,7 +323,7 @@ namespace Ixmeno.Geometry.Dim2 {
 
 		public IShape FindIntersection(IShape s) {
 			if(s is Vector)
-				return Contains((Vector)s) ? (IShape)(Vector)s : null;
+				return Contains((Vector)s) ? s : null;
 			if(s is Segment)
 				return FindIntersection((Segment)s);
 			if(s is Ray)

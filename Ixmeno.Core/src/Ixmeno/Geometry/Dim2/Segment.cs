@@ -388,7 +388,7 @@ namespace Ixmeno.Geometry.Dim2
             // The cast picks the IShape overload, which sends a point to Contains. On success the
             // input reference itself is returned.
             if (s is Vector)
-                return IntersectsWith((IShape)(Vector)s) ? s : null;
+                return IntersectsWith(s) ? s : null;
             // A nullable result with no value boxes to null, so each branch returns null when
             // there is no intersection.
             if (s is Segment)

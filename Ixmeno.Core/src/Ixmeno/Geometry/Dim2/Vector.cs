@@ -250,7 +250,7 @@ namespace Ixmeno.Geometry.Dim2
 			}
 			if (s is Polygon)
 			{
-				return this.DistanceTo((Polygon)s as Polygon);
+				return this.DistanceTo((Polygon)s);
 			}
 			// Only these seven shape types are recognised; any other IShape throws.
 			throw new NotSupportedException("DistanceTo type not supported.");
@@ -283,7 +283,7 @@ namespace Ixmeno.Geometry.Dim2
 			}
 			if (s is Polygon)
 			{
-				return this.DistanceSquaredTo((Polygon)s as Polygon);
+				return this.DistanceSquaredTo((Polygon)s);
 			}
 			throw new NotSupportedException("DistanceToSquared type not supported.");
 		}

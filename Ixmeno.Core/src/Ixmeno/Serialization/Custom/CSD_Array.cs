@@ -313,11 +313,11 @@ namespace Ixmeno.Serialization.Custom {
             if(pt != null) pt.PopRatio();
         }
 
-        private static void fillArrayRanks(Array a, Type elementType, Serializer serializer, BinaryReader curNode,
+        private static void fillArrayRanks(Array a, Type elementType, Serializer serializer, BinaryReader stream,
                 List<int> curIndices, int[] dimensions, ProgressTracker pt) {
             if(curIndices.Count == dimensions.Length) {
                 int[] indices = curIndices.ToArray();
-                a.SetValue(serializer.BinaryDeserialize(curNode, elementType, false, false, pt), indices);
+                a.SetValue(serializer.BinaryDeserialize(stream, elementType, false, false, pt), indices);
                 return;
             }
 
@@ -328,7 +328,7 @@ namespace Ixmeno.Serialization.Custom {
                 List<int> newIndices = new List<int>(curIndices);
                 newIndices.Add(i);
 
-                fillArrayRanks(a, elementType, serializer, curNode, newIndices, dimensions, pt);
+                fillArrayRanks(a, elementType, serializer, stream, newIndices, dimensions, pt);
                 if(pt != null) pt.Increment();
             }
             if(pt != null) pt.PopRatio();

@@ -49,9 +49,7 @@ namespace Ixmeno.Serialization.Custom {
 
             // Uses the List<T>(IEnumerable<T>) constructor; a T[] satisfies IEnumerable<T>.
             ConstructorInfo cinfo = type.GetConstructor(new Type[] { ienumerable });
-            object result = cinfo.Invoke(new object[] { arr });
-
-            return result;
+            return cinfo.Invoke(new object[] { arr });
         }
 
         #endregion

@@ -53,9 +53,7 @@ namespace Ixmeno.Serialization.Custom {
 
             // The result wraps the new array directly; nothing else holds that array, so it cannot
             // be changed from outside.
-            object result = minfo.Invoke(null, new object[] { arr });
-
-            return result;
+            return minfo.Invoke(null, new object[] { arr });
         }
 
         #endregion
