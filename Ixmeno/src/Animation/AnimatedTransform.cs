@@ -1,7 +1,3 @@
-using HC = Ixmeno;
-
-using HA = Ixmeno.Animation;
-
 namespace Ixmeno.Animation
 {
     /// <summary>
@@ -59,7 +55,7 @@ namespace Ixmeno.Animation
         /// currently displaying.
         /// </summary>
         /// <param name="time">The time along the animation.</param>
-        public HC.Graphics.Matrix GetMatrix(int time)
+        public Graphics.Matrix GetMatrix(int time)
         {
             // Compute receives the elapsed time: startTime 1000 and time 1250 give 250. Times
             // before the start pass through as negative values.

@@ -1,8 +1,5 @@
 using System;
 
-using HC = Ixmeno;
-using HU = Ixmeno;
-
 namespace Ixmeno.Graphics
 {
     /// <summary>
@@ -14,7 +11,7 @@ namespace Ixmeno.Graphics
     /// order semantics means that as with normal matrices, the first subscript
     /// represents the row, and the second subscript represents the column.</para>
     /// </summary>
-    [HC.Serialization.AutoSerializable]
+    [Serialization.AutoSerializable]
     public class Matrix : IEquatable<Matrix>
     {
         // ================================
@@ -41,97 +38,97 @@ namespace Ixmeno.Graphics
         /// <summary>
         /// XX component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float XX;
 
         /// <summary>
         /// XY component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float XY;
 
         /// <summary>
         /// XZ component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float XZ;
 
         /// <summary>
         /// XW component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float XW;
 
         /// <summary>
         /// YX component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float YX;
 
         /// <summary>
         /// YY component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float YY;
 
         /// <summary>
         /// YZ component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float YZ;
 
         /// <summary>
         /// YW component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float YW;
 
         /// <summary>
         /// ZX component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float ZX;
 
         /// <summary>
         /// ZY component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float ZY;
 
         /// <summary>
         /// ZZ component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float ZZ;
 
         /// <summary>
         /// ZW component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float ZW;
 
         /// <summary>
         /// WX component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float WX;
 
         /// <summary>
         /// WY component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float WY;
 
         /// <summary>
         /// WZ component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float WZ;
 
         /// <summary>
         /// WW component of the transform.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public readonly float WW;
 
         // ================================
@@ -259,19 +256,19 @@ namespace Ixmeno.Graphics
         /// <param name="node">The node.</param>
         /// <param name="progressTracker">The progress-tracking
         /// instance.</param>
-        public Matrix(HC.Serialization.Serializer s, HU::TreeData.INode node, HC.Serialization.ProgressTracker progressTracker)
+        public Matrix(Serialization.Serializer s, TreeData.INode node, Serialization.ProgressTracker progressTracker)
         {
             // It can either be a list serialized as a two-dimensional array,
             // or it can be serialized the old-fashioned way.
 
-            if (node is HU::TreeData.List)
+            if (node is TreeData.List)
             {
                 float[,] ary = s.TreeDeserialize(node, typeof(float[,])) as float[,];
 
                 // A list must be exactly 4 by 4. Any other shape throws DeserializeException
                 // naming the node path.
                 if (ary.GetLength(0) != 4 || ary.GetLength(1) != 4)
-                    throw new HC.Serialization.DeserializeException("Cannot deserialize a Matrix from node at path \""
+                    throw new Serialization.DeserializeException("Cannot deserialize a Matrix from node at path \""
                                                            + node.FullPath + "\" because its width and/or height "
                                                            + "are not length 4.");
 

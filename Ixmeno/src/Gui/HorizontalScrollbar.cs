@@ -2,7 +2,6 @@ using System.Drawing;
 using Ixmeno.Geometry.Dim2;
 using Point=System.Drawing.Point;
 using Rect=Ixmeno.Geometry.Dim2.Rect;
-using Rectangle=Ixmeno.Geometry.Dim2.IntRect;
 using Size=System.Drawing.Size;
 using Vector=Ixmeno.Geometry.Dim2.Vector;
 using Ixmeno.Graphics;
@@ -23,12 +22,12 @@ namespace Ixmeno.Gui
 	#region Implementations
 
 		/// <remarks />
-		protected override Rectangle getUnscaledPaddleArea()
+		protected override IntRect getUnscaledPaddleArea()
 		{
 			// Button rectangles come back relative to the inner area, so they are shifted into
 			// absolute coordinates before the track between them is measured.
-			Rectangle absInnerPos=AbsoluteInnerPosition;
-			Rectangle lessPos, morePos;
+			IntRect absInnerPos=AbsoluteInnerPosition;
+			IntRect lessPos, morePos;
 			getButtonPositions(out lessPos, out morePos);
 			morePos.X += absInnerPos.X;
 			lessPos.X += absInnerPos.X;
@@ -37,12 +36,12 @@ namespace Ixmeno.Gui
 
 			// The paddle track runs from the right edge of the less button to the left edge of the
 			// more button, over the full inner height.
-			return Rectangle.FromLTRB(lessPos.Right,
+			return IntRect.FromLTRB(lessPos.Right,
 				absInnerPos.Top, morePos.Left, absInnerPos.Bottom);
 		}
 
 		/// <remarks />
-		protected override Size getUnscaledPaddleSize(Rectangle unscaledPaddleArea)
+		protected override Size getUnscaledPaddleSize(IntRect unscaledPaddleArea)
 		{
 			// The paddle is only square when the track is longer than it is tall; otherwise it is
 			// PaddleSize wide and as tall as the track.
@@ -55,26 +54,26 @@ namespace Ixmeno.Gui
 
 		/// <remarks />
 		protected override Size getScaledPaddleSize(Size unscaledPaddleSize,
-			Rectangle scaledPaddleArea, Vector scale)
+			IntRect scaledPaddleArea, Vector scale)
 		{
 			// Only the width follows the scale; the height always matches the scaled track.
 			return new Size((int)(unscaledPaddleSize.Width*scale.X), scaledPaddleArea.Height);
 		}
 
 		/// <remarks />
-		protected override Rectangle getScaledValidArea(Rectangle scaledPaddleArea,
+		protected override IntRect getScaledValidArea(IntRect scaledPaddleArea,
 			Size scaledPaddleSize)
 		{
 			// Half a paddle is cut off each end so the paddle centre stays inside the track; a 100
 			// wide track with a 20 wide paddle leaves a valid width of 80.
-			return Rectangle.FromLTRB(scaledPaddleArea.Left+scaledPaddleSize.Width/2,
+			return IntRect.FromLTRB(scaledPaddleArea.Left+scaledPaddleSize.Width/2,
 				scaledPaddleArea.Top, scaledPaddleArea.Right-scaledPaddleSize.Width/2,
 				scaledPaddleArea.Bottom);
 		}
 
 		/// <remarks />
-		protected override Rectangle getScaledPaddlePos(Rectangle scaledPaddleArea,
-			Rectangle scaledValidArea, Size scaledPaddleSize)
+		protected override IntRect getScaledPaddlePos(IntRect scaledPaddleArea,
+			IntRect scaledValidArea, Size scaledPaddleSize)
 		{
 			// A zero range means MinValue equals MaxValue, so the paddle stays at the left and no
 			// division by zero happens. For Value-MinValue 5, range 10 and valid width 80, x is
@@ -87,18 +86,18 @@ namespace Ixmeno.Gui
 			else
 				x=scaledPaddleArea.Left;
 
-			return new Rectangle(x, scaledPaddleArea.Y,
+			return new IntRect(x, scaledPaddleArea.Y,
 				scaledPaddleSize.Width, scaledPaddleSize.Height);
 		}
 
 		/// <remarks />
-		protected override int getScaledValidOffset(Rectangle scaledValidArea)
+		protected override int getScaledValidOffset(IntRect scaledValidArea)
 		{
 			return scaledValidArea.X;
 		}
 
 		/// <remarks />
-		protected override int getScaledValidLength(Rectangle scaledValidArea)
+		protected override int getScaledValidLength(IntRect scaledValidArea)
 		{
 			return scaledValidArea.Width;
 		}
@@ -112,30 +111,30 @@ namespace Ixmeno.Gui
 		/// <remarks />
 		protected override bool checkTooShort()
 		{
-			Rectangle innerPos=InnerPosition;
+			IntRect innerPos=InnerPosition;
 			// The bar counts as too short when its width is at most twice its height, which leaves
 			// no room for two square buttons and a track.
 			return (innerPos.Width<=innerPos.Height*2);
 		}
 
 		/// <remarks />
-		protected override void getButtonPositions(out Rectangle lessPos, out Rectangle morePos)
+		protected override void getButtonPositions(out IntRect lessPos, out IntRect morePos)
 		{
-			Rectangle innerPos=InnerPosition;
+			IntRect innerPos=InnerPosition;
 			if (ShowPaddle && !checkTooShort())
 			{
 				// With room for a paddle, each button is a square whose side is the bar height,
 				// one at each end.
-				lessPos=new Rectangle(0, 0, innerPos.Height, innerPos.Height);
-				morePos=new Rectangle(innerPos.Width-innerPos.Height,
+				lessPos=new IntRect(0, 0, innerPos.Height, innerPos.Height);
+				morePos=new IntRect(innerPos.Width-innerPos.Height,
 					0, innerPos.Height, innerPos.Height);
 			}
 			else
 			{
 				// Without a paddle, the two buttons split the width in halves and no track is left
 				// between them.
-				lessPos=new Rectangle(0, 0, innerPos.Width/2, innerPos.Height);
-				morePos=new Rectangle(innerPos.Width/2, 0, innerPos.Width/2, innerPos.Height);
+				lessPos=new IntRect(0, 0, innerPos.Width/2, innerPos.Height);
+				morePos=new IntRect(innerPos.Width/2, 0, innerPos.Width/2, innerPos.Height);
 			}
 		}
 

@@ -1,4 +1,4 @@
-using HG = Ixmeno.Geometry;
+using Ixmeno.Geometry.Dim2;
 
 namespace Ixmeno.Interpolation
 {
@@ -18,7 +18,7 @@ namespace Ixmeno.Interpolation
         // CONSTRUCTORS
         // ================================
 
-        public TerpRect(HG.Dim2.Rect val)
+        public TerpRect(Rect val)
         {
             // Each component starts from the matching Rect field, taken in X, Y, Width, Height
             // order.
@@ -31,7 +31,7 @@ namespace Ixmeno.Interpolation
         /// <summary>
         /// loc supplies the position, and the X and Y of size become Width and Height.
         /// </summary>
-        public TerpRect(HG.Dim2.Vector loc, HG.Dim2.Vector size)
+        public TerpRect(Vector loc, Vector size)
         {
             X = new TerpDouble(loc.X);
             Y = new TerpDouble(loc.Y);
@@ -51,7 +51,7 @@ namespace Ixmeno.Interpolation
         /// All four components share startTime and endTime, so position and size reach endValue
         /// together.
         /// </summary>
-        public TerpRect(HG.Dim2.Rect startValue, int startTime, HG.Dim2.Rect endValue, int endTime)
+        public TerpRect(Rect startValue, int startTime, Rect endValue, int endTime)
         {
             X = new TerpDouble(startValue.X, startTime, endValue.X, endTime);
             Y = new TerpDouble(startValue.Y, startTime, endValue.Y, endTime);
@@ -74,10 +74,10 @@ namespace Ixmeno.Interpolation
         public void Reset()
         {
             // Resets to a rect of 0, 0, 0, 0.
-            Reset(new HG.Dim2.Rect(0, 0, 0, 0));
+            Reset(new Rect(0, 0, 0, 0));
         }
 
-        public void Reset(HG.Dim2.Rect val)
+        public void Reset(Rect val)
         {
             X.Reset(val.X);
             Y.Reset(val.Y);
@@ -85,14 +85,14 @@ namespace Ixmeno.Interpolation
             Height.Reset(val.Height);
         }
 
-        public HG.Dim2.Rect Interpolate(int time)
+        public Rect Interpolate(int time)
         {
             // Every component is sampled at the same time, so the result is one consistent frame
             // of the rect's motion.
-            return new HG.Dim2.Rect(X.Interpolate(time), Y.Interpolate(time), Width.Interpolate(time), Height.Interpolate(time));
+            return new Rect(X.Interpolate(time), Y.Interpolate(time), Width.Interpolate(time), Height.Interpolate(time));
         }
 
-        public void SetValueRange(HG.Dim2.Rect startValue, int startTime, HG.Dim2.Rect endValue, int endTime)
+        public void SetValueRange(Rect startValue, int startTime, Rect endValue, int endTime)
         {
             // Each component gets the same two times. Giving components separate schedules means
             // setting the TerpDouble fields directly.
@@ -102,7 +102,7 @@ namespace Ixmeno.Interpolation
             Height.SetValueRange(startValue.Height, startTime, endValue.Height, endTime);
         }
 
-        public void SetValue(int now, HG.Dim2.Rect val, int time)
+        public void SetValue(int now, Rect val, int time)
         {
             // now and time pass unchanged to every component, so all four stay on one schedule.
             X.SetValue(now, val.X, time);
@@ -115,13 +115,13 @@ namespace Ixmeno.Interpolation
         // PUBLIC PROPERTIES
         // ================================
 
-        public HG.Dim2.Rect StartValue
+        public Rect StartValue
         {
             get
             {
                 // Built fresh from the four components on each read. Changing the returned Rect
                 // does not change this value.
-                return new HG.Dim2.Rect(X.StartValue, Y.StartValue, Width.StartValue, Height.StartValue);
+                return new Rect(X.StartValue, Y.StartValue, Width.StartValue, Height.StartValue);
             }
 
             set
@@ -135,11 +135,11 @@ namespace Ixmeno.Interpolation
             }
         }
 
-        public HG.Dim2.Rect EndValue
+        public Rect EndValue
         {
             get
             {
-                return new HG.Dim2.Rect(X.EndValue, Y.EndValue, Width.EndValue, Height.EndValue);
+                return new Rect(X.EndValue, Y.EndValue, Width.EndValue, Height.EndValue);
             }
 
             set

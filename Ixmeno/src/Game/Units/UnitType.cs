@@ -1,5 +1,5 @@
 namespace Ixmeno.Game.Units {
-	using Geometry = Ixmeno.Geometry.Dim2;
+	using Dim2 = Ixmeno.Geometry.Dim2;
 	using Graphics = Ixmeno.Graphics;
 	using Ixmeno.Animation;
 	using Ixmeno.Serialization;
@@ -25,13 +25,13 @@ namespace Ixmeno.Game.Units {
 		/// <param name="pos">The screen position and size to draw the unit.</param>
 		/// <param name="animTime">The point in the animation to draw the unit at.</param>
 		/// <param name="rot">The rotation to draw the unit at.</param>
-		public virtual void Draw(Graphics.Display dis, Geometry.Rect pos, int animTime, Ixmeno.Geometry.Angle rot) {
+		public virtual void Draw(Graphics.Display dis, Dim2.Rect pos, int animTime, Ixmeno.Geometry.Angle rot) {
 			// The picture for the given time sets the display state before the quad is drawn with
 			// the same picture's color and source.
 			Graphics.Picture pic = anim.GetPictureFromTime(animTime);
 			dis.State.SetToPicture(pic);
 			// The rotation centre of .5,.5 turns the unit about the middle of pos.
-			dis.Draw(new Graphics.Quad(pos,0.0f,0.0,0.0,rot,new Geometry.Vector(.5,.5),pic.Color,pic.Source));
+			dis.Draw(new Graphics.Quad(pos,0.0f,0.0,0.0,rot,new Dim2.Vector(.5,.5),pic.Color,pic.Source));
 		}
 		#endregion
 		#region Misc

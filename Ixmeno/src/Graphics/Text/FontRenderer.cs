@@ -6,13 +6,11 @@ using Ixmeno.Serialization;
 using Ixmeno.Geometry.Dim2;
 using Ixmeno.Geometry;
 
-using Rectangle = Ixmeno.Geometry.Dim2.Rect;
-
 namespace Ixmeno.Graphics.Text
 {
     /// <summary>
     /// Allows for rendering of <see cref="System.Drawing.Font"/> objects in a horrible
-    /// OpenGL environment.
+    /// Display environment.
     /// </summary>
     [DeserializeOnce]
     public class FontRenderer : IGenericSerializable, IDisposable
@@ -91,7 +89,7 @@ namespace Ixmeno.Graphics.Text
         /// <param name="italics">Whether to italicize the character.</param>
         /// <param name="orthogonal">Whether to use an orthogonal projection.</param>
         /// <returns>The position and size the character was rendered at.</returns>
-        public Rectangle DrawChar(Display dis, Char c, Rectangle pos, Single depth, Color col, Color bc, Boolean italics, Boolean underlined, Boolean orthogonal)
+        public Rect DrawChar(Display dis, Char c, Rect pos, Single depth, Color col, Color bc, Boolean italics, Boolean underlined, Boolean orthogonal)
         {
             if (orthogonal)
             {
@@ -135,7 +133,7 @@ namespace Ixmeno.Graphics.Text
         /// <param name="underlined">Whether to underline the text.</param>
         /// <param name="orthogonal">Whether to use an orthogonal projection.</param>
         /// <returns>The area the string occupies.</returns>
-        public Rectangle DrawString(Display dis, String text, Vector loc, Single xscale, Single yscale, Single depth, Color col, Color bc, Boolean italics, Boolean underlined, Boolean orthogonal)
+        public Rect DrawString(Display dis, String text, Vector loc, Single xscale, Single yscale, Single depth, Color col, Color bc, Boolean italics, Boolean underlined, Boolean orthogonal)
         {
             if (orthogonal)
             {
@@ -149,7 +147,7 @@ namespace Ixmeno.Graphics.Text
             {
                 // The background pass walks the text with the same layout as the glyph pass, so
                 // the boxes line up under the characters.
-                Rectangle p = new Rectangle(loc.X, loc.Y, 0, this.height * yscale);
+                Rect p = new Rect(loc.X, loc.Y, 0, this.height * yscale);
                 foreach (Char ch in text)
                 {
                     Char c = ch;
@@ -172,10 +170,10 @@ namespace Ixmeno.Graphics.Text
                 }
             }
 
-            Rectangle pos = new Rectangle(loc.X, loc.Y, 0, this.height * yscale);
+            Rect pos = new Rect(loc.X, loc.Y, 0, this.height * yscale);
             // The bounding box grows with the rightmost and lowest extents reached while laying
             // out the text.
-            Rectangle bb = pos;
+            Rect bb = pos;
             foreach (Char ch in text)
             {
                 Char c = ch;
@@ -201,7 +199,7 @@ namespace Ixmeno.Graphics.Text
 
             if (underlined)
             {
-                pos = new Rectangle(loc.X, loc.Y, 0, this.height * yscale);
+                pos = new Rect(loc.X, loc.Y, 0, this.height * yscale);
                 foreach (Char ch in text)
                 {
                     Char c = ch;

@@ -4,7 +4,7 @@ using Ixmeno.Geometry;
 
 namespace Ixmeno.Particles.Dim2
 {
-    using Geometry = Ixmeno.Geometry.Dim2;
+    using Dim2 = Ixmeno.Geometry.Dim2;
 
     /// <summary>
     /// A particle drawn as a picture, placed from its interpolated location and offset by
@@ -15,11 +15,11 @@ namespace Ixmeno.Particles.Dim2
         public Picture Picture;
         public override void Draw(Display dis, int time)
         {
-            Geometry.Vector pos = Location.Interpolate(time);
-            Geometry.Rect rect = new Geometry.Rect(pos, Picture.Size);
+            Dim2.Vector pos = Location.Interpolate(time);
+            Dim2.Rect rect = new Dim2.Rect(pos, Picture.Size);
             // DrawCenter is a fraction of the size. For example, a 40x20 picture with DrawCenter
             // (0.5, 0.5) is shifted by (20, 10), so the location becomes its center.
-            rect.Location -= Geometry.Vector.ComponentMultiply(rect.Size, DrawCenter);
+            rect.Location -= Dim2.Vector.ComponentMultiply(rect.Size, DrawCenter);
             // Binds the picture's texture before drawing, since the display draws with the current
             // state.
             dis.State.SetToPicture(Picture);
@@ -32,19 +32,19 @@ namespace Ixmeno.Particles.Dim2
         /// Uses the location's end value rather than an interpolated one, so it reports where the
         /// particle settles.
         /// </summary>
-        public Geometry.Rect Position
+        public Dim2.Rect Position
         {
             get
             {
-                Geometry.Rect rect = new Geometry.Rect(Location.EndValue, Picture.Size);
-                rect.Location -= Geometry.Vector.ComponentMultiply(rect.Size, DrawCenter);
+                Dim2.Rect rect = new Dim2.Rect(Location.EndValue, Picture.Size);
+                rect.Location -= Dim2.Vector.ComponentMultiply(rect.Size, DrawCenter);
                 return rect;
             }
             set
             {
                 // Reverses the getter's offset so that setting and then getting returns the same
                 // rect.
-                value.Location += Geometry.Vector.ComponentMultiply(value.Size, DrawCenter);
+                value.Location += Dim2.Vector.ComponentMultiply(value.Size, DrawCenter);
                 Location.Reset(value.Location);
                 Picture.Size = value.Size;
             }

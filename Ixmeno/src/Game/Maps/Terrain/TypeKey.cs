@@ -1,14 +1,12 @@
 using System;
 
-using HC = Ixmeno;
-
 namespace Ixmeno.Game.Maps.Terrain
 {
     /// <summary>
     /// A key of information necessary to refer to a given
     /// <see cref="TerrainType"/>.
     /// </summary>
-    [HC.Serialization.AutoSerializable]
+    [Serialization.AutoSerializable]
     public struct TypeKey
     {
         // ================================
@@ -18,19 +16,19 @@ namespace Ixmeno.Game.Maps.Terrain
         /// <summary>
         /// The general type of the terrain type.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public int GeneralType;
 
         /// <summary>
         /// The surroundings of this terrain.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public byte Situation;
 
         /// <summary>
         /// The index of this terrain in its list of possible terrain types.
         /// </summary>
-        [HC.Serialization.Serial]
+        [Serialization.Serial]
         public byte Index;
 
         /// <summary>
