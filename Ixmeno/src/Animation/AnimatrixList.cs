@@ -123,7 +123,7 @@ namespace Ixmeno.Animation
         /// </summary>
         void IBinarySerializable.Serialize(Serializer s, BinaryWriter stream, ProgressTracker progressTracker)
         {
-            stream.Write((int)this.Count);
+            stream.Write(this.Count);
             foreach (Animatrix animatrix in this)
             {
                 s.BinarySerialize(stream, animatrix.GetType());

@@ -74,7 +74,7 @@ namespace Ixmeno.Graphics
 		{
 			// V1 is the top-left corner, V2 top-right, V3 bottom-left and V4 bottom-right; each
 			// corner is rotated about the same center before being stored.
-			Vector rotat;
+			Vector corner;
 			// The center is a fraction of the rect, so (0.5, 0.5) on a rect at (10, 20) sized 40
 			// by 60 gives the point (30, 50).
 			Vector center = new Vector(
@@ -83,11 +83,11 @@ namespace Ixmeno.Graphics
 					
 			// The top-left corner takes both bends; later corners take only the bend along their
 			// own edge.
-			rotat.X = rect.Left + xBend;
-			rotat.Y = rect.Top + yBend;
-			rotat = rotat.RotateAround(center, rot);
-			V1.Pos.X = (float)rotat.X;
-			V1.Pos.Y = (float)rotat.Y;
+			corner.X = rect.Left + xBend;
+			corner.Y = rect.Top + yBend;
+			corner = corner.RotateAround(center, rot);
+			V1.Pos.X = (float)corner.X;
+			V1.Pos.Y = (float)corner.Y;
 			V1.Pos.Z = depth;
 			V1.Norm = Vert.FlatNormal;
 			V1.Col = col;
@@ -95,11 +95,11 @@ namespace Ixmeno.Graphics
 			V1.Tex.Y = (float)sourceRect.Top;
 
 			// Only the top edge shifts on x, so the top-right corner gets xBend but no yBend.
-			rotat.X = rect.Right + xBend;
-			rotat.Y = rect.Top;
-			rotat = rotat.RotateAround(center, rot);
-			V2.Pos.X = (float)rotat.X;
-			V2.Pos.Y = (float)rotat.Y;
+			corner.X = rect.Right + xBend;
+			corner.Y = rect.Top;
+			corner = corner.RotateAround(center, rot);
+			V2.Pos.X = (float)corner.X;
+			V2.Pos.Y = (float)corner.Y;
 			V2.Pos.Z = depth;
 			V2.Norm = Vert.FlatNormal;
 			V2.Col = col;
@@ -109,11 +109,11 @@ namespace Ixmeno.Graphics
 			V2.Tex.Y = V1.Tex.Y;
 
 			// Only the left edge shifts on y, so the bottom-left corner gets yBend but no xBend.
-			rotat.X = rect.Left;
-			rotat.Y = rect.Bottom + yBend;
-			rotat = rotat.RotateAround(center, rot);
-			V3.Pos.X = (float)rotat.X;
-			V3.Pos.Y = (float)rotat.Y;
+			corner.X = rect.Left;
+			corner.Y = rect.Bottom + yBend;
+			corner = corner.RotateAround(center, rot);
+			V3.Pos.X = (float)corner.X;
+			V3.Pos.Y = (float)corner.Y;
 			V3.Pos.Z = depth;
 			V3.Norm = Vert.FlatNormal;
 			V3.Col = col;
@@ -121,11 +121,11 @@ namespace Ixmeno.Graphics
 			V3.Tex.Y = (float)sourceRect.Bottom;
 
 			// The bottom-right corner is never bent, only rotated.
-			rotat.X = rect.Right;
-			rotat.Y = rect.Bottom;
-			rotat = rotat.RotateAround(center, rot);
-			V4.Pos.X = (float)rotat.X;
-			V4.Pos.Y = (float)rotat.Y;
+			corner.X = rect.Right;
+			corner.Y = rect.Bottom;
+			corner = corner.RotateAround(center, rot);
+			V4.Pos.X = (float)corner.X;
+			V4.Pos.Y = (float)corner.Y;
 			V4.Pos.Z = depth;
 			V4.Norm = Vert.FlatNormal;
 			V4.Col = col;

@@ -73,14 +73,14 @@ namespace Ixmeno.Graphics
 			this.Add(quad);
 		}
 
-		public bool Remove(Quad triangle)
+		public bool Remove(Quad quad)
 		{
 			bool success = false;
 			// Walks backwards so that removals shift only elements already checked; every matching
 			// quad is removed, not just the first.
 			for (int i = this.Count - 1; i >= 0; i--)
 			{
-				if (this[i] == triangle)
+				if (this[i] == quad)
 				{
 					this.RemoveAt(i);
 					success = true;
@@ -116,43 +116,43 @@ namespace Ixmeno.Graphics
 			this.numQuads -= count;
 		}
 
-		public void Insert(int index, Quad triangle)
+		public void Insert(int index, Quad quad)
 		{
-			this.InsertRange(index, new Quad[1] { triangle } );
+			this.InsertRange(index, new Quad[1] { quad } );
 		}
-		public void InsertRange(int index, params Quad[] triangles)
+		public void InsertRange(int index, params Quad[] quads)
 		{
 			if (index < 0 || index > this.numQuads)
 			{
 				throw new ArgumentOutOfRangeException("index");
 			}
 
-			if (this.numQuads + triangles.Length > this.quads.Size)
+			if (this.numQuads + quads.Length > this.quads.Size)
 			{
-				this.quads.Resize((int)((this.numQuads + triangles.Length) * bufferResizeRatio));
+				this.quads.Resize((int)((this.numQuads + quads.Length) * bufferResizeRatio));
 			}
 
 			// Count is raised before shifting so the loop below can address the newly grown end of
 			// the buffer.
-			this.numQuads += triangles.Length;
+			this.numQuads += quads.Length;
 			// Copies from the back toward the insertion point so no element is overwritten before
 			// it is moved.
-			for (int i = this.numQuads - 1; i >= index + triangles.Length; i--)
+			for (int i = this.numQuads - 1; i >= index + quads.Length; i--)
 			{
-				this.quads[i] = this.quads[i - triangles.Length];
+				this.quads[i] = this.quads[i - quads.Length];
 			}
 
-			for (int i = 0; i < triangles.Length; i++)
+			for (int i = 0; i < quads.Length; i++)
 			{
-				this.quads[index + i] = triangles[i];
+				this.quads[index + i] = quads[i];
 			}
 		}
 
-		public bool Contains(Quad triangle)
+		public bool Contains(Quad quad)
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
-				if (this[i] == triangle)
+				if (this[i] == quad)
 				{
 					return true;
 				}
@@ -160,11 +160,11 @@ namespace Ixmeno.Graphics
 			return false;
 		}
 
-		public int IndexOf(Quad triangle)
+		public int IndexOf(Quad quad)
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
-				if (this[i] == triangle)
+				if (this[i] == quad)
 				{
 					return i;
 				}
@@ -188,9 +188,9 @@ namespace Ixmeno.Graphics
 		{
 			return this.quads.Read(index);
 		}
-		public void Write(int index, Quad triangle)
+		public void Write(int index, Quad quad)
 		{
-			this.quads.Write(index, triangle);
+			this.quads.Write(index, quad);
 		}
 
 		public Quad this[int index]

@@ -26,8 +26,8 @@ namespace Ixmeno.Graphics
 		/// Stores a quad into the buffer.
 		/// </summary>
 		/// <param name="index"></param>
-		/// <param name="tri"></param>
-		public abstract void Write(int index, Quad tri);
+		/// <param name="quad"></param>
+		public abstract void Write(int index, Quad quad);
 
 		/// <summary>
 		/// Gets the size of the buffer.

@@ -178,11 +178,11 @@ namespace Ixmeno.Gui
                 if (node.TryFindAtPath("Children", out childrenNode) &&
                     childrenNode is Parent)
                 {
-                    Parent pU = (Parent)childrenNode;
+                    Parent childNodes = (Parent)childrenNode;
 
-                    for (int i = 0; i < pU.Count; i++)
+                    for (int i = 0; i < childNodes.Count; i++)
                     {
-                        IGui child = deserializeGui(ser, pU[i], tagAppend);
+                        IGui child = deserializeGui(ser, childNodes[i], tagAppend);
                         // Box children are added by reflection through the box's Add method, in
                         // file order.
                         type.GetMethod("Add").Invoke(gui, new object[] { child });

@@ -44,16 +44,16 @@ namespace Ixmeno.Gui
             tr.XScale = scale.X * tr.XScale;
             tr.YScale = scale.Y * tr.YScale;
 
-            IntColor oldTarget = (IntColor)tr.Color;
+            IntColor oldColor = (IntColor)tr.Color;
             // The text colour is passed through the colour hook, as picture colours are.
-            tr.Color = (System.Drawing.Color)getColor(oldTarget, gui);
+            tr.Color = (System.Drawing.Color)getColor(oldColor, gui);
 
             tr.Position = pos;
             tr.Draw(dis);
 
             tr.XScale = oldXScale;
             tr.YScale = oldYScale;
-            tr.Color = (System.Drawing.Color)oldTarget;
+            tr.Color = (System.Drawing.Color)oldColor;
         }
 
         public virtual void Clip(Display dis, IntRect pos, IGui gui)

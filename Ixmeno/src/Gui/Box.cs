@@ -384,9 +384,9 @@ namespace Ixmeno.Gui
 		/// <summary>Gets an enumerator with which to enumerate the contents of the box.</summary>
 		public IEnumerator<TChild> GetEnumerator()
 		{
-			// The cast of the list enumerator is a boxing conversion. Changing the children while
+			// Returning the list enumerator boxes it. Changing the children while
 			// enumerating fails like any List enumeration.
-			return (IEnumerator<TChild>)children.GetEnumerator();
+			return children.GetEnumerator();
 		}
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -608,7 +608,7 @@ namespace Ixmeno.Gui
 		{
 			for (int i = children.Count - 1; i >= 0; i--)
 			{
-				IGui child = (IGui)children[i];
+				IGui child = children[i];
 				if (child == stop)
 					return false;
 				if (child.Reacted)

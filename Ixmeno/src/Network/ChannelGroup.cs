@@ -94,8 +94,7 @@ public class ChannelGroup : IChannel, ICollection<IChannel>, IEnumerable<IChanne
 		// Reads from the channel of the oldest queued message; the entry is removed only when that
 		// channel raises MessageDequeued.
 		IChannel sourceChannel = messages[0];
-		ReceivedGroupMessage msg = new ReceivedGroupMessage(sourceChannel, sourceChannel.ReceiveMessage());
-		return msg;
+		return new ReceivedGroupMessage(sourceChannel, sourceChannel.ReceiveMessage());
 	}
 
 	#endregion

@@ -19,7 +19,7 @@ namespace Ixmeno.Network {
 		/// <seealso cref="Channel.MessageDequeued"/>
 		public event EventHandler<MulticastMessageReceivedEventArgs> MessageReceived;
 
-		private Multicaster mul;
+		private Multicaster multicaster;
 		private ChannelHub hub;
 		
 		private int id;
@@ -28,12 +28,12 @@ namespace Ixmeno.Network {
 		private int priority;
 		
 		/// <summary>Creates a new MulticastChannel only to be instantiated by the Multicaster class.</summary>
-		/// <param name="mul">The Multicaster that owns this channel.</param>
+		/// <param name="multicaster">The Multicaster that owns this channel.</param>
 		/// <param name="id">The unique ID number assigned to this multicast channel by the Multicaster that owns it.</param>
 		/// <param name="mode">The transmit mode by which messages enqueued in this channel are sent.</param>
 		/// <param name="priority">The priority by which messages enqueued in this channel are sent.</param>
-		internal MulticastChannel(Multicaster mul, int id, TransmitMode mode, int priority) {
-			this.mul = mul;
+		internal MulticastChannel(Multicaster multicaster, int id, TransmitMode mode, int priority) {
+			this.multicaster = multicaster;
 			
 			this.id = id;
 			this.mode = mode;
@@ -61,7 +61,7 @@ namespace Ixmeno.Network {
 		public override void Close() {
 			// Closing is delegated to the owning Multicaster by ID, so IsOpen becomes false only
 			// through the Multicaster's own bookkeeping.
-			mul.CloseChannel(id);
+			multicaster.CloseChannel(id);
 		}
 		
 		/// <summary>Gets all of the client channels that are registered with this multicast channel.</summary>
@@ -79,7 +79,7 @@ namespace Ixmeno.Network {
 			// This asks the Messenger about the client's connection, not whether the client
 			// belongs to this multicast channel; a connected client outside the group still
 			// returns true.
-			return mul.Messenger.ClientIsConnected(clientID);
+			return multicaster.Messenger.ClientIsConnected(clientID);
 		}
 		
 		/// <summary>Gets a client channel that is registered with this multicast channel by its client ID number.</summary>
@@ -137,9 +137,7 @@ namespace Ixmeno.Network {
 			
 			// The source channel is cast to ClientChannel to recover the Client, which relies on
 			// the hub holding only client channels.
-			ReceivedMulticastMessage rmsg = new ReceivedMulticastMessage(((ClientChannel)msg.SourceChannel).Client, msg.Data);
-			
-			return rmsg;
+			return new ReceivedMulticastMessage(((ClientChannel)msg.SourceChannel).Client, msg.Data);
 		}
 
 		/// <summary>Receives the first queued message in the message queue of this channel.</summary>
@@ -172,7 +170,7 @@ namespace Ixmeno.Network {
 		/// <seealso cref="Messenger"/>
 		public override Messenger Messenger {
 			get {
-				return mul.Messenger;
+				return multicaster.Messenger;
 			}
 		}
 		
@@ -199,7 +197,7 @@ namespace Ixmeno.Network {
 			get {
 				// Open state is kept by the Multicaster under this ID, so a channel can report
 				// closed even while its hub still holds members.
-				return mul.ChannelIsOpen(id);
+				return multicaster.ChannelIsOpen(id);
 			}
 		}
 
@@ -233,7 +231,7 @@ namespace Ixmeno.Network {
 		/// <returns>The Multicaster that owns this channel.</returns>
 		public Multicaster Multicaster {
 			get {
-				return mul;
+				return multicaster;
 			}
 		}
 		

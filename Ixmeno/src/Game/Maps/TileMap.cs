@@ -311,15 +311,15 @@ namespace Ixmeno.Game.Maps
 		{
 			if (pos is Rect)
 			{
-				Rect textRect = (Rect)pos;
+				Rect cellRect = (Rect)pos;
 				// Only a rect that exactly covers one tile cell matches; any offset or other size
 				// returns an empty array.
-				if (textRect.X % this.tileSize.X == 0 && textRect.Y % this.tileSize.Y == 0 &&
-					textRect.Width == this.tileSize.X && textRect.Height == this.tileSize.Y)
+				if (cellRect.X % this.tileSize.X == 0 && cellRect.Y % this.tileSize.Y == 0 &&
+					cellRect.Width == this.tileSize.X && cellRect.Height == this.tileSize.Y)
 				{
 					// A rect at (64, 32) with 32 by 32 tiles gives column 2, row 1.
-					int x = (int)(textRect.X / tileSize.X);
-					int y = (int)(textRect.Y / tileSize.Y);
+					int x = (int)(cellRect.X / tileSize.X);
+					int y = (int)(cellRect.Y / tileSize.Y);
 					if (this.Contains(x, y))
 						return new Tile<TKey, TTileType>[] { this.GetTile(x, y) };
 					else
@@ -718,8 +718,7 @@ namespace Ixmeno.Game.Maps
 		int prepareTile(TileDrawInfo drawInfo)
 		{
 			QuadBatch batch = this.batches[new BatchKey(drawInfo.Texture, drawInfo.TextureMode)];
-			int index = batch.Add(drawInfo.Quad);
-			return index;
+			return batch.Add(drawInfo.Quad);
 		}
 
 		void removeTile(Texture tex, TextureMode tMode, int index)
@@ -781,10 +780,10 @@ namespace Ixmeno.Game.Maps
 		{
 			if (obj is BatchKey)
 			{
-				BatchKey rK = (BatchKey)obj;
+				BatchKey other = (BatchKey)obj;
 				// Textures compare with ==, so two batch keys match only when both use the same
 				// texture and the same mode.
-				return this.Texture == rK.Texture && this.TextureMode == rK.TextureMode;
+				return this.Texture == other.Texture && this.TextureMode == other.TextureMode;
 			}
 			else
 				return false;

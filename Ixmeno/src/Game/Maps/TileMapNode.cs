@@ -293,8 +293,8 @@ namespace Ixmeno.Game.Maps
             // Check if the types are different.
             if (!t.Type.Equals(type))
             {
-                var oldTileType = (ITileType)tileSet[t.Type];
-                var newTileType = (ITileType)tileSet[type];
+                var oldTileType = tileSet[t.Type];
+                var newTileType = tileSet[type];
 
                 // If different batches, recompute draw ranges for both batches.
                 if (oldTileType.Texture != newTileType.Texture || oldTileType.TextureMode != newTileType.TextureMode)

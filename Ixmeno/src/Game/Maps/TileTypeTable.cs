@@ -67,8 +67,8 @@ namespace Ixmeno.Game.Maps {
 					int key;
 					// A key comes from an explicit Key entry, otherwise from the hash of the node
 					// name for grouped nodes, otherwise from the position.
-					if (gr[i] is Group && ((Group)(gr[i] as Group)).Contains("Key")) {
-						key = s.TreeDeserialize<int>(((Group)(gr[i] as Group))["Key"]);
+					if (gr[i] is Group && ((Group)gr[i]).Contains("Key")) {
+						key = s.TreeDeserialize<int>(((Group)gr[i])["Key"]);
 					} else if (gr[i] is IGroupedNode) {
 						key = gr[i].Name.GetHashCode();
 					} else {

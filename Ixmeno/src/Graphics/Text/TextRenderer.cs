@@ -57,7 +57,7 @@ namespace Ixmeno.Graphics.Text
                 throw new InvalidOperationException("Cannot draw text without a font.");
             // Layout is rebuilt lazily: any setter that changes it only sets needCalc.
             if (this.needCalc)
-                this.createTriangles();
+                this.createQuads();
 
             if (this.useOrthogonalTransforms)
             {
@@ -389,7 +389,7 @@ namespace Ixmeno.Graphics.Text
                 // Reading the bounds can trigger a full rebuild, which needs Font and Display to
                 // be set.
                 if (this.needCalc)
-                    this.createTriangles();
+                    this.createQuads();
                 return this.boundingRect;
             }
         }
@@ -403,7 +403,7 @@ namespace Ixmeno.Graphics.Text
         public Rect GetCharPosition(int index)
         {
             if (this.needCalc)
-                this.createTriangles();
+                this.createQuads();
             // Slot 0 is the anchor before the first character, so character index n is stored at n
             // + 1. For "ab", -1 gives the anchor, 0 gives 'a' and 1 gives 'b'.
             return this.charPos[index + 1];
@@ -437,7 +437,7 @@ namespace Ixmeno.Graphics.Text
         #endregion
 
         #region Private Methods
-        private void createTriangles()
+        private void createQuads()
         {
             // One slot per character plus the anchor. Layout never adds or drops characters ('\n'
             // becomes a space), so every slot is filled.

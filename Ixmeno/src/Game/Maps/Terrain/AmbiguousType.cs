@@ -154,17 +154,14 @@ namespace Ixmeno.Game.Maps.Terrain
 			if (rotCode.Length != 4)
 				throw new ArgumentException("The specified rotation code must have length 4.");
 
-			char c;
-			foreach (char c1 in sitCode)
+			foreach (char c in sitCode)
 			{
-				c = c1;
 				if (c != '0' && c != '1' && c != '*')
 					throw new ArgumentException("The specified situation code may only 0, 1, and * characters.");
 			}
 
-			foreach (char c2 in rotCode)
+			foreach (char c in rotCode)
 			{
-				c = c2;
 				if (c != '0' && c != '1')
 					throw new ArgumentException("The specified rotation code may only contain 0 and 1 characters.");
 			}

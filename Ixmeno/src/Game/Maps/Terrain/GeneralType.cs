@@ -46,7 +46,7 @@ namespace Ixmeno.Game.Maps.Terrain
 			this.name = node.Name;
 			if (node is Parent)
 			{
-				Parent ancestor = (Parent)node;
+				Parent parent = (Parent)node;
 				Texture texture = s.TreeDeserialize<Texture>(node, "Texture");
 				TextureMode textureMode = s.TreeDeserialize<TextureMode>(node, "TextureMode");
 				IntColor color = s.TreeDeserialize<IntColor>(node, "Color");
@@ -55,7 +55,7 @@ namespace Ixmeno.Game.Maps.Terrain
 				Vector sourceBuffer = s.TreeDeserialize<Vector>(node, "SourceBuffer");
 				// The ambiguous types share one texture, mode, colour and cell geometry; each
 				// entry gives only its row and column on the sheet.
-				List ambiguousTypeList = ancestor["AmbiguousTypes"] as List;
+				List ambiguousTypeList = parent["AmbiguousTypes"] as List;
 
 				if (ambiguousTypeList != null)
 				{
@@ -63,8 +63,8 @@ namespace Ixmeno.Game.Maps.Terrain
 					foreach (IListedNode listedAmbiguousType in ambiguousTypeList)
 					{
 						Node nodeAmbiguousType = (Node)listedAmbiguousType;
-						int row = s.TreeDeserialize<int>((INode)nodeAmbiguousType, "Row");
-						int col = s.TreeDeserialize<int>((INode)nodeAmbiguousType, "Col");
+						int row = s.TreeDeserialize<int>(nodeAmbiguousType, "Row");
+						int col = s.TreeDeserialize<int>(nodeAmbiguousType, "Col");
 						Picture source = new Picture(texture,
 													 textureMode,
 													 color,
@@ -73,8 +73,8 @@ namespace Ixmeno.Game.Maps.Terrain
 															  sourceInitBuffer.Y + row * (sourceSize.Y + sourceBuffer.Y),
 															  sourceSize.X,
 															  sourceSize.Y));
-						string sitCode = s.TreeDeserialize<string>((INode)nodeAmbiguousType, "SituationCode");
-						string rotCode = s.TreeDeserialize<string>((INode)nodeAmbiguousType, "RotationCode");
+						string sitCode = s.TreeDeserialize<string>(nodeAmbiguousType, "SituationCode");
+						string rotCode = s.TreeDeserialize<string>(nodeAmbiguousType, "RotationCode");
 						// The cast to TGeneral holds because of the self-referencing constraint on
 						// the class.
 						this.ambiguousTypes.Add(new AmbiguousType<TGeneral>((TGeneral)this, source, sitCode, rotCode));

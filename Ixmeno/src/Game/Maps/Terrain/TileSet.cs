@@ -210,7 +210,7 @@ namespace Ixmeno.Game.Maps.Terrain
 		{
 			// A type key combines the general key, the situation code narrowed to a byte, and the
 			// position within that situation's list.
-			return new TypeKey(this.KeyOf(type.GeneralType), (byte)type.SituationCodeInt, (byte)(type.GeneralType as GeneralType<T>).GetUnambiguousTypes(type.SituationCodeInt).IndexOf(type));
+			return new TypeKey(this.KeyOf(type.GeneralType), (byte)type.SituationCodeInt, (byte)type.GeneralType.GetUnambiguousTypes(type.SituationCodeInt).IndexOf(type));
 		}
 
 		public int PickRandomGeneralKey(DorsaTor.Rand rand)
