@@ -112,8 +112,7 @@ namespace Ixmeno.Geometry.Dim2 {
         }
         public bool Contains(Ray ray) {
             return (Contains(ray.Point1) && Contains(ray.Point2)
-                        && ((((ray.Point2.X - ray.Point1.X) * (Point2.X - Point1.X))
-                        + ((ray.Point2.Y - ray.Point1.Y) * (Point2.Y - Point1.Y))) >= 0));
+                        && Vector.DotProduct(ray.Point2 - ray.Point1, Point2 - Point1) >= 0);
         }
         /// <summary>
         /// Shapes not listed give false, whereas FindIntersection and DistanceTo throw for them.

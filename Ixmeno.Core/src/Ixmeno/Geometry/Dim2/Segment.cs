@@ -304,17 +304,17 @@ namespace Ixmeno.Geometry.Dim2
             // Get the demonominator of the two line equations (yD - yC) * (xB - xA) - (xD - xC) * (yB - yA);
             double denominator = ((yD - yC) * (xB - xA)) - ((xD - xC) * (yB - yA));
 
-            // Make sure the lines are NOT parallel with the demonominator (if the denominator is 0, then they are parallel)
-            if (denominator == 0)
-                return ((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC)) == 0 && ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC)) == 0 &&
-                       (InBox(pA, pC, pD) || InBox(pB, pC, pD) || InBox(pC, pA, pB));
-
             // Calculate the numerator of the two line equations
             double ua = ((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC));
             // Both numerators share the denominator, which is zero for parallel and collinear
             // lines alike. A zero-length segment on either side also gives zero, so all these
-            // cases have already been handled above.
+            // cases are handled before dividing.
             double ub = ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC));
+
+            // Make sure the lines are NOT parallel with the demonominator (if the denominator is 0, then they are parallel)
+            // Both numerators are zero only when the segments lie on one line.
+            if (denominator == 0)
+                return ua == 0 && ub == 0 && (InBox(pA, pC, pD) || InBox(pB, pC, pD) || InBox(pC, pA, pB));
 
             // Find the parameters for the intersecting point
             double a = ua / denominator;
@@ -429,20 +429,20 @@ namespace Ixmeno.Geometry.Dim2
             // Get the demonominator of the two line equations (yD - yC) * (xB - xA) - (xD - xC) * (yB - yA);
             double denominator = ((yD - yC) * (xB - xA)) - ((xD - xC) * (yB - yA));
 
+            // Calculate the numerator of the two line equations
+            double ua = ((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC));
+            double ub = ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC));
+
             // Make sure the lines are NOT parallel with the demonominator (if the denominator is 0, then they are parallel)
             if (denominator == 0)
             {
-                if (((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC)) != 0 || ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC)) != 0)
+                if (ua != 0 || ub != 0)
                     return null;
                 if (InBox(pA, pC, pD)) return pA;
                 if (InBox(pB, pC, pD)) return pB;
                 if (InBox(pC, pA, pB)) return pC;
                 return null;
             }
-
-            // Calculate the numerator of the two line equations
-            double ua = ((xD - xC) * (yA - yC)) - ((yD - yC) * (xA - xC));
-            double ub = ((xB - xA) * (yA - yC)) - ((yB - yA) * (xA - xC));
 
             // Find the parameters for the intersecting point
             double a = ua / denominator;
