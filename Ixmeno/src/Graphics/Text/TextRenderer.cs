@@ -38,13 +38,22 @@ namespace Ixmeno.Graphics.Text
         /// </summary>
         public void Dispose()
         {
+            releaseQuadBuffers();
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// Disposes the three quad buffers and forgets them, so the next layout makes new ones.
+        /// </summary>
+        private void releaseQuadBuffers()
+        {
             if (this.qbBack != null)
                 this.qbBack.Dispose();
             if (this.qbFore != null)
                 this.qbFore.Dispose();
             if (this.qbUnder != null)
                 this.qbUnder.Dispose();
-            GC.SuppressFinalize(this);
+            this.qbBack = this.qbFore = this.qbUnder = null;
         }
 
         /// <summary>
@@ -105,21 +114,8 @@ namespace Ixmeno.Graphics.Text
                 if (value != this.dis)
                 {
                     this.dis = value;
-                    if (this.qbBack != null)
-                    {
-                        this.qbBack.Dispose();
-                        this.qbBack = null;
-                    }
-                    if (this.qbFore != null)
-                    {
-                        this.qbFore.Dispose();
-                        this.qbFore = null;
-                    }
-                    if (this.qbUnder != null)
-                    {
-                        this.qbUnder.Dispose();
-                        this.qbUnder = null;
-                    }
+                    // Buffers made by the old display are not drawn on the new one.
+                    releaseQuadBuffers();
                     this.needCalc = true;
                 }
             }
