@@ -46,9 +46,10 @@ namespace Ixmeno.Tests
 			for (int i = 0; i < dis.Drawn.Count; i++)
 			{
 				Quad q = dis.Drawn[i];
-				ret.Add(new Rect(q.V1.Pos.X, q.V1.Pos.Y, 8, 8), q.V1.Tex.X);
+				Rect at = new Rect(q.V1.Pos.X, q.V1.Pos.Y, 8, 8);
+				ret.Add(at, q.V1.Tex.X);
 				if (modes != null)
-					modes.Add(new Rect(q.V1.Pos.X, q.V1.Pos.Y, 8, 8), dis.Modes[i]);
+					modes.Add(at, dis.Modes[i]);
 			}
 			return ret;
 		}
