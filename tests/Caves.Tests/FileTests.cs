@@ -130,6 +130,35 @@ namespace Caves.Tests
 		}
 
 		[Fact]
+		public void TextureImportedUnderAFreedNameIsSavedAndOutlinedAsItself()
+		{
+			using (var h = new CavesHarness())
+			{
+				var g = h.Game;
+				var file = new AbsolutePath(Path.Combine(h.Dir, "t.lvl"));
+				var tik = new TextureInfoKey("t.png", TextureSource.Level, 10);
+				Func<string, int, Polyject> use = (png, width) =>
+				{
+					g.Textures.ImportLevelTexture("t.png", new AbsolutePath(Path.Combine("Data", "Textures", png)));
+					var pj = new Polyject(g, tik, null);
+					g.Polyjects.Add(pj);
+					g.SaveToFile(file);
+					Assert.Equal(width, g.Textures.GetTextureInfo(tik, 1).Texture.Size.Width);
+					Assert.Equal(width, Game.Game.LoadFromFile(h.App, file).Textures.GetTexture(tik.Texture).Size.Width);
+					return pj;
+				};
+				// Freed by the save that trims it once no object uses it,
+				g.Polyjects.Remove(use("ball.png", 48));
+				g.SaveToFile(file);
+				use("crate.png", 128);
+				// or by undoing its import.
+				g.Vcr.DoLastAction();
+				g.Vcr.DoLastAction();
+				use("ball.png", 48);
+			}
+		}
+
+		[Fact]
 		public void ExitAsksCancelStaysYesSavesAndExits()
 		{
 			using (var h = new CavesHarness())

@@ -201,7 +201,7 @@ namespace Caves.Game.Textures
 				VcrAction redo = null;
 				VcrAction undo = delegate(Vcr vcr)
 				{
-					levelTextures.Remove(newName);
+					removeLevelTexture(newName);
 					game.Vcr.LinkedVcr.AddActionLast(redo);
 				};
 				redo = delegate(Vcr vcr)
@@ -283,11 +283,24 @@ namespace Caves.Game.Textures
             }
             foreach (string name in unusedTextures.Keys)
             {
-                levelTextures.Remove(name);
+                removeLevelTexture(name);
                 VcrAction redo = null, undo = delegate(Vcr vcr) { levelTextures.Add(name, unusedTextures[name]); vcr.LinkedVcr.AddActionLast(redo); };
-                redo = delegate(Vcr vcr) { levelTextures.Remove(name); vcr.LinkedVcr.AddActionLast(undo); };
+                redo = delegate(Vcr vcr) { removeLevelTexture(name); vcr.LinkedVcr.AddActionLast(undo); };
                 game.Vcr.AddActionLast(undo);
             }
+        }
+
+        /// <summary>
+        /// The saved bytes and outlines cached under the name go with the texture, so a texture
+        /// added later under that name is saved and outlined from its own pixels.
+        /// </summary>
+        private void removeLevelTexture(string name)
+        {
+            levelTextures.Remove(name);
+            levelTextureStreams.Remove(name);
+            TextureKey key = new TextureKey(name, TextureSource.Level);
+            foreach (TextureInfoScaleKey tiik in loadedInfos.Keys.Where(k => k.TextureInfoKey.Texture == key).ToList())
+                loadedInfos.Remove(tiik);
         }
 
 		// Static stuff.
