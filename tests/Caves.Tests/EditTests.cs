@@ -295,6 +295,7 @@ namespace Caves.Tests
 				((InputButton)scale[3]).Text = "x";
 				click(h, scale[3]);
 				h.Key(K.OemPeriod); // typed into the field: no frame step
+				h.Key(K.Delete); // nor does Delete take the selected polyject
 				Assert.Equal(actions, h.Game.Vcr.ActionCount);
 				Assert.Equal(frame, h.Game.Frame);
 				click(h, scale[2]);

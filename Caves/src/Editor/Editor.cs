@@ -1948,8 +1948,8 @@ namespace Caves.Editor
             {
                 onSelectNoneClicked(selectNone, EventArgs.Empty);
             }
-            // del: delete
-            else if (app.Keyboard.KeysWerePressed(new Key[] { Key.Delete }))
+            // del: delete, unless it is pressed in a focused numeric field
+            else if (!propInputFocused && app.Keyboard.KeysWerePressed(new Key[] { Key.Delete }))
             {
                 onDeleteClicked(delete, EventArgs.Empty);
             }
