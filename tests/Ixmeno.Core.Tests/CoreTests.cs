@@ -85,6 +85,17 @@ namespace CoreTests
 			Assert.Equal(new[] { ValueChangedCause.PropertySet, ValueChangedCause.PropertySet, ValueChangedCause.VcrUndo, ValueChangedCause.VcrRedo }, causes.ToArray());
 		}
 
+		static int staticCalls;
+		static void countCall(object sender, EventArgs e) { staticCalls++; }
+
+		[Fact]
+		public void WeakHandlerCallsAStaticMethod()
+		{
+			EventHandler<EventArgs> handler = new Ixmeno.Weak.WeakEventHandler<EventArgs>(countCall);
+			handler(null, EventArgs.Empty);
+			Assert.Equal(1, staticCalls);
+		}
+
 		[Fact]
 		public void IniFileWritesAndReadsBack()
 		{

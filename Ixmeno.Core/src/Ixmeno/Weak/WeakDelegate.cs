@@ -11,14 +11,14 @@ namespace Ixmeno.Weak
         protected WeakDelegate(Delegate d)
         {
             // Only the target is held weakly, so this wrapper does not keep the target object
-            // alive.
+            // alive. A static method has no target and stays alive.
             target = new WeakReference(d.Target);
             method = d.Method;
         }
 
         public bool IsAlive
         {
-            get { return target.IsAlive; }
+            get { return method.IsStatic || target.IsAlive; }
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace Ixmeno.Weak
         protected object invoke(params object[] args)
         {
             object o = target.Target;
-            if (o != null)
+            if (o != null || method.IsStatic)
             {
                 return method.Invoke(o, args);
             }
