@@ -65,7 +65,11 @@ namespace Ixmeno.Tests
 			Sound a = sq.CreateSound("a.wav"), b = sq.CreateSound("b.wav");
 			PlayList list = new PlayList(sq, new IEffect[] { a, new Effect { Sound = b, Volume = 0.5, Speed = 1 } });
 			list.Volume = 0.8;
-			list.Play();
+			lock (sq.Played)
+			{
+				list.Play();
+				Assert.False(list.IsPaused); // still starting: no instance yet
+			}
 			Playing first = WaitFor(sq, 1);
 			Assert.Same(a, first.Sound);
 			Assert.Equal(0.8, first.Vol, 6);

@@ -150,9 +150,8 @@ namespace Ixmeno.Audio
         {
             get
             {
-                // Only reads curInstance while playing; during the starting window curInstance can
-                // still be null.
-                return this.IsPlaying && this.curInstance.IsPaused;
+                // During the starting window curInstance is still null, and nothing is paused yet.
+                return this.curInstance != null && this.curInstance.IsPaused;
             }
             set
             {
