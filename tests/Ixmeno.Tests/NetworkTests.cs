@@ -80,11 +80,13 @@ namespace Ixmeno.Tests
 			Messenger a, b;
 			LocalClient[] c = Pair(out a, out b);
 			int events = 0;
-			b.ClientDisconnected += (s, e) => events++;
+			DisconnectionCause cause = DisconnectionCause.DeliberateLocal;
+			b.ClientDisconnected += (s, e) => { events++; cause = e.Cause; };
 			a.DisconnectClient(c[0].UniqueID);
 			Assert.False(a.ClientIsConnected(b));
 			Pump(a, b);
 			Assert.Equal(1, events);
+			Assert.Equal(DisconnectionCause.DeliberateRemote, cause);
 			Assert.Empty(b.GetClients());
 		}
 	}

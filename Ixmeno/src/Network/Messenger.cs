@@ -368,9 +368,16 @@ namespace Ixmeno.Network
 					clientID=pendingDisconnections.Dequeue();
 				}
 				// Ids that are already gone are skipped, for example when both sides disconnected
-				// each other.
-				if (ClientIsConnected(clientID))
-					DisconnectClient(clientID);
+				// each other. The peer disconnected, so it is neither told again nor reported as a
+				// local disconnection.
+				LocalClient c;
+				lock (connectedClients)
+				{
+					if (!connectedClients.TryGetValue(clientID, out c))
+						continue;
+					connectedClients.Remove(clientID);
+				}
+				invokeClientDisconnected(c, DisconnectionCause.DeliberateRemote, null);
 			}
 		}
 
