@@ -56,6 +56,8 @@ namespace Ixmeno.Win32.Tests
 				Assert.Equal(0, tex.Read(0, 0).A); // the colour key is transparent
 				// A missing file throws, and the half-built texture's finalizer keeps the process alive.
 				Assert.ThrowsAny<Exception>(() => display.CreateTexture(png + ".missing.png"));
+				// So does a keyboard's that failed to start.
+				Assert.Throws<NullReferenceException>(() => new Win32Keyboard(null));
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
 

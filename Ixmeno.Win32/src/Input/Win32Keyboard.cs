@@ -68,7 +68,8 @@ namespace Ixmeno.Input
         }
 
         /// <summary>
-        /// Runs only when Dispose was never called, because Dispose suppresses finalization.
+        /// Runs only when Dispose was never called, because Dispose suppresses finalization; also
+        /// for a keyboard whose constructor threw.
         /// </summary>
         ~Win32Keyboard()
         {
@@ -80,10 +81,14 @@ namespace Ixmeno.Input
 
         public override void Dispose()
         {
-            win.Control.KeyPress -= keyPressHandler;
+            // A constructor that threw leaves the handler or the devices unset.
+            if (keyPressHandler != null)
+                win.Control.KeyPress -= keyPressHandler;
 
-            dev1.Dispose();
-            dev2.Dispose();
+            if (dev1 != null)
+                dev1.Dispose();
+            if (dev2 != null)
+                dev2.Dispose();
             // Stops the finalizer from calling Dispose a second time on devices that are already
             // disposed.
             GC.SuppressFinalize(this);

@@ -293,8 +293,9 @@ namespace Ixmeno.Input
 		/// </summary>
 		public override void Dispose ()
 		{
-			// Dispose does not guard against a second call.
-			dev.Dispose();
+			// Dispose does not guard against a second call; a constructor that threw leaves no device.
+			if (dev != null)
+				dev.Dispose();
 
 			GC.SuppressFinalize(this);
 		}
